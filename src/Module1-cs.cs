@@ -125,7 +125,7 @@ internal partial class Module1
   internal unsafe static void FilterConnectionsByTrialFeatures(FormatDoc* pFormatDoc)
   {
 
-    var databaseSetupData = sms(pFormatDoc);
+    var databaseSetupData = GetDatabaseSetupData(pFormatDoc);
 
     if (databaseSetupData != null)
     {
@@ -134,18 +134,18 @@ internal partial class Module1
       // set and removePremium false, the HasFlag tests pass only for a type value of zero.
       var databaseFlags = default(Seagull.Data.Core.ConnectionType);
 
-      if (xsp(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftExcel, uint.MaxValue))
+      if (IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftExcel, uint.MaxValue))
         databaseFlags |= ExcelConnectionType;
-      if (xsp(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftSqlServer, uint.MaxValue))
+      if (IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftSqlServer, uint.MaxValue))
         databaseFlags |= SqlServerConnectionType;
-      if (xsp(TrialFeaturesManager.FeatureId.FeatureDatabaseOracle, uint.MaxValue))
+      if (IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.FeatureDatabaseOracle, uint.MaxValue))
         databaseFlags |= OracleConnectionType;
-      if (xsp(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftAccess, uint.MaxValue))
+      if (IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftAccess, uint.MaxValue))
         databaseFlags |= AccessConnectionType;
 
       // Premium types are handled through the separate PremiumConnectionTypes mask rather than
       // being OR'd into databaseFlags.
-      var removePremium = xsp(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftSqlServerProfessional, uint.MaxValue);
+      var removePremium = IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.FeatureDatabaseMicrosoftSqlServerProfessional, uint.MaxValue);
 
 
       var connections = databaseSetupData.DatabaseConnections;
@@ -190,7 +190,7 @@ internal partial class Module1
         RemoveSharedConnectionRecordSets(databaseSetupData.RecordSets, sharedConnections, databaseFlags, removePremium);
 
         // Saves the modified setup back into the document.
-        smy(pFormatDoc, databaseSetupData, yel(pFormatDoc));
+        savePtfdataToFormatFile(pFormatDoc, databaseSetupData, GetFormatDocSaveFlag(pFormatDoc));
       }
     }
   }
@@ -200,7 +200,7 @@ internal partial class Module1
   {
     // The setup data from the document is used when present. Otherwise the check runs against the
     // value yam returns for the same document.
-    DatabaseSetupData recordSet = sms(pFormatDoc);
+    DatabaseSetupData recordSet = GetDatabaseSetupData(pFormatDoc);
     if (recordSet != null)
     {
       return CheckColumnReferenceInFormat(recordSet, recordSetName, tableName, columnName);
@@ -214,22 +214,22 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal unsafe static bool BStringEquals(ATL.MfcString* str1, ATL.MfcString* str2)
   {
-    return xqa(str1, xpp((ATL.MfcStringData*)str2)) == 0;
+    return CompareString(str1, GetStringBuffer((ATL.MfcStringData*)str2)) == 0;
   }
 
   internal unsafe static __POSITION* AddFieldNameToList(FontRecord* pthis, DbFieldName* newElement)
   {
-    return xxk((CPtrList*)pthis, (void*)newElement);
+    return AddPointerToTail((CPtrList*)pthis, (void*)newElement);
   }
 
   internal unsafe static __POSITION* AddFieldDataToList(MenuEntry* pthis, DbFieldData* newElement)
   {
-    return xxk((CPtrList*)pthis, (void*)newElement);
+    return AddPointerToTail((CPtrList*)pthis, (void*)newElement);
   }
 
   internal unsafe static __POSITION* AddTableDataToList(RibbonGroup* pthis, DbTableData* newElement)
   {
-    return xxk((CPtrList*)pthis, (void*)newElement);
+    return AddPointerToTail((CPtrList*)pthis, (void*)newElement);
   }
 
   [SecurityCritical]
@@ -315,13 +315,13 @@ internal partial class Module1
 
   internal unsafe static void SetStringMapValue(CMapStringToString* pthis, char* key, char* newValue)
   {
-    xpf(xye(pthis, key), newValue);
+    AssignString(xye(pthis, key), newValue);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal unsafe static bool BStringsAreEqual(ATL.MfcString* str1, ATL.MfcString* str2)
   {
-    return xqa(str1, xpp((ATL.MfcStringData*)str2)) != 0;
+    return CompareString(str1, GetStringBuffer((ATL.MfcStringData*)str2)) != 0;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -529,7 +529,7 @@ internal partial class Module1
           {
             // Targets are converted before they are matched against the schema, so the comparison
             // uses names in the new form.
-            alias.Target = sts(alias.Target, wildcardConversionType);
+            alias.Target = ConvertColumnNameForLocale(alias.Target, wildcardConversionType);
           }
 
 
@@ -640,7 +640,7 @@ internal partial class Module1
 
     ConvertAliasListColumns(recordSetData, ClrDatabaseSupport.ColumnNameType.Localized);
 
-    smy(pFormatDoc, databaseSetupData, false);
+    savePtfdataToFormatFile(pFormatDoc, databaseSetupData, false);
 
     // Aliases are applied to the saved old names so they can be matched against the document's
     // references in sto.
@@ -655,10 +655,10 @@ internal partial class Module1
   {
     // Returns null for a missing list or an empty name. Matching against BtName is exact and
     // case-sensitive.
-    if (promptList == null || xpl((ATL.MfcStringData*)name))
+    if (promptList == null || IsStringEmpty((ATL.MfcStringData*)name))
       return null;
 
-    var enUsQueryName = new string(xpp((ATL.MfcStringData*)name));
+    var enUsQueryName = new string(GetStringBuffer((ATL.MfcStringData*)name));
 
     foreach (var promptInfo in promptList)
     {
@@ -792,7 +792,7 @@ internal partial class Module1
 
   internal unsafe static void DestroyPageWindow(Microsoft.VisualC.MFC.WindowObject* pWindow)
   {
-    yln((CWnd*)pWindow);
+    DestroyWnd((CWnd*)pWindow);
   }
 
   internal unsafe static void DoDataEntryColumnExchange(DataEntryColumnPage* pthis, CDataExchange* pDX)
@@ -803,7 +803,7 @@ internal partial class Module1
   {
     // tad runs before ylh, the page preparation step whose result is returned.
     tad(pthis);
-    return ylh((SPropertyPage*)pthis);
+    return InitPropertyPage((SPropertyPage*)pthis);
   }
 
   [SecuritySafeCritical]

@@ -77,9 +77,9 @@ internal static void ApplyDatabaseSetup(MfcString *databaseConfiguration, DbConf
 	populateShouldUpperCaseFunctionNames(dbConfigurationInfo,           false);
 	populateIsCustomCommand(dbConfigurationInfo,                        false);
 	
-	if (!isConfigXmlEmpty((MfcStringData*)databaseConfiguration))
+	if (!IsStringEmpty((MfcStringData*)databaseConfiguration))
 	{
-		xml           = new String(getConfigXml((MfcStringData*)databaseConfiguration));
+		xml           = new String(GetStringBuffer((MfcStringData*)databaseConfiguration));
 		databaseSetupData = Seagull.Data.Configuration.Model.Transformers.DbDataTransformer.XmlToDatabaseSetupData(xml);
 		
 		if (databaseSetupData != null)
@@ -172,7 +172,7 @@ internal static Boolean ShouldUseGeneratedFieldNames(MfcString *recordSetName, D
 	if (databaseSetupData != null)
 	{
 		connectionData        = null;
-		RecordSetData recordSetData = findRecordSetData(databaseSetupData.RecordSets, recordSetName);
+		RecordSetData recordSetData = GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
 		
 		if (recordSetData != null)
 		{
@@ -503,13 +503,13 @@ internal static void RenameTextFileFields(RecordSetData recordSetData, DatabaseC
 /*----------------------------------------------------------------*/
 internal static void ClearGzList(PaletteSlot *slots)
 {
-    releasePtrList((CPtrList*)slots);
+    RemoveAllPointers((CPtrList*)slots);
 }
 
 /*----------------------------------------------------------------*/
 internal static void ClearHaList(PackedRecord56F *records)
 {
-    releasePtrList((CPtrList*)records);
+    RemoveAllPointers((CPtrList*)records);
 }
 
 /*-------------------------------------------------*/
@@ -582,7 +582,7 @@ internal static Boolean TryResolveAlias(List<AliasData> aliases,
 /*----------------------------------------------------------------*/
 internal static Int32 GetTextFileDelimitation(FormatDoc *pFormatDoc, MfcString *recordSetName)
 {
-	DatabaseSetupData databaseSetupData = retrieveDatabaseSetupData(pFormatDoc);
+	DatabaseSetupData databaseSetupData = GetDatabaseSetupData(pFormatDoc);
 	
 	if (databaseSetupData == null)
 	{
@@ -591,7 +591,7 @@ internal static Int32 GetTextFileDelimitation(FormatDoc *pFormatDoc, MfcString *
 	
 	if (databaseSetupData != null)
 	{
-		RecordSetData recordSetData = findRecordSetData(databaseSetupData.RecordSets, recordSetName);
+		RecordSetData recordSetData = GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
 		
 		if (recordSetData != null)
 		{
@@ -613,7 +613,7 @@ internal static Int32 GetTextFileDelimitation(FormatDoc *pFormatDoc, MfcString *
 /*----------------------------------------------------------------*/
 internal static sbyte GetTextFileDelimiterChar(FormatDoc* pFormatDoc, MfcString *recordSetName)
 {
-	DatabaseSetupData databaseSetupData = retrieveDatabaseSetupData(pFormatDoc);
+	DatabaseSetupData databaseSetupData = GetDatabaseSetupData(pFormatDoc);
 	
 	if (databaseSetupData == null)
 	{
@@ -622,7 +622,7 @@ internal static sbyte GetTextFileDelimiterChar(FormatDoc* pFormatDoc, MfcString 
 	
 	if (databaseSetupData != null)
 	{
-		RecordSetData recordSetData = findRecordSetData(databaseSetupData.RecordSets, recordSetName);
+		RecordSetData recordSetData = GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
 		
 		if (recordSetData != null)
 		{
@@ -642,7 +642,7 @@ internal static sbyte GetTextFileDelimiterChar(FormatDoc* pFormatDoc, MfcString 
 /*----------------------------------------------------------------*/
 internal static Boolean HasTextFileHeader(FormatDoc* pFormatDoc, MfcString *recordSetName)
 {
-	DatabaseSetupData databaseSetupData = retrieveDatabaseSetupData(pFormatDoc);
+	DatabaseSetupData databaseSetupData = GetDatabaseSetupData(pFormatDoc);
 	
 	if (databaseSetupData == null)
 	{
@@ -651,7 +651,7 @@ internal static Boolean HasTextFileHeader(FormatDoc* pFormatDoc, MfcString *reco
 	
 	if (databaseSetupData != null)
 	{
-		RecordSetData recordSetData = findRecordSetData(databaseSetupData.RecordSets, recordSetName);
+		RecordSetData recordSetData = GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
 		
 		if (recordSetData != null)
 		{
@@ -670,7 +670,7 @@ internal static Boolean HasTextFileHeader(FormatDoc* pFormatDoc, MfcString *reco
 /*----------------------------------------------------------------*/
 internal static Int32 GetTextFileFieldCount(FormatDoc* pFormatDoc, MfcString *recordSetName)
 {
-	DatabaseSetupData databaseSetupData = retrieveDatabaseSetupData(pFormatDoc);
+	DatabaseSetupData databaseSetupData = GetDatabaseSetupData(pFormatDoc);
 
 	if (databaseSetupData == null)
 	{
@@ -679,7 +679,7 @@ internal static Int32 GetTextFileFieldCount(FormatDoc* pFormatDoc, MfcString *re
 	
 	if (databaseSetupData != null)
 	{
-		RecordSetData recordSetData = findRecordSetData(databaseSetupData.RecordSets, recordSetName);
+		RecordSetData recordSetData = GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
 		
 		if (recordSetData != null)
 		{

@@ -1,3 +1,4 @@
+using ATL;
 using System;
 using Microsoft.VisualC;
 using System.Collections.Generic;
@@ -58,7 +59,7 @@ internal partial class Module1
 
 	internal static unsafe void DestroyObjectDataList(ObjectDataList* list)
 	{
-		DestructObList((CObList*)list);
+		DestroyObList((CObList*)list);
 	}
 
 	[DebuggerStepThrough]
@@ -92,7 +93,7 @@ internal partial class Module1
 
 	internal static unsafe void DestroyDataEntryPropertyPageHost(Microsoft.VisualC.MFC.DataEntryPropertyPageHost* host)
 	{
-		DestructWnd((CWnd*)host);
+		DestroyWnd((CWnd*)host);
 	}
 
 	internal static unsafe void DataEntryPageDoDataExchange(DataEntryPage* page, CDataExchange* pDX)
@@ -117,7 +118,7 @@ internal partial class Module1
 
 	internal static unsafe void DestroyDecimal(SDecimal* value)
 	{
-		DestructObject((SObject*)value);
+		DestroySObject((SObject*)value);
 	}
 
 	[SecuritySafeCritical]
@@ -912,7 +913,7 @@ internal partial class Module1
 
 	internal static unsafe void DestroyPathAwareDropDownHost(Microsoft.VisualC.MFC.PathAwareDropDownHost* host)
 	{
-		DestructWnd((CWnd*)host);
+		DestroyWnd((CWnd*)host);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -989,9 +990,9 @@ internal partial class Module1
 
 	internal static unsafe void DropdownPickerGetDisplayProperties(DropdownRecordPickerControlData* data, ObjectDisplayProperties* displayProperties)
 	{
-		ObjectDataGetDisplayProperties((ObjectData*)data, displayProperties);
+		GetObjectDisplayProperties((ObjectData*)data, displayProperties);
 		// Supplies a default display name only when the base properties still need one.
-		if (NeedsDisplayName(displayProperties))
+		if (UsesDefaultDisplayName(displayProperties))
 			SetDisplayNameId(displayProperties, 33231);
 	}
 

@@ -729,15 +729,15 @@ internal partial class Module1
         // edition rule decides.
         if (IsTrialFeatureEnabled(TrialFeaturesManager.FeatureId.RecordPicker, nTestEdition))
             return true;
-        return CheckPromptEntryEdition((PromptEntryControlData*)data, nTestEdition);
+        return PromptEntryUsesRestrictedFeature((PromptEntryControlData*)data, nTestEdition);
     }
 
     internal static unsafe void ApplyRecordPickerDisplayProperties(RecordPickerControlData* data, ObjectDisplayProperties* displayProperties)
     {
         // Base properties go first, so the check below sees the name they set and only fills in
         // the default id when none was supplied.
-        ApplyObjectDisplayProperties((ObjectData*)data, displayProperties);
-        if (IsDisplayNameUnset(displayProperties))
+        GetObjectDisplayProperties((ObjectData*)data, displayProperties);
+        if (UsesDefaultDisplayName(displayProperties))
             SetDisplayNameId(displayProperties, 33230);
     }
 
@@ -777,7 +777,7 @@ internal partial class Module1
 
     internal static unsafe void SetRecordPickerGuid(RecordPickerControlData* data, _GUID* rGuid, int index)
     {
-        SetPromptEntryGuid((PromptEntryControlData*)data, rGuid, index);
+        PromptEntrySetGuid((PromptEntryControlData*)data, rGuid, index);
     }
 
     internal static unsafe int GetRecordPickerHelpId(RecordPickerControlData* data)

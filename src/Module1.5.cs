@@ -1,3 +1,4 @@
+using ATL;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -28,9 +28,9 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetListItemRuntimeClass() => yiw();
 
-    internal static void ReleaseAssociation(ej.CAssoc* b) => xph((ATL.MfcString*)b);
+    internal static void ReleaseAssociation(ej.CAssoc* b) => DestroyString((ATL.MfcString*)b);
 
-    internal static void DetachWindowHandle(rl* b) => yln((CWnd*)b);
+    internal static void DetachWindowHandle(rl* b) => DestroyWnd((CWnd*)b);
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsNumberControlEnabled(NumberControlData* b) => true;
@@ -51,7 +51,7 @@ internal unsafe partial class Module1
         return (CObject*)d;
     }
 
-    internal static CRuntimeClass* GetNumberControlRuntimeClass() => yul();
+    internal static CRuntimeClass* GetNumberControlRuntimeClass() => GetObjectDataRuntimeClass();
 
     /// <summary>
     /// This builds a fresh default object from wse. It does not read from b, so no state of b is
@@ -75,9 +75,9 @@ internal unsafe partial class Module1
     {
         // The base display properties are applied first, so the number-control value written
         // afterwards by ytr is not overwritten. ytr runs only when yts accepts the properties.
-        ytt((ObjectData*)b, displayProperties);
-        if (yts(displayProperties))
-            ytr(displayProperties, 33222);
+        GetObjectDisplayProperties((ObjectData*)b, displayProperties);
+        if (UsesDefaultDisplayName(displayProperties))
+            SetDisplayNameId(displayProperties, 33222);
     }
 
     internal static int GetNumberControlKind(NumberControlData* b) => 53;
@@ -145,7 +145,7 @@ internal unsafe partial class Module1
     /// The radio button and time picker return the same runtime class as the number control, via
     /// yul. The list item uses yiw.
     /// </summary>
-    internal static CRuntimeClass* GetRadioButtonRuntimeClass() => yul();
+    internal static CRuntimeClass* GetRadioButtonRuntimeClass() => GetObjectDataRuntimeClass();
 
     internal static void InitRadioButtonControl(RadioButtonControlData* b, CWnd* pParent)
     {
@@ -157,9 +157,9 @@ internal unsafe partial class Module1
     {
         // Same order as the number control: base properties first, then value 33212, applied only
         // when yts holds.
-        ytt((ObjectData*)b, displayProperties);
-        if (yts(displayProperties))
-            ytr(displayProperties, 33212);
+        GetObjectDisplayProperties((ObjectData*)b, displayProperties);
+        if (UsesDefaultDisplayName(displayProperties))
+            SetDisplayNameId(displayProperties, 33212);
     }
 
     /// <summary>
@@ -232,7 +232,7 @@ internal unsafe partial class Module1
         return (CObject*)d;
     }
 
-    internal static CRuntimeClass* GetTimePickerRuntimeClass() => yul();
+    internal static CRuntimeClass* GetTimePickerRuntimeClass() => GetObjectDataRuntimeClass();
 
     /// <summary>
     /// This returns a new default-constructed time picker. b is not read.
@@ -254,9 +254,9 @@ internal unsafe partial class Module1
     internal static void ApplyTimePickerDisplay(TimePickerControlData* b, ObjectDisplayProperties* displayProperties)
     {
         // Same order again: base properties first, then value 33220, applied only when yts holds.
-        ytt((ObjectData*)b, displayProperties);
-        if (yts(displayProperties))
-            ytr(displayProperties, 33220);
+        GetObjectDisplayProperties((ObjectData*)b, displayProperties);
+        if (UsesDefaultDisplayName(displayProperties))
+            SetDisplayNameId(displayProperties, 33220);
     }
 
     internal static void InitTimePickerControl(TimePickerControlData* b, CWnd* pParent)
@@ -351,9 +351,15 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// This calls itself with the same arguments, so every call recurses until the stack overflows.
+    /// Replaces the match-group array with n zeroed groups; returns 1, or 0 when it cannot be had.
     /// </summary>
-    internal static int ResizeMatchBuffer(ATL.rq* b, ulong n) => ResizeMatchBuffer(b, n);
+    internal static int ResizeMatchBuffer(ATL.rq* b, ulong n)
+    {
+        ReleaseSecondaryBuffer(&b->m_Matches);
+        b->m_Matches.m_p = (long)@new(n * (ulong)sizeof(ATL.rq.MatchGroup));
+        b->m_uNumGroups = b->m_Matches.m_p != 0 ? (uint)n : 0u;
+        return b->m_Matches.m_p != 0 ? 1 : 0;
+    }
 
     internal static ATL.rq.MatchGroup* GetMatchGroup(ATL.rs* b) => *(ATL.rq.MatchGroup**)b;
 
@@ -448,7 +454,7 @@ internal unsafe partial class Module1
         // NOP
     }
 
-    internal static void SetConfigValue(eq* b, int key, char* newValue) => xpf(xca(b, key), newValue);
+    internal static void SetConfigValue(eq* b, int key, char* newValue) => AssignString(xca(b, key), newValue);
 
     internal static CRuntimeClass* GetSettingsRuntimeClass() => aajw();
 
@@ -586,7 +592,7 @@ internal unsafe partial class Module1
     {
         // The native string is copied into a managed string. Splash.Instance is read again before
         // the second step, and both steps are skipped when it is null.
-        char* szTitle = xpp((ATL.MfcStringData*)apptitle);
+        char* szTitle = GetStringBuffer((ATL.MfcStringData*)apptitle);
         Seagull.Framework.About.Splash instance = Seagull.Framework.About.Splash.Instance;
         if (instance != null)
             instance.Title = new string(szTitle);

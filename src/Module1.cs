@@ -327,7 +327,7 @@ internal partial class Module1
 	internal static unsafe bool IsFaceDetectionEnabled(MfcString* sXmlData)
 	{
 		// An empty or null setting, or XML that deserializes to null, means face detection is off.
-		if (IsNullOrEmpty((MfcStringData*)sXmlData))
+		if (IsStringEmpty((MfcStringData*)sXmlData))
 		{
 			return false;
 		}
@@ -518,7 +518,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe DatabaseSetupData LoadDatabaseSetupFromXml(MfcString* xmlConfig)
 	{
-		if (IsNullOrEmpty((MfcStringData*)xmlConfig))
+		if (IsStringEmpty((MfcStringData*)xmlConfig))
 		{
 			return null;
 		}

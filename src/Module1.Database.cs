@@ -1,0 +1,380 @@
+// Module1's database-setup functions: the setup XML held by a FormatDoc (bytes 0..7, an MfcString; byte 8
+// the save flag), record set lookup by name, and column-name conversions for headerless text files.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Serialization;
+using Seagull.Data.Configuration.Model.Transformers;
+using Seagull.Data.Core;
+using Seagull.Data.TextFileClient;
+
+internal unsafe partial class Module1
+{
+    /// <summary>
+    /// The host's current document, read by the functions that get no document (GetDatabaseFieldNames,
+    /// GetNamedDataSourceNames). Set by the host.
+    /// </summary>
+    internal static FormatDoc* ActiveFormatDoc;
+
+    /// <summary>
+    /// Named data sources of each document, keyed by the FormatDoc pointer. Filled by the host.
+    /// </summary>
+    internal static readonly Dictionary<IntPtr, List<string>> NamedDataSources = new Dictionary<IntPtr, List<string>>();
+
+    /// <summary>
+    /// The document's setup parsed from its XML; null when the document holds none.
+    /// </summary>
+    internal static DatabaseSetupData GetDatabaseSetupData(FormatDoc* pFormatDoc)
+    {
+        return LoadDatabaseSetupFromXml((ATL.MfcString*)pFormatDoc);
+    }
+
+    /// <summary>
+    /// Writes the setup back into the document as XML (the format DbDataTransformer reads) and stores
+    /// bSaveFlag as the document's save flag, the one GetFormatDocSaveFlag returns. A null setup empties it.
+    /// </summary>
+    internal static void savePtfdataToFormatFile(FormatDoc* pFormatDoc, DatabaseSetupData databaseSetupData, [MarshalAs(UnmanagedType.U1)] bool bSaveFlag)
+    {
+        string xml = "";
+        if (databaseSetupData != null)
+        {
+            var writer = new StringWriter();
+            var namespaces = new XmlSerializerNamespaces();
+            namespaces.Add("", "");
+            using (var xmlWriter = XmlWriter.Create(writer, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true }))
+            {
+                new XmlSerializer(typeof(DatabaseSetupData)).Serialize(xmlWriter, databaseSetupData, namespaces);
+            }
+            xml = writer.ToString();
+        }
+        fixed (char* p = xml)
+        {
+            AssignString((ATL.MfcString*)pFormatDoc, p);
+        }
+        *((byte*)pFormatDoc + 8) = bSaveFlag ? (byte)1 : (byte)0;
+    }
+
+    /// <summary>
+    /// The record set with this name: the list's own entries first, then those inside its multi record
+    /// sets. Null for no list, an empty name or no match.
+    /// </summary>
+    internal static RecordSetData GetRecordSetData(List<RecordSetData> recordSets, ATL.MfcString* recordSetName)
+    {
+        if (recordSets == null || IsStringEmpty((ATL.MfcStringData*)recordSetName))
+        {
+            return null;
+        }
+        return FindRecordSetByName(recordSets, new string(GetStringBuffer((ATL.MfcStringData*)recordSetName)));
+    }
+
+    private static RecordSetData FindRecordSetByName(List<RecordSetData> recordSets, string name)
+    {
+        foreach (var recordSet in recordSets)
+        {
+            if (recordSet != null && recordSet.Name == name)
+            {
+                return recordSet;
+            }
+        }
+        foreach (var recordSet in recordSets)
+        {
+            var multiRecordSetData = recordSet as MultiRecordSetData;
+            if (multiRecordSetData?.RecordSets != null)
+            {
+                var found = FindRecordSetByName(multiRecordSetData.RecordSets, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Every record set that is not a multi record set, in document order.
+    /// </summary>
+    private static IEnumerable<RecordSetData> GetLeafRecordSets(List<RecordSetData> recordSets)
+    {
+        if (recordSets == null)
+        {
+            yield break;
+        }
+        foreach (var recordSet in recordSets)
+        {
+            var multiRecordSetData = recordSet as MultiRecordSetData;
+            if (multiRecordSetData == null)
+            {
+                if (recordSet != null)
+                {
+                    yield return recordSet;
+                }
+                continue;
+            }
+            foreach (var child in GetLeafRecordSets(multiRecordSetData.RecordSets))
+            {
+                yield return child;
+            }
+        }
+    }
+
+    internal static RecordSetData retrieveRecordSetData(FormatDoc* pFormatDoc, ATL.MfcString* recordSetName)
+    {
+        var databaseSetupData = GetDatabaseSetupData(pFormatDoc);
+        return databaseSetupData == null ? null : GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
+    }
+
+    /// <summary>
+    /// The setup a document has when it holds no setup XML: no connections and no record sets.
+    /// </summary>
+    internal static DatabaseSetupData yam(FormatDoc* pFormatDoc)
+    {
+        return new DatabaseSetupData { DatabaseConnections = new List<DatabaseConnectionData>(), RecordSets = new List<RecordSetData>() };
+    }
+
+    /// <summary>
+    /// True when the named record set's last known schema has the column. An empty table name matches
+    /// any table, and so does a schema field without a table part.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CheckColumnReferenceInFormat(DatabaseSetupData databaseSetupData, ATL.MfcString* recordSetName, ATL.MfcString* tableName, ATL.MfcString* columnName)
+    {
+        var recordSetData = databaseSetupData == null ? null : GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
+        if (recordSetData?.LastKnownSchemaFieldList == null || IsStringEmpty((ATL.MfcStringData*)columnName))
+        {
+            return false;
+        }
+        string column = new string(GetStringBuffer((ATL.MfcStringData*)columnName));
+        string table = new string(GetStringBuffer((ATL.MfcStringData*)tableName));
+        foreach (var field in recordSetData.LastKnownSchemaFieldList)
+        {
+            var fieldName = DatabaseParser.ParseBracketedFieldName(field.Name);
+            if (fieldName != null && fieldName.ColumnName == column && (table.Length == 0 || fieldName.TableName == null || fieldName.TableName == table))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Converts the generated column names of a record set (one reading a text file with generated
+    /// names, see ShouldUseGeneratedFieldNames) to the given type: its last known schema, its column
+    /// alias targets, its select command and the joins naming it. Multi record sets convert each child.
+    /// </summary>
+    internal static void convertFieldNamesToOrFromLastKnownSchema(DatabaseSetupData databaseSetupData, RecordSetData recordSetData, ClrDatabaseSupport.ColumnNameType type)
+    {
+        var multiRecordSetData = recordSetData as MultiRecordSetData;
+        if (multiRecordSetData != null)
+        {
+            if (multiRecordSetData.RecordSets != null)
+            {
+                foreach (var child in multiRecordSetData.RecordSets)
+                {
+                    convertFieldNamesToOrFromLastKnownSchema(databaseSetupData, child, type);
+                }
+            }
+            return;
+        }
+        if (recordSetData == null || (type != ClrDatabaseSupport.ColumnNameType.Localized && type != ClrDatabaseSupport.ColumnNameType.Wildcard))
+        {
+            return;
+        }
+        var name = default(ATL.MfcString);
+        fixed (char* p = recordSetData.Name ?? "")
+        {
+            AssignString(&name, p);
+        }
+        bool generatedNames = ShouldUseGeneratedFieldNames(&name, databaseSetupData);
+        DestroyString(&name);
+        if (!generatedNames)
+        {
+            return;
+        }
+        // The command and joins go first: the Wildcard direction reads the old prefix from the schema.
+        ConvertSetupColumnNames(databaseSetupData, recordSetData.Name, type);
+        sou(recordSetData.LastKnownSchemaFieldList, type);
+        if (recordSetData.AliasList != null)
+        {
+            foreach (var alias in recordSetData.AliasList)
+            {
+                if (alias.Type == AliasType.Column)
+                {
+                    alias.Target = ConvertColumnNameForLocale(alias.Target, type);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Converts the column part of each field name to the given type; names that do not parse stay.
+    /// </summary>
+    internal static void sou(List<FieldData> fieldDataList, ClrDatabaseSupport.ColumnNameType type)
+    {
+        if (fieldDataList == null)
+        {
+            return;
+        }
+        foreach (var field in fieldDataList)
+        {
+            var fieldName = DatabaseParser.ParseBracketedFieldName(field.Name);
+            if (fieldName != null)
+            {
+                fieldName.ColumnName = ConvertColumnNameForLocale(fieldName.ColumnName, type);
+                field.Name = fieldName.FullyQualifiedWithQuotesEscaped;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Re-reads the record set's schema from its text file: one String field per column of the first
+    /// line, named by that line, keeping the table part of the old first field. False when there is no
+    /// text-file connection (own or shared), no readable file, or the file is fixed-width.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool stq(FormatDoc* pFormatDoc, DatabaseSetupData databaseSetupData, RecordSetData recordSetData)
+    {
+        if (databaseSetupData == null || recordSetData == null)
+        {
+            return false;
+        }
+        var connection = FindMatchingConnection(databaseSetupData, recordSetData, ConnectionType.TextFile) ?? FindSharedConnection(recordSetData, databaseSetupData.DatabaseConnections);
+        if (connection == null || connection.Type != ConnectionType.TextFile)
+        {
+            return false;
+        }
+        var builder = new TextFileDbConnectionStringBuilder(connection.ConnectionString);
+        object path;
+        if (builder.Delimitation == TextFileDelimitation.FixedWidth || !builder.TryGetValue("File", out path) || !File.Exists(path.ToString()))
+        {
+            return false;
+        }
+        string header;
+        using (var reader = File.OpenText(path.ToString()))
+        {
+            header = reader.ReadLine();
+        }
+        if (header == null)
+        {
+            return false;
+        }
+        var oldFields = recordSetData.LastKnownSchemaFieldList;
+        string tableName = oldFields != null && oldFields.Count > 0 ? DatabaseParser.ParseBracketedFieldName(oldFields[0].Name)?.TableName : null;
+        var fields = new List<FieldData>();
+        foreach (var column in header.Split(builder.Delimiter))
+        {
+            var fieldName = new FieldName { TableName = tableName, ColumnName = column.Trim().Trim('"') };
+            fields.Add(new FieldData { Name = fieldName.FullyQualifiedWithQuotesEscaped, Type = DbType.String });
+        }
+        recordSetData.LastKnownSchemaFieldList = fields;
+        return true;
+    }
+
+    /// <summary>
+    /// Updates the document's references to the old fields: in the select command of the document's
+    /// record set that the old list belonged to (same table part, table aliases applied), each column
+    /// written as an old field's name converted to the given type becomes the column at the same
+    /// position of the current schema. The setup is saved back when a command changed.
+    /// </summary>
+    internal static void sto(FormatDoc* pFormatDoc, List<FieldData> oldFieldDataList, ClrDatabaseSupport.ColumnNameType type)
+    {
+        var databaseSetupData = GetDatabaseSetupData(pFormatDoc);
+        if (databaseSetupData == null || oldFieldDataList == null || oldFieldDataList.Count == 0)
+        {
+            return;
+        }
+        var oldFirst = DatabaseParser.ParseBracketedFieldName(oldFieldDataList[0].Name);
+        bool changed = false;
+        foreach (var recordSetData in GetLeafRecordSets(databaseSetupData.RecordSets))
+        {
+            var newFieldDataList = CloneFieldDataList(recordSetData.LastKnownSchemaFieldList);
+            string command = recordSetData.SelectCommand?.Command;
+            if (newFieldDataList == null || newFieldDataList.Count == 0 || command == null)
+            {
+                continue;
+            }
+            ApplyAliasesToFieldNames(newFieldDataList, recordSetData.AliasList);
+            if (DatabaseParser.ParseBracketedFieldName(newFieldDataList[0].Name)?.TableName != oldFirst?.TableName)
+            {
+                continue;
+            }
+            var renames = new Dictionary<string, string>();
+            for (int i = 0; i < oldFieldDataList.Count && i < newFieldDataList.Count; i++)
+            {
+                var oldName = DatabaseParser.ParseBracketedFieldName(oldFieldDataList[i].Name);
+                var newName = DatabaseParser.ParseBracketedFieldName(newFieldDataList[i].Name);
+                if (oldName != null && newName != null)
+                {
+                    renames[ConvertColumnNameForLocale(oldName.ColumnName, type)] = newName.ColumnName;
+                }
+            }
+            // One pass over the bracketed names, so a new name is never renamed again.
+            string renamed = Regex.Replace(command, @"\[((?:[^\]]|\]\])*)\]", m =>
+            {
+                string newColumn;
+                return renames.TryGetValue(m.Groups[1].Value.Replace("]]", "]"), out newColumn) ? "[" + newColumn.Replace("]", "]]") + "]" : m.Value;
+            });
+            if (renamed != command)
+            {
+                recordSetData.SelectCommand.Command = renamed;
+                changed = true;
+            }
+        }
+        if (changed)
+        {
+            savePtfdataToFormatFile(pFormatDoc, databaseSetupData, GetFormatDocSaveFlag(pFormatDoc));
+        }
+    }
+
+    /// <summary>
+    /// The last known schema fields of every record set of the host's current document: fieldNames as
+    /// shown (table and field aliases applied), storedNames as the setup stores them. Empty lists when
+    /// there is no current document or setup.
+    /// </summary>
+    internal static void GetDatabaseFieldNames(ref List<string> fieldNames, ref List<string> storedNames)
+    {
+        fieldNames = new List<string>();
+        storedNames = new List<string>();
+        var databaseSetupData = ActiveFormatDoc == null ? null : GetDatabaseSetupData(ActiveFormatDoc);
+        if (databaseSetupData == null)
+        {
+            return;
+        }
+        foreach (var recordSetData in GetLeafRecordSets(databaseSetupData.RecordSets))
+        {
+            if (recordSetData.LastKnownSchemaFieldList == null)
+            {
+                continue;
+            }
+            foreach (var field in recordSetData.LastKnownSchemaFieldList)
+            {
+                var fieldName = DatabaseParser.ParseBracketedFieldName(field.Name);
+                if (fieldName == null)
+                {
+                    continue;
+                }
+                string startQuote = "[", endQuote = "]";
+                ResolveFieldAliases(recordSetData.AliasList, fieldName, ref startQuote, ref endQuote);
+                fieldNames.Add(fieldName.FullyQualifiedWithQuotesEscaped);
+                storedNames.Add(field.Name);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A copy of the current document's named data sources (see NamedDataSources); empty when none.
+    /// </summary>
+    internal static List<string> GetNamedDataSourceNames()
+    {
+        List<string> names;
+        if (ActiveFormatDoc != null && NamedDataSources.TryGetValue((IntPtr)ActiveFormatDoc, out names))
+        {
+            return new List<string>(names);
+        }
+        return new List<string>();
+    }
+}

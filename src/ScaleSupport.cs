@@ -1,0 +1,97 @@
+// Own code: scale setup and scale selection for scale objects. The scales depot and the
+// scale-models depot are plain files whose locations the host sets; a scale can be used when its
+// model is in the scale-models depot.
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Seagull.Framework.Utility;
+using Seagull.Scales.Configuration;
+
+internal static unsafe class ScaleSupport
+{
+    private static string scalesDepotFile;
+    private static string scaleModelsDepotFile;
+
+    internal static void SetScalesDepotFileLocation(char* location)
+    {
+        scalesDepotFile = location == null ? null : new string(location);
+    }
+
+    internal static void SetScaleModelsDepotFileLocation(char* location)
+    {
+        scaleModelsDepotFile = location == null ? null : new string(location);
+    }
+
+    /// <summary>
+    /// Names of the depot's scales whose model is known, in depot order; read anew on each call.
+    /// </summary>
+    private static List<string> GetUsableScaleNames()
+    {
+        List<string> models = ScaleModelsDepot.Load(scaleModelsDepotFile).Models;
+        var names = new List<string>();
+        foreach (ScaleDefinition scale in ScalesDepot.Load(scalesDepotFile).Scales)
+        {
+            if (models.Contains(scale.Model))
+            {
+                names.Add(scale.Name);
+            }
+        }
+        return names;
+    }
+
+    /// <summary>
+    /// Shows the setup dialog owned by the parent window, with the current name selected. Only OK
+    /// with a scale chosen writes the name and returns true.
+    /// </summary>
+    internal static bool ShowScaleSetupDialog(HWND__* parent, ATL.MfcString* selectedScaleName)
+    {
+        string current = new string(Module1.GetStringBuffer((ATL.MfcStringData*)selectedScaleName));
+        using (var form = new ScaleSetupForm(GetUsableScaleNames(), current))
+        {
+            if (form.ShowDialog(new WindowWrapper(new IntPtr(parent))) != DialogResult.OK || form.ScaleName == null)
+            {
+                return false;
+            }
+            SetString(selectedScaleName, form.ScaleName);
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Settings XML of a new scale object: the first usable scale, or no scale when none is.
+    /// </summary>
+    internal static void GetDefaultControlXmlData(ATL.MfcString* xmlData)
+    {
+        List<string> names = GetUsableScaleNames();
+        SetString(xmlData, new ScaleSettings { ScaleName = names.Count > 0 ? names[0] : "" }.ToXml());
+    }
+
+    /// <summary>
+    /// Keeps a usable scale named in the settings XML; otherwise selects the first usable scale
+    /// and writes the XML back. False when no usable scale exists (the XML is left as it was).
+    /// </summary>
+    internal static bool AutoSelectScale(ATL.MfcString* xmlData)
+    {
+        List<string> names = GetUsableScaleNames();
+        ScaleSettings settings = ScaleSettings.FromXml(new string(Module1.GetStringBuffer((ATL.MfcStringData*)xmlData))) ?? new ScaleSettings();
+        if (names.Contains(settings.ScaleName))
+        {
+            return true;
+        }
+        if (names.Count == 0)
+        {
+            return false;
+        }
+        settings.ScaleName = names[0];
+        SetString(xmlData, settings.ToXml());
+        return true;
+    }
+
+    private static void SetString(ATL.MfcString* target, string value)
+    {
+        fixed (char* text = value)
+        {
+            Module1.AssignString(target, text);
+        }
+    }
+}

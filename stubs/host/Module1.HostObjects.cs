@@ -1,0 +1,268 @@
+// Stand-in for the native host: constructors, class statics, window/page handlers and the module
+// fields the native half owns. Handlers without another visible effect are recorded in HostCalls.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using BarTender.Managed.FillOptions;
+
+internal unsafe partial class Module1
+{
+    internal static volatile bool isConnected;
+    internal static BarTender.Managed.GlobalData.EGlobalDataResult lastGlobalDataResult;
+    internal static void* currentCallbackObject;
+    internal static int PendingFirstQuantity;
+    internal static int PendingSecondQuantity;
+    internal static bool PendingQuantityChanged;
+
+    // Native callback addresses; null until the host's part sets them.
+    internal static void* refreshCacheNotifyCallback;
+    internal static void* ShowColorDropDownPointer;
+
+    internal static _GUID EmptyLayerGuid;
+    internal static readonly _GUID GUID_NULL;
+
+    // Registered window messages: the names (NUL-terminated wide strings) start null and are set
+    // by the host's part; the ids receive RegisterWindowMessageW's result.
+    internal static uint FirstWindowMessage;
+    internal static char* FirstWindowMessageName;
+    internal static uint SecondWindowMessage;
+    internal static char* SecondWindowMessageName;
+    internal static uint ThirdWindowMessage;
+    internal static char* ThirdWindowMessageName;
+    internal static uint SymbolButtonMessage;
+    internal static char* SymbolButtonMessageName;
+    internal static uint SymbolFormMessage;
+    internal static char* SymbolFormMessageName;
+    internal static uint ScriptBridgeMessageId;
+    internal static char* ScriptBridgeMessageName;
+    internal static uint LocationSetupMessageId;
+    internal static char* LocationSetupMessageName;
+    internal static uint LayerMessageId;
+    internal static char* LayerMessageName;
+    internal static uint DesignObjectMessageId;
+    internal static char* DesignObjectMessageName;
+    internal static uint rbe;
+    internal static char* rbx;
+    internal static uint rec;
+    internal static char* rex;
+    internal static uint rxk;
+    internal static char* ryd;
+    internal static uint ryi;
+    internal static char* rzu;
+
+    private static readonly Dictionary<string, IntPtr> s_classStatics = new Dictionary<string, IntPtr>();
+
+    /// <summary>
+    /// The static native object of type T that belongs to one class (a message map or runtime
+    /// class): allocated zeroed on first use, then the same address for that class every time.
+    /// </summary>
+    private static T* ClassStatic<T>(string owner) where T : unmanaged
+    {
+        string key = typeof(T).Name + ":" + owner;
+        lock (s_classStatics)
+        {
+            if (!s_classStatics.TryGetValue(key, out IntPtr p))
+            {
+                p = Marshal.AllocHGlobal(sizeof(T));
+                Zeroed((T*)p);
+                s_classStatics[key] = p;
+            }
+            return (T*)p;
+        }
+    }
+
+    /// <summary>In-place construction: the host objects start out all zero.</summary>
+    private static T* Zeroed<T>(T* p) where T : unmanaged
+    {
+        byte* q = (byte*)p;
+        for (int i = 0; i < sizeof(T); i++)
+            q[i] = 0;
+        return p;
+    }
+
+    internal static DataEntryColumnPage* ConstructDataEntryColumnPage(DataEntryColumnPage* p) => Zeroed(p);
+    internal static DataEntryPage* ConstructDataEntryPage(DataEntryPage* p) => Zeroed(p);
+    internal static DataSourceDataTypePage* ConstructDataSourceDataTypePage(DataSourceDataTypePage* p) => Zeroed(p);
+    internal static DataValuesPage* ConstructDataValuesPage(DataValuesPage* p) => Zeroed(p);
+    internal static DocumentMetadataControl* ConstructDocumentMetadataControl(DocumentMetadataControl* p) => Zeroed(p);
+    internal static DropdownRecordPickerControlData* ConstructDropdownRecordPickerData(DropdownRecordPickerControlData* p) => Zeroed(p);
+    internal static DropdownRecordPickerPage* ConstructDropdownRecordPickerPage(DropdownRecordPickerPage* p) => Zeroed(p);
+    internal static GlobalDataFieldPage* ConstructGlobalDataFieldPage(GlobalDataFieldPage* p) => Zeroed(p);
+    internal static ImageCapturePage* ConstructImageCapturePage(ImageCapturePage* p) => Zeroed(p);
+    internal static ModifyRFIDPage* ConstructModifyRfidPage(ModifyRFIDPage* p) => Zeroed(p);
+    internal static RecordPickerControlData* ConstructRecordPickerControlData(RecordPickerControlData* p) => Zeroed(p);
+    internal static RecordPickerPage* ConstructRecordPickerPage(RecordPickerPage* p) => Zeroed(p);
+    internal static RFIDSecurityPage* ConstructRfidSecurityPage(RFIDSecurityPage* p) => Zeroed(p);
+    internal static ScalePage* ConstructScalePage(ScalePage* p) => Zeroed(p);
+    internal static ScriptPage* ConstructScriptPage(ScriptPage* p) => Zeroed(p);
+    internal static DfWizardPageSelectGlobalDataField* ConstructSelectGlobalDataFieldPage(DfWizardPageSelectGlobalDataField* p) => Zeroed(p);
+    internal static CalendarControlData* InitCalendarControlData(CalendarControlData* p) => Zeroed(p);
+    internal static CheckboxControlData* InitCheckboxControlData(CheckboxControlData* p) => Zeroed(p);
+    internal static DatePickerControlData* InitDatePickerControlData(DatePickerControlData* p) => Zeroed(p);
+    internal static LayerListCtrl* InitLayerListCtrl(LayerListCtrl* p) => Zeroed(p);
+    internal static BTWinFormsDataNavigator* InitWinFormsDataNavigator(BTWinFormsDataNavigator* p) => Zeroed(p);
+    internal static ListItemData* wof(ListItemData* p) => Zeroed(p);
+    internal static NumberControlData* wse(NumberControlData* p) => Zeroed(p);
+    internal static RadioButtonControlData* wtx(RadioButtonControlData* p) => Zeroed(p);
+    internal static TimePickerControlData* wwv(TimePickerControlData* p) => Zeroed(p);
+    internal static ColumnManager* svw(ColumnManager* p) => Zeroed(p);
+    internal static ColumnInfo* swn(ColumnInfo* p) => Zeroed(p);
+
+    internal static ColorPickerButton* ColorPickerButton_Constructor(ColorPickerButton* p, bool flag)
+    {
+        HostCalls.Record(p, nameof(ColorPickerButton_Constructor), flag.ToString());
+        return Zeroed(p);
+    }
+
+    internal static void ColorPickerButton_Init(ColorPickerButton* p) => HostCalls.Record(p, nameof(ColorPickerButton_Init));
+
+    /// <summary>The page owns its managed form through the GCHandle in its first 8 bytes.</summary>
+    internal static BtFillOptionsPageManaged* BtFillOptionsPageManaged_ctor(BtFillOptionsPageManaged* p)
+    {
+        Zeroed(p);
+        AllocFillOptionsHandle((PackedRecord8D*)p);
+        SetFillOptionsFormTarget((PackedRecord8D*)p, new FillOptionsForm());
+        return p;
+    }
+
+    internal static void BtFillOptionsPageManaged_Dispose(BtFillOptionsPageManaged* p)
+    {
+        GetFillOptionsForm((PackedRecord8D*)p)?.Dispose();
+        FreeFillOptionsHandle((PackedRecord8D*)p);
+    }
+
+    /// <summary>The page's fill style, with the mode the form currently shows.</summary>
+    internal static FillStyleData* BtFillOptionsPageManaged_GetFillStyleData(BtFillOptionsPageManaged* p)
+    {
+        p->FillStyle.Mode = (int)GetFillOptionsForm((PackedRecord8D*)p).Mode;
+        return &p->FillStyle;
+    }
+
+    internal static void BtFillOptionsPageManaged_SetFillStyleData(BtFillOptionsPageManaged* p, FillStyleData* data)
+    {
+        p->FillStyle = *data;
+        GetFillOptionsForm((PackedRecord8D*)p).Mode = (FillOptionsForm.FillMode)data->Mode;
+    }
+
+    internal static AFX_MSGMAP* GetColorPickerButtonThisMessageMap() => ClassStatic<AFX_MSGMAP>("ColorPickerButton");
+    internal static AFX_MSGMAP* GetDataEntryPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("DataEntryPage");
+    internal static AFX_MSGMAP* GetDataSourceThisMessageMap() => ClassStatic<AFX_MSGMAP>("DataSourceDataTypePage");
+    internal static AFX_MSGMAP* GetDbFieldNamePageThisMessageMap() => ClassStatic<AFX_MSGMAP>("DbFieldNamePage");
+    internal static AFX_MSGMAP* GetFormatOptionsThisMessageMap() => ClassStatic<AFX_MSGMAP>("FormatOptionsPage");
+    internal static AFX_MSGMAP* GetGlobalDataFieldPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("GlobalDataFieldPage");
+    internal static AFX_MSGMAP* GetGlobalDataFieldThisMessageMap() => ClassStatic<AFX_MSGMAP>("DfWizardPageSelectGlobalDataField");
+    internal static AFX_MSGMAP* GetImageCapturePageThisMessageMap() => ClassStatic<AFX_MSGMAP>("ImageCapturePage");
+    internal static AFX_MSGMAP* GetLabelRevisionLogThisMessageMap() => ClassStatic<AFX_MSGMAP>("LabelFormatRevisionLogDialog");
+    internal static AFX_MSGMAP* GetLayerListThisMessageMap() => ClassStatic<AFX_MSGMAP>("LayerListCtrl");
+    internal static AFX_MSGMAP* GetModifyRfidThisMessageMap() => ClassStatic<AFX_MSGMAP>("ModifyRFIDPage");
+    internal static AFX_MSGMAP* GetNumericRangeDialogThisMessageMap() => ClassStatic<AFX_MSGMAP>("NumericRangeCheckingTransformDialog");
+    internal static AFX_MSGMAP* GetPrinterOptionsThisMessageMap() => ClassStatic<AFX_MSGMAP>("PrinterTemplatePrintSystemOptionsPage");
+    internal static AFX_MSGMAP* GetRfidSecurityPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("RFIDSecurityPage");
+    internal static AFX_MSGMAP* GetScalePageThisMessageMap() => ClassStatic<AFX_MSGMAP>("ScalePage");
+    internal static AFX_MSGMAP* GetScreenDataPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("ScreenDataPage");
+    internal static AFX_MSGMAP* GetScriptPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("ScriptPage");
+    internal static AFX_MSGMAP* GetSymbolButtonThisMessageMap() => ClassStatic<AFX_MSGMAP>("BTSymbolButton");
+    internal static AFX_MSGMAP* syg() => ClassStatic<AFX_MSGMAP>("CornersPage");
+    internal static AFX_MSGMAP* wyx() => ClassStatic<AFX_MSGMAP>("RegistrationInfo1Page");
+
+    internal static CRuntimeClass* aajw() => ClassStatic<CRuntimeClass>("Settings");
+    internal static CRuntimeClass* yiw() => ClassStatic<CRuntimeClass>("ListBase");
+    internal static CRuntimeClass* GetObjectDataRuntimeClass() => ClassStatic<CRuntimeClass>("ObjectData");
+    internal static CRuntimeClass* GetColorPickerButtonClassInfo() => ClassStatic<CRuntimeClass>("ColorPickerButton");
+    internal static CRuntimeClass* GetDocumentMetadataControlThisClass() => ClassStatic<CRuntimeClass>("DocumentMetadataControl");
+    internal static CRuntimeClass* GetDropdownRecordPickerDataThisClass() => ClassStatic<CRuntimeClass>("DropdownRecordPickerControlData");
+    internal static CRuntimeClass* GetRecordPickerClassInfo() => ClassStatic<CRuntimeClass>("RecordPickerControlData");
+
+    internal static void ApplyLayerNotification(LayerListCtrl* p, int code) => HostCalls.Record(p, nameof(ApplyLayerNotification), code.ToString());
+
+    /// <summary>The active layer (layer null) can be renamed unless it is locked.</summary>
+    internal static bool CanRenameLayer(LayerListCtrl* p, void* layer) => !p->ActiveLayerLocked;
+
+    internal static void DataSourceDataTypePage_OnDataTypeChanged(DataSourceDataTypePage* p) => HostCalls.Record(p, nameof(DataSourceDataTypePage_OnDataTypeChanged));
+    internal static void DbFieldNamePage_Dispose(DbFieldNamePage* p) => HostCalls.Record(p, nameof(DbFieldNamePage_Dispose));
+    internal static void DbFieldNamePage_OnInitDialog(DbFieldNamePage* p) => HostCalls.Record(p, nameof(DbFieldNamePage_OnInitDialog));
+    internal static void DbFieldNamePage_OnWizardNext(DbFieldNamePage* p) => HostCalls.Record(p, nameof(DbFieldNamePage_OnWizardNext));
+    internal static void PrepareDataEntryPage(DataEntryPage* p) => HostCalls.Record(p, nameof(PrepareDataEntryPage));
+    internal static void tad(DataEntryColumnPage* p) => HostCalls.Record(p, nameof(tad));
+    internal static void ScalePage_EnableAllCtrls(ScalePage* p) => HostCalls.Record(p, nameof(ScalePage_EnableAllCtrls));
+    internal static void ScalePage_OnInitDialog(ScalePage* p) => HostCalls.Record(p, nameof(ScalePage_OnInitDialog));
+    internal static void ScreenDataPage_OnWizardNext(ScreenDataPage* p) => HostCalls.Record(p, nameof(ScreenDataPage_OnWizardNext));
+    internal static void SPropertyPage_OnApply(SPropertyPage* p) => HostCalls.Record(p, nameof(SPropertyPage_OnApply));
+    internal static void HandleHeaderViewRequest(HeaderView* p) => HostCalls.Record(p, nameof(HandleHeaderViewRequest));
+    internal static void ForwardRichEditBase(SRichEdit* p) => HostCalls.Record(p, nameof(ForwardRichEditBase));
+    internal static void ForwardBitmapButtonMouse(SBitmapButton* p, uint flags, CPoint point) => HostCalls.Record(p, nameof(ForwardBitmapButtonMouse), flags.ToString());
+    internal static void PerformClick(BTSymbolButton* p) => HostCalls.Record(p, nameof(PerformClick));
+    internal static void ObjectViewOnRubberBand(ObjectView* p, CPoint* start, CPoint* current) => HostCalls.Record(p, nameof(ObjectViewOnRubberBand));
+    internal static void RichTextRedraw(RichTextDotNetView* p) => HostCalls.Record(p, nameof(RichTextRedraw));
+    internal static void RichTextUpdateFormat(RichTextDotNetView* p) => HostCalls.Record(p, nameof(RichTextUpdateFormat));
+    internal static void RichTextUpdateText(RichTextDotNetView* p) => HostCalls.Record(p, nameof(RichTextUpdateText));
+    internal static void RichTextUpdateAll(RichTextDotNetView* p) => HostCalls.Record(p, nameof(RichTextUpdateAll));
+    internal static void DestroySObject(SObject* p) => HostCalls.Record(p, nameof(DestroySObject));
+    internal static void DestructEdit(SEdit* p) => HostCalls.Record(p, nameof(DestructEdit));
+    internal static void DestructImage(SImage* p) => HostCalls.Record(p, nameof(DestructImage));
+    internal static void DestroyXmlString(SXmlString* p) => DestroyString(&p->Xml);
+    internal static void xwp(SObject* p, SObject* source) => *p = *source;
+    internal static void InstallPerformanceCounterCategory() => HostCalls.Record(null, nameof(InstallPerformanceCounterCategory));
+    internal static void RemovePerformanceCounterCategory() => HostCalls.Record(null, nameof(RemovePerformanceCounterCategory));
+    internal static void CreatePerformanceCounterInstances() => HostCalls.Record(null, nameof(CreatePerformanceCounterInstances));
+
+    /// <summary>A stand-in page has no controls, so OnInitDialog leaves the focus to the system (TRUE).</summary>
+    internal static int InitPropertyPage(SPropertyPage* p)
+    {
+        HostCalls.Record(p, nameof(InitPropertyPage));
+        return 1;
+    }
+
+    /// <summary>The page may be left (1) unless its data failed validation.</summary>
+    internal static int ScreenDataPage_OnKillActive(ModifyPropertyPage* p, bool onOK)
+    {
+        HostCalls.Record(p, nameof(ScreenDataPage_OnKillActive), onOK.ToString());
+        return p->DataInvalid ? 0 : 1;
+    }
+
+    /// <summary>Applies the edited corner info to the object's; fails when there is none.</summary>
+    internal static bool syu(CornersPage* p)
+    {
+        if (p->Target == null)
+            return false;
+        *p->Target = p->Edited;
+        return true;
+    }
+
+    /// <summary>Tab key-down messages are taken by the tab-order handling.</summary>
+    internal static bool PreTranslateMessageInTabOrder(tagMSG* msg)
+    {
+        const uint WM_KEYDOWN = 0x100;
+        const ulong VK_TAB = 9;
+        return msg->message == WM_KEYDOWN && msg->wParam == VK_TAB;
+    }
+
+    internal static bool RunDataEntry(DataEntryEngine* engine, FormatDoc* doc, long parent, bool* showedForms)
+    {
+        HostCalls.Record(engine, nameof(RunDataEntry));
+        if (showedForms != null)
+            *showedForms = engine->ShowsForms;
+        return !engine->Cancelled;
+    }
+
+    internal static void RunScriptCommand(ScriptEditorEngine_PCT* engine, bool flag, char* method, char* code)
+    {
+        string args = (method == null ? "" : new string(method)) + "|" + (code == null ? "" : new string(code));
+        HostCalls.Record(engine, nameof(RunScriptCommand), args);
+    }
+
+    internal static void SetTextFileCommand(FormatDoc* doc, ATL.MfcString* objectName, _GUID dataSourceGuid, void* reserved, ATL.MfcString* eventName, BtScriptEditor_AllObjectsBridge.DataSourceType type)
+    {
+        string args = new string(GetStringBuffer((ATL.MfcStringData*)objectName)) + "|" + ToManagedGuid(dataSourceGuid) + "|" + new string(GetStringBuffer((ATL.MfcStringData*)eventName)) + "|" + type;
+        HostCalls.Record(doc, nameof(SetTextFileCommand), args);
+    }
+
+    /// <summary>The host's message box: the text is recorded, the answer is HostMessageBox.Result.</summary>
+    internal static int SeagullMessage(uint id, CWnd* parent, char* text, long a1, long a2, long a3, long a4, long a5, long a6, long a7, long a8, long a9, long a10, long a11, long a12, long a13, long a14, long a15)
+    {
+        HostCalls.Record(parent, nameof(SeagullMessage), id + "|" + (text == null ? "" : new string(text)));
+        return HostMessageBox.Result;
+    }
+
+    internal static ATL.MfcString* GetString(uint id) => HostStrings.Get(id);
+}

@@ -1,0 +1,432 @@
+// Replacement for the MFC / ATL / C++ library pieces the module calls: native strings
+// (ATL.MfcString = pointer to an AllocHGlobal'd NUL-terminated UTF-16 buffer, 0 = empty),
+// CArchive over a System.IO.Stream, CPtrList/CObList/CStringArray/CMapStringToString, the
+// AfxThrow* exceptions, a CWnd stand-in that keeps a little state per window, std::tr1 shared
+// pointer release and std::list teardown.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+
+/// <summary>MFC CArchiveException; Cause 3 = endOfFile.</summary>
+public class CArchiveException : Exception
+{
+    public CArchiveException(int cause, string archiveName) : base("Archive exception, cause " + cause + (archiveName != null ? " (" + archiveName + ")" : "") + ".")
+    {
+        Cause = cause;
+    }
+
+    public int Cause { get; }
+}
+
+public class CMemoryException : Exception
+{
+    public CMemoryException() : base("Out of memory.") { }
+}
+
+public class CInvalidArgException : Exception
+{
+    public CInvalidArgException() : base("Invalid argument.") { }
+}
+
+/// <summary>MFC COleException; HResult holds the SCODE.</summary>
+public class COleException : Exception
+{
+    public COleException(int sc) : base("OLE error 0x" + sc.ToString("X8") + ".")
+    {
+        HResult = sc;
+    }
+}
+
+/// <summary>What the CWnd stand-in remembers of a window.</summary>
+internal sealed class MfcWindowState
+{
+    public uint Style;
+    public bool Visible;
+    public bool NeedsRedraw;
+    public bool DialogEnded;
+}
+
+internal unsafe partial class Module1
+{
+    private static char* s_emptyString;
+    private static CRuntimeClass* s_wndRuntimeClass;
+    private static void* s_moduleState;
+    private static readonly Dictionary<(IntPtr, int), IntPtr> s_configSlots = new Dictionary<(IntPtr, int), IntPtr>();
+    internal static readonly Dictionary<IntPtr, MfcWindowState> s_mfcWindows = new Dictionary<IntPtr, MfcWindowState>();
+
+    // ---- Exceptions ----
+
+    internal static void AfxThrowArchiveException(int cause, char* archiveName) => throw new CArchiveException(cause, archiveName != null ? new string(archiveName) : null);
+
+    internal static void AfxThrowInvalidArgException() => throw new CInvalidArgException();
+
+    internal static void AfxThrowMemoryException() => throw new CMemoryException();
+
+    internal static void AfxThrowOleException(int sc) => throw new COleException(sc);
+
+    /// <summary>The module state block (one per process).</summary>
+    internal static void* AfxGetModuleState() => s_moduleState != null ? s_moduleState : (s_moduleState = @new(64));
+
+    // ---- Strings ----
+
+    internal static char* GetStringBuffer(ATL.MfcStringData* s)
+    {
+        if (s->m_data != 0)
+            return (char*)s->m_data;
+        if (s_emptyString == null)
+            s_emptyString = (char*)@new(2);
+        return s_emptyString;
+    }
+
+    internal static char* GetConstWideCharStr(ATL.MfcStringData* s) => GetStringBuffer(s);
+
+    internal static bool IsStringEmpty(ATL.MfcStringData* s) => s->m_data == 0 || *(char*)s->m_data == '\0';
+
+    internal static int GetStringLength(ATL.MfcStringData* s) => lstrlenW(GetStringBuffer(s));
+
+    /// <summary>Index 0..length (length gives the NUL); others throw CInvalidArgException.</summary>
+    internal static char GetStringChar(ATL.MfcStringData* s, int index)
+    {
+        if (index < 0 || index > GetStringLength(s))
+            AfxThrowInvalidArgException();
+        return GetStringBuffer(s)[index];
+    }
+
+    /// <summary>First index of ch at or after start; -1 when absent or start is out of range.</summary>
+    internal static int FindChar(ATL.MfcString* s, char ch, int start)
+    {
+        char* p = GetStringBuffer((ATL.MfcStringData*)s);
+        int length = lstrlenW(p);
+        for (int i = Math.Max(start, 0); i < length && start >= 0; i++)
+        {
+            if (p[i] == ch)
+                return i;
+        }
+        return -1;
+    }
+
+    /// <summary>Ordinal comparison: &lt;0, 0, &gt;0; a null p counts as empty.</summary>
+    internal static int CompareString(ATL.MfcString* s, char* p)
+    {
+        ATL.MfcStringData empty = default;
+        return CompareWide(GetStringBuffer((ATL.MfcStringData*)s), p != null ? p : GetStringBuffer(&empty), ulong.MaxValue, false);
+    }
+
+    /// <summary>Copies p (null = empty) into s, then frees the old buffer (p may point into it).</summary>
+    internal static void AssignString(ATL.MfcString* s, char* p)
+    {
+        long old = *(long*)s;
+        int length = lstrlenW(p);
+        char* copy = null;
+        if (length > 0)
+        {
+            copy = (char*)malloc((ulong)(length + 1) * 2);
+            if (copy == null)
+                AfxThrowMemoryException();
+            Buffer.MemoryCopy(p, copy, (length + 1) * 2L, (length + 1) * 2L);
+        }
+        *(long*)s = (long)copy;
+        free((void*)old);
+    }
+
+    internal static void DestroyString(ATL.MfcString* s)
+    {
+        free((void*)*(long*)s);
+        *(long*)s = 0;
+    }
+
+    internal static void AssignNativeString(ATL.MfcString* s, ATL.MfcString* source) => AssignString(s, GetStringBuffer((ATL.MfcStringData*)source));
+
+    internal static void DestroyNativeString(ATL.MfcString* s) => DestroyString(s);
+
+    /// <summary>Releases the block held in an ATL buffer slot (0 = nothing).</summary>
+    internal static void xpr(long p) => free((void*)p);
+
+    // ---- CArchive ----
+
+    private static Stream ArchiveStream(CArchive* ar) => (Stream)GCHandle.FromIntPtr(new IntPtr(ar->StreamHandle)).Target;
+
+    internal static void WriteToArchive(CArchive* ar, void* buffer, uint count)
+    {
+        byte[] bytes = new byte[count];
+        Marshal.Copy(new IntPtr(buffer), bytes, 0, (int)count);
+        ArchiveStream(ar).Write(bytes, 0, (int)count);
+    }
+
+    /// <summary>Reads up to count bytes; returns how many were read (fewer at the end of the stream).</summary>
+    internal static uint ReadArchive(CArchive* ar, void* buffer, uint count)
+    {
+        byte[] bytes = new byte[count];
+        Stream stream = ArchiveStream(ar);
+        int total = 0;
+        int n;
+        while (total < count && (n = stream.Read(bytes, total, (int)count - total)) > 0)
+            total += n;
+        Marshal.Copy(bytes, 0, new IntPtr(buffer), total);
+        return (uint)total;
+    }
+
+    /// <summary>MFC string length prefix: FF FEFF when unicode, then the length in 1, 1+2, 1+2+4 or 1+2+4+8 bytes.</summary>
+    internal static void AfxWriteStringLength(CArchive* ar, ulong length, int unicode)
+    {
+        var bytes = new List<byte>();
+        void Put(ulong v, int size)
+        {
+            for (int i = 0; i < size; i++)
+                bytes.Add((byte)(v >> (8 * i)));
+        }
+        if (unicode != 0)
+        {
+            Put(0xFF, 1);
+            Put(0xFFFE, 2);
+        }
+        if (length < 0xFF)
+            Put(length, 1);
+        else
+        {
+            Put(0xFF, 1);
+            if (length < 0xFFFE)
+                Put(length, 2);
+            else
+            {
+                Put(0xFFFF, 2);
+                if (length < 0xFFFFFFFF)
+                    Put(length, 4);
+                else
+                {
+                    Put(0xFFFFFFFF, 4);
+                    Put(length, 8);
+                }
+            }
+        }
+        fixed (byte* p = bytes.ToArray())
+            WriteToArchive(ar, p, (uint)bytes.Count);
+    }
+
+    /// <summary>CArchive &gt;&gt; int: reads 4 bytes; a short read throws CArchiveException endOfFile (3).</summary>
+    internal static CArchive* syd(CArchive* ar, int* value)
+    {
+        if (ReadArchive(ar, value, 4u) != 4u)
+            AfxThrowArchiveException(3, null);
+        return ar;
+    }
+
+    // ---- Lists, arrays, maps ----
+
+    internal static __POSITION* AddPointerToTail(CPtrList* list, void* data)
+    {
+        var node = (__POSITION*)@new((ulong)sizeof(__POSITION));
+        if (node == null)
+            AfxThrowMemoryException();
+        node->data = data;
+        node->pPrev = list->m_pNodeTail;
+        if (list->m_pNodeTail != null)
+            list->m_pNodeTail->pNext = node;
+        else
+            list->m_pNodeHead = node;
+        list->m_pNodeTail = node;
+        list->m_nCount++;
+        return node;
+    }
+
+    internal static __POSITION* ObListAddTail(CObList* list, CObject* data) => AddPointerToTail((CPtrList*)list, data);
+
+    /// <summary>Frees the nodes only; the pointed-to objects stay with their owner.</summary>
+    internal static void RemoveAllPointers(CPtrList* list)
+    {
+        for (__POSITION* node = list->m_pNodeHead; node != null;)
+        {
+            __POSITION* next = node->pNext;
+            delete(node);
+            node = next;
+        }
+        list->m_pNodeHead = null;
+        list->m_pNodeTail = null;
+        list->m_nCount = 0;
+    }
+
+    internal static void DestroyObList(CObList* list) => RemoveAllPointers((CPtrList*)list);
+
+    /// <summary>CStringArray::SetSize: frees strings past newSize, grows the block (by growBy, or MFC's default) with empty strings.</summary>
+    internal static void SetArraySize(CStringArray* array, long newSize, long growBy)
+    {
+        if (newSize < 0)
+            AfxThrowInvalidArgException();
+        if (growBy >= 0)
+            array->m_nGrowBy = growBy;
+        for (long i = newSize; i < array->m_nSize; i++)
+            DestroyString(array->m_pData + i);
+        if (newSize == 0)
+        {
+            free(array->m_pData);
+            array->m_pData = null;
+            array->m_nMaxSize = 0;
+        }
+        else if (newSize > array->m_nMaxSize)
+        {
+            long grow = array->m_nGrowBy > 0 ? array->m_nGrowBy : Math.Min(1024, Math.Max(4, array->m_nSize / 8));
+            long max = Math.Max(newSize, array->m_nMaxSize + grow);
+            var data = (ATL.MfcString*)@new((ulong)max * 8);
+            if (data == null)
+                AfxThrowMemoryException();
+            for (long i = 0; i < array->m_nSize; i++)
+                data[i] = array->m_pData[i];
+            free(array->m_pData);
+            array->m_pData = data;
+            array->m_nMaxSize = max;
+        }
+        array->m_nSize = newSize;
+    }
+
+    /// <summary>CMapStringToString::operator[]: the value slot for key, added (empty) when missing.</summary>
+    internal static ATL.MfcString* xye(CMapStringToString* map, char* key)
+    {
+        for (long* node = (long*)map->m_pHead; node != null; node = (long*)node[0])
+        {
+            if (CompareString((ATL.MfcString*)(node + 1), key) == 0)
+                return (ATL.MfcString*)(node + 2);
+        }
+        var added = (long*)@new(24);
+        if (added == null)
+            AfxThrowMemoryException();
+        AssignString((ATL.MfcString*)(added + 1), key);
+        added[0] = (long)map->m_pHead;
+        map->m_pHead = added;
+        map->m_nCount++;
+        return (ATL.MfcString*)(added + 2);
+    }
+
+    /// <summary>The settings object's string slot for key (one native ATL.MfcString per (settings, key)).</summary>
+    internal static ATL.MfcString* xca(eq* settings, int key)
+    {
+        lock (s_configSlots)
+        {
+            if (!s_configSlots.TryGetValue((new IntPtr(settings), key), out IntPtr slot))
+            {
+                slot = new IntPtr(@new(8));
+                if (slot == IntPtr.Zero)
+                    AfxThrowMemoryException();
+                s_configSlots.Add((new IntPtr(settings), key), slot);
+            }
+            return (ATL.MfcString*)slot;
+        }
+    }
+
+    // ---- CWnd stand-in ----
+
+    private static MfcWindowState WindowState(CWnd* wnd)
+    {
+        lock (s_mfcWindows)
+        {
+            if (!s_mfcWindows.TryGetValue(new IntPtr(wnd), out MfcWindowState state))
+                s_mfcWindows.Add(new IntPtr(wnd), state = new MfcWindowState());
+            return state;
+        }
+    }
+
+    /// <summary>CWnd destructor: the window and its state go away.</summary>
+    internal static void DestroyWnd(CWnd* wnd)
+    {
+        lock (s_mfcWindows)
+            s_mfcWindows.Remove(new IntPtr(wnd));
+    }
+
+    internal static void DestroyMfcWindow(CWnd* wnd) => DestroyWnd(wnd);
+
+    /// <summary>First destructor step: the window is hidden before it is torn down.</summary>
+    internal static void DetachWindowResources(CWnd* wnd) => WindowState(wnd).Visible = false;
+
+    internal static void DestructButton(CButton* button) => DestroyWnd((CWnd*)button);
+
+    /// <summary>The base CWnd handlers have nothing to do for a stand-in window.</summary>
+    internal static void CallWindowBase(CWnd* wnd)
+    {
+    }
+
+    internal static void ForwardButtonBase(CButton* button) => CallWindowBase((CWnd*)button);
+
+    /// <summary>CWnd::Default: 0 (the default window procedure's answer), -1 without a window.</summary>
+    internal static int CallDefaultWindowProc(CWnd* wnd) => wnd != null ? 0 : -1;
+
+    internal static void NotifyWindowChanged(CWnd* wnd) => WindowState(wnd).NeedsRedraw = true;
+
+    internal static void RefreshMfcWindow(CWnd* wnd) => WindowState(wnd).NeedsRedraw = true;
+
+    /// <summary>ShowWindow: SW_HIDE (0) hides, any other command shows.</summary>
+    internal static void ShowMfcWindow(CWnd* wnd, int command) => WindowState(wnd).Visible = command != 0;
+
+    /// <summary>ModifyStyle(remove, add, flags).</summary>
+    internal static void SetWindowState(CWnd* wnd, uint remove, uint add, uint flags)
+    {
+        MfcWindowState state = WindowState(wnd);
+        state.Style = (state.Style & ~remove) | add;
+    }
+
+    internal static void EndWindowDialog(CWnd* wnd)
+    {
+        MfcWindowState state = WindowState(wnd);
+        state.DialogEnded = true;
+        state.Visible = false;
+    }
+
+    /// <summary>CWnd::PreTranslateMessage translates nothing itself (0).</summary>
+    internal static int WndPreTranslateMessage(CWnd* wnd, tagMSG* msg) => 0;
+
+    internal static CRuntimeClass* GetWndRuntimeClass()
+    {
+        if (s_wndRuntimeClass == null)
+        {
+            var rc = (CRuntimeClass*)@new((ulong)sizeof(CRuntimeClass));
+            rc->m_lpszClassName = (sbyte*)Marshal.StringToHGlobalAnsi("CWnd");
+            rc->m_nObjectSize = sizeof(CWnd);
+            rc->m_wSchema = 0xFFFF;
+            s_wndRuntimeClass = rc;
+        }
+        return s_wndRuntimeClass;
+    }
+
+    // ---- std::tr1 shared pointers, std::list ----
+
+    internal static void ReleaseFirstSharedBase(std.tr1.FirstSharedBase* p) => ReleaseShared((void**)p);
+
+    internal static void ReleaseSecondSharedBase(std.tr1.SecondSharedBase* p) => ReleaseShared((void**)p);
+
+    internal static void ReleaseSharedHandleBase(std.tr1.SharedHandleBase* p) => ReleaseShared((void**)p);
+
+    /// <summary>Drops one use; the last one deletes the object and the count. The pointer is emptied.</summary>
+    private static void ReleaseShared(void** p)
+    {
+        int* uses = (int*)p[1];
+        if (uses != null && --*uses == 0)
+        {
+            delete(p[0]);
+            delete(uses);
+        }
+        p[0] = null;
+        p[1] = null;
+    }
+
+    internal static void DestructPathItemListBase(std.PathItemListBase* list) => ClearPathNodes(&list->_List, true);
+
+    internal static void TidyPathItemPointerList(std.PathItemPointerList* list) => ClearPathNodes(&list->_List, false);
+
+    /// <summary>Frees every node and the head (and the items when the list owns them).</summary>
+    private static void ClearPathNodes(std.PathItemNodeList* list, bool ownsItems)
+    {
+        std.PathItemNodeList._Node* head = list->_Myhead;
+        if (head == null)
+            return;
+        for (std.PathItemNodeList._Node* node = head->_Next; node != null && node != head;)
+        {
+            std.PathItemNodeList._Node* next = node->_Next;
+            if (ownsItems)
+                delete(node->_Myval);
+            delete(node);
+            node = next;
+        }
+        delete(head);
+        list->_Myhead = null;
+        list->_Mysize = 0;
+    }
+}

@@ -2,6 +2,7 @@
 // changes its server, then drives one print job through the spooler stand-in.
 // Usage: Example <setup.xml> [new server] [printer]
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Maestro.Interface;
@@ -36,16 +37,19 @@ internal static unsafe class Program
             return 1;
         }
 
-        // J6: the primary record set and its connection.
-        RecordSetData primary = Module1.GetPrimaryRecordSet(setup);
+        // J6: the primary record set, and the first record set (of a multi record set, its first
+        // child) whose connection resolves, shared connections included.
+        Console.WriteLine("primary record set: " + Module1.GetPrimaryRecordSet(setup).Name);
         RecordSetData found = null;
         DatabaseConnectionData connection = null;
-        Module1.TryGetRecordSetConnection(setup, Str(primary.Name), ConnectionType.Unknown, ref found, ref connection, true);
-        Console.WriteLine("primary record set: " + primary.Name);
-        Console.WriteLine("connection: " + (connection == null ? "(none)" : connection.Name + " [" + connection.Type + "] " + connection.ConnectionString));
+        if (Module1.TryFindPrimaryConnection(setup, ConnectionType.Unknown, ref found, ref connection))
+            Console.WriteLine("primary connection: {0} for {1} [{2}] {3}", connection.Name, found.Name, connection.Type, connection.ConnectionString);
 
         // J11: text-file settings of each record set (zeros where it has no text-file connection).
+        var recordSets = new List<RecordSetData>();
         foreach (RecordSetData recordSet in setup.RecordSets)
+            recordSets.AddRange(recordSet is MultiRecordSetData multi ? multi.RecordSets : new List<RecordSetData> { recordSet });
+        foreach (RecordSetData recordSet in recordSets)
         {
             ATL.MfcString* name = Str(recordSet.Name);
             Console.WriteLine("text file '{0}': delimitation {1}, delimiter code {2}, header {3}, fields {4}",
@@ -54,7 +58,7 @@ internal static unsafe class Program
         }
 
         // J7: every record set's server is changed; the document keeps what was saved.
-        foreach (RecordSetData recordSet in setup.RecordSets)
+        foreach (RecordSetData recordSet in recordSets)
             Module1.UpdateDatabaseServer(doc, Str(recordSet.Name), Str(server));
         Console.WriteLine("saved setup after changing the server to " + server + ":");
         Console.WriteLine(new string(Module1.GetStringBuffer((ATL.MfcStringData*)doc)));
@@ -76,6 +80,15 @@ internal static unsafe class Program
                 new string(Module1.GetStringBuffer((ATL.MfcStringData*)description)));
         }
         Console.WriteLine("completed: {0}, pages printed: {1}", Module1.IsJobMonitorCompleted(), returnData->PagesPrinted[0]);
+
+        // J5: the printer's capabilities from the printer files shipped with the example.
+        string folder = AppDomain.CurrentDomain.BaseDirectory;
+        IntPtr models = Marshal.StringToHGlobalUni(Path.Combine(folder, "printer-models.txt"));
+        IntPtr printers = Marshal.StringToHGlobalUni(Path.Combine(folder, "printers.txt"));
+        Module1.InitializeBartenderData((char*)models, (char*)printers);
+        char* noModel = (char*)Marshal.StringToHGlobalUni("");
+        Console.WriteLine("{0}: thermal {1}, roll {2}, page {3}", printer, Module1.IsThermalPrinter((char*)printerName, noModel),
+            Module1.IsRollPrinter((char*)printerName, noModel), Module1.IsPagePrinter((char*)printerName, noModel));
         return 0;
     }
 }

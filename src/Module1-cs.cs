@@ -72,6 +72,9 @@ internal partial class Module1
   {
     if (recordSets != null)
     {
+      // Matches are removed after the loop, as in RemoveRecordSetsByConnection.
+      var toRemove = new List<RecordSetData>();
+
       foreach (var recordSet in recordSets)
       {
 
@@ -85,8 +88,6 @@ internal partial class Module1
         }
         else if (recordSet.Connection != null && recordSet.Connection[0] != '@')
         {
-          var toRemove = new List<RecordSetData>();
-
           foreach (var sharedConnection in sharedConnections)
           {
 
@@ -105,14 +106,14 @@ internal partial class Module1
             }
           }
 
-          foreach (var recordSetToRemove in toRemove)
-          {
-
-            recordSets.Remove(recordSetToRemove);
-
-          }
-
         }
+      }
+
+      foreach (var recordSetToRemove in toRemove)
+      {
+
+        recordSets.Remove(recordSetToRemove);
+
       }
     }
   }
@@ -170,9 +171,8 @@ internal partial class Module1
               continue;
 
             RemoveRecordSetsByConnection(recordSets, connData.Name);
+            toRemove.Add(connData);
           }
-
-          toRemove.Add(connData);
         }
 
         foreach (var connData in toRemove)
@@ -801,7 +801,7 @@ internal partial class Module1
 
   internal unsafe static int PrepareDataEntryColumnPage(DataEntryColumnPage* pthis)
   {
-    // tad runs before ylh, the page preparation step whose result is returned.
+    // tad runs before InitPropertyPage, the page preparation step whose result is returned.
     tad(pthis);
     return InitPropertyPage((SPropertyPage*)pthis);
   }

@@ -74,7 +74,8 @@ internal unsafe partial class Module1
     internal static void ApplyNumberControlDisplay(NumberControlData* b, ObjectDisplayProperties* displayProperties)
     {
         // The base display properties are applied first, so the number-control value written
-        // afterwards by ytr is not overwritten. ytr runs only when yts accepts the properties.
+        // afterwards by SetDisplayNameId is not overwritten. SetDisplayNameId runs only when
+        // UsesDefaultDisplayName accepts the properties.
         GetObjectDisplayProperties((ObjectData*)b, displayProperties);
         if (UsesDefaultDisplayName(displayProperties))
             SetDisplayNameId(displayProperties, 33222);
@@ -143,7 +144,7 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// The radio button and time picker return the same runtime class as the number control, via
-    /// yul. The list item uses yiw.
+    /// GetObjectDataRuntimeClass. The list item uses yiw.
     /// </summary>
     internal static CRuntimeClass* GetRadioButtonRuntimeClass() => GetObjectDataRuntimeClass();
 
@@ -156,7 +157,7 @@ internal unsafe partial class Module1
     internal static void ApplyRadioButtonDisplay(RadioButtonControlData* b, ObjectDisplayProperties* displayProperties)
     {
         // Same order as the number control: base properties first, then value 33212, applied only
-        // when yts holds.
+        // when UsesDefaultDisplayName holds.
         GetObjectDisplayProperties((ObjectData*)b, displayProperties);
         if (UsesDefaultDisplayName(displayProperties))
             SetDisplayNameId(displayProperties, 33212);
@@ -253,7 +254,7 @@ internal unsafe partial class Module1
 
     internal static void ApplyTimePickerDisplay(TimePickerControlData* b, ObjectDisplayProperties* displayProperties)
     {
-        // Same order again: base properties first, then value 33220, applied only when yts holds.
+        // Same order again: base properties first, then value 33220, applied only when UsesDefaultDisplayName holds.
         GetObjectDisplayProperties((ObjectData*)b, displayProperties);
         if (UsesDefaultDisplayName(displayProperties))
             SetDisplayNameId(displayProperties, 33220);

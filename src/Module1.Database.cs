@@ -248,13 +248,12 @@ internal unsafe partial class Module1
             return false;
         }
         var builder = new TextFileDbConnectionStringBuilder(connection.ConnectionString);
-        object path;
-        if (builder.Delimitation == TextFileDelimitation.FixedWidth || !builder.TryGetValue("File", out path) || !File.Exists(path.ToString()))
+        if (builder.Delimitation == TextFileDelimitation.FixedWidth || !File.Exists(builder.FileName))
         {
             return false;
         }
         string header;
-        using (var reader = File.OpenText(path.ToString()))
+        using (var reader = File.OpenText(builder.FileName))
         {
             header = reader.ReadLine();
         }

@@ -2,7 +2,6 @@
 // the setup XML reader, connection lookup by name, and shared connections read from a plain XML file.
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.Xml.Serialization;
 using Seagull.Data.Core;
@@ -40,9 +39,9 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
             {
                 return found;
             }
-            var builder = new DbConnectionStringBuilder { ConnectionString = found.ConnectionString ?? "" };
-            builder["Password"] = password;
-            return new DatabaseConnectionData { Name = found.Name, Type = found.Type, ConnectionString = builder.ConnectionString };
+            var parts = new ConnectionStringParts(found.ConnectionString);
+            parts["Password"] = password;
+            return new DatabaseConnectionData { Name = found.Name, Type = found.Type, ConnectionString = parts.ToString() };
         }
     }
 }

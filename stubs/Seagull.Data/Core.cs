@@ -2,6 +2,8 @@
 // multi record sets with joins, aliases, last-known schema fields, select command) in a plain XML form.
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
 namespace Seagull.Data.Core
@@ -79,6 +81,13 @@ namespace Seagull.Data.Core
         public SelectCommandData SelectCommand { get; set; } = new SelectCommandData();
         public List<AliasData> AliasList { get; set; }
         public List<FieldData> LastKnownSchemaFieldList { get; set; }
+
+        // Called by XmlSerializer: defaults and empty lists are not written (reading gives them back).
+        public bool ShouldSerializeSelectCommand() => SelectCommand != null && (SelectCommand.Custom || SelectCommand.Command != null);
+
+        public bool ShouldSerializeAliasList() => AliasList?.Count > 0;
+
+        public bool ShouldSerializeLastKnownSchemaFieldList() => LastKnownSchemaFieldList?.Count > 0;
     }
 
     [XmlType("MultiRecordSet")]
@@ -109,6 +118,82 @@ namespace Seagull.Data.Core
         {
             var recordSets = setup?.RecordSets;
             return recordSets != null && recordSets.Count > 0 ? recordSets[0] : null;
+        }
+    }
+
+    // A connection string as "key=value" parts, keys kept as written and matched in any case; values
+    // holding ';' or quotes are double-quoted. Unchanged (or malformed) it gives back the string as written.
+    internal sealed class ConnectionStringParts
+    {
+        private static readonly Regex Pattern = new Regex(@"^(?:[\s;]*(?<key>[^=;\s][^=;]*?)\s*=\s*(?<value>""(?:[^""]|"""")*""|'(?:[^']|'')*'|[^;""'][^;]*?|)\s*(?:;|$))*[\s;]*$");
+        private readonly List<KeyValuePair<string, string>> parts = new List<KeyValuePair<string, string>>();
+        private string written;
+
+        public ConnectionStringParts(string connectionString)
+        {
+            written = connectionString ?? "";
+            Match match = Pattern.Match(written);
+            IsValid = match.Success;
+            for (int i = 0; IsValid && i < match.Groups["key"].Captures.Count; i++)
+            {
+                string value = match.Groups["value"].Captures[i].Value;
+                if (value.Length > 1 && (value[0] == '"' || value[0] == '\''))
+                {
+                    value = value.Substring(1, value.Length - 2).Replace(new string(value[0], 2), value[0].ToString());
+                }
+                parts.Add(new KeyValuePair<string, string>(match.Groups["key"].Captures[i].Value, value));
+            }
+        }
+
+        public bool IsValid { get; }
+
+        public bool IsEmpty => parts.Count == 0;
+
+        // Null for a missing key; setting a new key appends it. A malformed string is left as it is.
+        public string this[string key]
+        {
+            get
+            {
+                int i = IndexOf(key);
+                return i < 0 ? null : parts[i].Value;
+            }
+            set
+            {
+                int i = IndexOf(key);
+                if (IsValid && (i < 0 || parts[i].Value != value))
+                {
+                    var part = new KeyValuePair<string, string>(i < 0 ? key : parts[i].Key, value);
+                    if (i < 0)
+                    {
+                        parts.Add(part);
+                    }
+                    else
+                    {
+                        parts[i] = part;
+                    }
+                    written = null;
+                }
+            }
+        }
+
+        public void Remove(string key)
+        {
+            int i = IndexOf(key);
+            if (i >= 0)
+            {
+                parts.RemoveAt(i);
+                written = null;
+            }
+        }
+
+        public override string ToString()
+        {
+            return written ?? string.Join(";", parts.Select(p => p.Key + "=" + (Regex.IsMatch(p.Value, @"^[\s""']|[;""]|\s$") ? "\"" + p.Value.Replace("\"", "\"\"") + "\"" : p.Value)));
+        }
+
+        private int IndexOf(string key)
+        {
+            return parts.FindIndex(p => string.Equals(p.Key, key, System.StringComparison.OrdinalIgnoreCase));
         }
     }
 

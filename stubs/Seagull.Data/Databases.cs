@@ -1,7 +1,5 @@
 // Replacement for the managed library Seagull.Data (DatabaseInterfaceFactory, RecordSet) and
 // Seagull.Data.Databases (DatabaseInterface): edits a connection's string, knows its field quotes.
-using System;
-using System.Data.Common;
 using Seagull.Data.Core;
 using Seagull.Data.Databases;
 
@@ -27,21 +25,14 @@ namespace Seagull.Data.Databases
     {
         private static readonly string[] CredentialKeys = { "User ID", "UID", "Password", "PWD" };
         private readonly ConnectionType type;
-        private readonly DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+        private readonly ConnectionStringParts parts;
 
-        // Unknown connection types and connection strings that do not parse set HasError.
+        // Unknown connection types and connection strings that do not parse (left as written) set HasError.
         internal DatabaseInterface(ConnectionType type, string connectionString)
         {
             this.type = type;
-            try
-            {
-                builder.ConnectionString = connectionString ?? "";
-            }
-            catch (ArgumentException)
-            {
-                HasError = true;
-            }
-            HasError |= type == ConnectionType.Unknown;
+            parts = new ConnectionStringParts(connectionString);
+            HasError = !parts.IsValid || type == ConnectionType.Unknown;
         }
 
         public bool HasError { get; }
@@ -59,7 +50,7 @@ namespace Seagull.Data.Databases
             {
                 if (!IsFileBased)
                 {
-                    builder["Server"] = value;
+                    parts["Server"] = value;
                 }
             }
         }
@@ -71,53 +62,36 @@ namespace Seagull.Data.Databases
             {
                 if (IsFileBased)
                 {
-                    builder["File"] = value;
+                    parts["File"] = value;
                 }
             }
         }
 
-        public string ConnectionStringWithoutCredentials => RemoveCredentials(builder.ConnectionString);
+        public string ConnectionStringWithoutCredentials => RemoveCredentials(parts.ToString());
 
         internal static string RemoveCredentials(string connectionString)
         {
-            var copy = new DbConnectionStringBuilder();
-            try
-            {
-                copy.ConnectionString = connectionString ?? "";
-            }
-            catch (ArgumentException)
-            {
-                return connectionString;
-            }
+            var copy = new ConnectionStringParts(connectionString);
             foreach (var key in CredentialKeys)
             {
                 copy.Remove(key);
             }
-            return copy.ConnectionString;
+            return copy.ToString();
         }
 
         // The credential keys of the string as a connection string of their own, or null when it has none.
         internal static string ExtractCredentials(string connectionString)
         {
-            var source = new DbConnectionStringBuilder();
-            var found = new DbConnectionStringBuilder();
-            try
-            {
-                source.ConnectionString = connectionString ?? "";
-            }
-            catch (ArgumentException)
-            {
-                return null;
-            }
+            var source = new ConnectionStringParts(connectionString);
+            var found = new ConnectionStringParts("");
             foreach (var key in CredentialKeys)
             {
-                object value;
-                if (source.TryGetValue(key, out value))
+                if (source[key] != null)
                 {
-                    found[key] = value;
+                    found[key] = source[key];
                 }
             }
-            return found.Count == 0 ? null : found.ConnectionString;
+            return found.IsEmpty ? null : found.ToString();
         }
     }
 }

@@ -2,7 +2,7 @@
 // from the connection-string keys FirstRecordIsHeader, ForceTreatFieldNamesAsLocalized, Delimitation,
 // Delimiter, FieldCount (and File, the file path).
 using System;
-using System.Data.Common;
+using Seagull.Data.Core;
 
 namespace Seagull.Data.TextFileClient
 {
@@ -14,18 +14,22 @@ namespace Seagull.Data.TextFileClient
         FixedWidth,
     }
 
-    public class TextFileDbConnectionStringBuilder : DbConnectionStringBuilder
+    public class TextFileDbConnectionStringBuilder
     {
+        private readonly ConnectionStringParts parts;
+
         public TextFileDbConnectionStringBuilder(string connectionString)
         {
-            ConnectionString = connectionString ?? "";
+            parts = new ConnectionStringParts(connectionString);
         }
 
         public bool FirstRecordIsHeader
         {
             get { return Read("FirstRecordIsHeader") == bool.TrueString; }
-            set { this["FirstRecordIsHeader"] = value.ToString(); }
+            set { parts["FirstRecordIsHeader"] = value.ToString(); }
         }
+
+        public string FileName => Read("File");
 
         public bool ForceTreatFieldNamesAsLocalized => Read("ForceTreatFieldNamesAsLocalized") == bool.TrueString;
 
@@ -61,15 +65,16 @@ namespace Seagull.Data.TextFileClient
             }
         }
 
+        // The connection string, keys as written.
+        public override string ToString()
+        {
+            return parts.ToString();
+        }
+
         // Boolean values are compared as "True" whatever their case.
         private string Read(string key)
         {
-            object value;
-            if (!TryGetValue(key, out value))
-            {
-                return null;
-            }
-            string text = Convert.ToString(value);
+            string text = parts[key];
             return string.Equals(text, bool.TrueString, StringComparison.OrdinalIgnoreCase) ? bool.TrueString : text;
         }
     }

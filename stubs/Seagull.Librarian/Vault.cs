@@ -28,7 +28,7 @@ namespace Seagull.Librarian.Core
         }
 
         /// <summary>While set, every permission check is answered afresh.</summary>
-        public static bool SecurityCachingDisabled { get; private set; }
+        public static bool SecurityCachingDisabled { get; internal set; }
 
         public static bool IsVaultPath(string path) => path != null && path.StartsWith(PathPrefix, StringComparison.OrdinalIgnoreCase);
 

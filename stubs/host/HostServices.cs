@@ -111,8 +111,8 @@ public static class HostMessageBox
 }
 
 /// <summary>
-/// Log of the host calls that have no other visible effect (page handlers, forwards, destructors),
-/// so that tests can see a call reached the host.
+/// Log of the host calls that have no other visible effect (constructors, page handlers, forwards,
+/// destructors), so that tests can see a call reached the host.
 /// </summary>
 public static unsafe class HostCalls
 {

@@ -1,5 +1,6 @@
 // Stand-in for the native host: constructors, class statics, window/page handlers and the module
-// fields the native half owns. Handlers without another visible effect are recorded in HostCalls.
+// fields the native half owns. Constructors and handlers without another visible effect are
+// recorded in HostCalls.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -14,8 +15,14 @@ internal unsafe partial class Module1
     internal static int PendingSecondQuantity;
     internal static bool PendingQuantityChanged;
 
-    // Native callback addresses; null until the host's part sets them.
-    internal static void* refreshCacheNotifyCallback;
+    // The host's handler for the global data store's refresh notification: the store is connected
+    // while its refreshes report Success (WaitUntilConnected polls the flag it keeps).
+    private static readonly BarTender.Managed.GlobalData.DelegateRefreshGlobalDataFieldCacheNotify s_refreshCacheNotify =
+        result => isConnected = result == BarTender.Managed.GlobalData.EGlobalDataResult.Success;
+
+    // Native callback addresses; null until the host's part sets them, except the refresh
+    // notification, which is the handler above.
+    internal static void* refreshCacheNotifyCallback = (void*)Marshal.GetFunctionPointerForDelegate(s_refreshCacheNotify);
     internal static void* ShowColorDropDownPointer;
 
     internal static _GUID EmptyLayerGuid;
@@ -80,33 +87,40 @@ internal unsafe partial class Module1
         return p;
     }
 
-    internal static DataEntryColumnPage* ConstructDataEntryColumnPage(DataEntryColumnPage* p) => Zeroed(p);
-    internal static DataEntryPage* ConstructDataEntryPage(DataEntryPage* p) => Zeroed(p);
-    internal static DataSourceDataTypePage* ConstructDataSourceDataTypePage(DataSourceDataTypePage* p) => Zeroed(p);
-    internal static DataValuesPage* ConstructDataValuesPage(DataValuesPage* p) => Zeroed(p);
-    internal static DocumentMetadataControl* ConstructDocumentMetadataControl(DocumentMetadataControl* p) => Zeroed(p);
-    internal static DropdownRecordPickerControlData* ConstructDropdownRecordPickerData(DropdownRecordPickerControlData* p) => Zeroed(p);
-    internal static DropdownRecordPickerPage* ConstructDropdownRecordPickerPage(DropdownRecordPickerPage* p) => Zeroed(p);
-    internal static GlobalDataFieldPage* ConstructGlobalDataFieldPage(GlobalDataFieldPage* p) => Zeroed(p);
-    internal static ImageCapturePage* ConstructImageCapturePage(ImageCapturePage* p) => Zeroed(p);
-    internal static ModifyRFIDPage* ConstructModifyRfidPage(ModifyRFIDPage* p) => Zeroed(p);
-    internal static RecordPickerControlData* ConstructRecordPickerControlData(RecordPickerControlData* p) => Zeroed(p);
-    internal static RecordPickerPage* ConstructRecordPickerPage(RecordPickerPage* p) => Zeroed(p);
-    internal static RFIDSecurityPage* ConstructRfidSecurityPage(RFIDSecurityPage* p) => Zeroed(p);
-    internal static ScalePage* ConstructScalePage(ScalePage* p) => Zeroed(p);
-    internal static ScriptPage* ConstructScriptPage(ScriptPage* p) => Zeroed(p);
-    internal static DfWizardPageSelectGlobalDataField* ConstructSelectGlobalDataFieldPage(DfWizardPageSelectGlobalDataField* p) => Zeroed(p);
-    internal static CalendarControlData* InitCalendarControlData(CalendarControlData* p) => Zeroed(p);
-    internal static CheckboxControlData* InitCheckboxControlData(CheckboxControlData* p) => Zeroed(p);
-    internal static DatePickerControlData* InitDatePickerControlData(DatePickerControlData* p) => Zeroed(p);
-    internal static LayerListCtrl* InitLayerListCtrl(LayerListCtrl* p) => Zeroed(p);
-    internal static BTWinFormsDataNavigator* InitWinFormsDataNavigator(BTWinFormsDataNavigator* p) => Zeroed(p);
-    internal static ListItemData* wof(ListItemData* p) => Zeroed(p);
-    internal static NumberControlData* wse(NumberControlData* p) => Zeroed(p);
-    internal static RadioButtonControlData* wtx(RadioButtonControlData* p) => Zeroed(p);
-    internal static TimePickerControlData* wwv(TimePickerControlData* p) => Zeroed(p);
-    internal static ColumnManager* svw(ColumnManager* p) => Zeroed(p);
-    internal static ColumnInfo* swn(ColumnInfo* p) => Zeroed(p);
+    /// <summary>An in-place constructor: zeroes the block and logs which constructor built it.</summary>
+    private static T* Constructed<T>(T* p, string constructor) where T : unmanaged
+    {
+        HostCalls.Record(p, constructor);
+        return Zeroed(p);
+    }
+
+    internal static DataEntryColumnPage* ConstructDataEntryColumnPage(DataEntryColumnPage* p) => Constructed(p, nameof(ConstructDataEntryColumnPage));
+    internal static DataEntryPage* ConstructDataEntryPage(DataEntryPage* p) => Constructed(p, nameof(ConstructDataEntryPage));
+    internal static DataSourceDataTypePage* ConstructDataSourceDataTypePage(DataSourceDataTypePage* p) => Constructed(p, nameof(ConstructDataSourceDataTypePage));
+    internal static DataValuesPage* ConstructDataValuesPage(DataValuesPage* p) => Constructed(p, nameof(ConstructDataValuesPage));
+    internal static DocumentMetadataControl* ConstructDocumentMetadataControl(DocumentMetadataControl* p) => Constructed(p, nameof(ConstructDocumentMetadataControl));
+    internal static DropdownRecordPickerControlData* ConstructDropdownRecordPickerData(DropdownRecordPickerControlData* p) => Constructed(p, nameof(ConstructDropdownRecordPickerData));
+    internal static DropdownRecordPickerPage* ConstructDropdownRecordPickerPage(DropdownRecordPickerPage* p) => Constructed(p, nameof(ConstructDropdownRecordPickerPage));
+    internal static GlobalDataFieldPage* ConstructGlobalDataFieldPage(GlobalDataFieldPage* p) => Constructed(p, nameof(ConstructGlobalDataFieldPage));
+    internal static ImageCapturePage* ConstructImageCapturePage(ImageCapturePage* p) => Constructed(p, nameof(ConstructImageCapturePage));
+    internal static ModifyRFIDPage* ConstructModifyRfidPage(ModifyRFIDPage* p) => Constructed(p, nameof(ConstructModifyRfidPage));
+    internal static RecordPickerControlData* ConstructRecordPickerControlData(RecordPickerControlData* p) => Constructed(p, nameof(ConstructRecordPickerControlData));
+    internal static RecordPickerPage* ConstructRecordPickerPage(RecordPickerPage* p) => Constructed(p, nameof(ConstructRecordPickerPage));
+    internal static RFIDSecurityPage* ConstructRfidSecurityPage(RFIDSecurityPage* p) => Constructed(p, nameof(ConstructRfidSecurityPage));
+    internal static ScalePage* ConstructScalePage(ScalePage* p) => Constructed(p, nameof(ConstructScalePage));
+    internal static ScriptPage* ConstructScriptPage(ScriptPage* p) => Constructed(p, nameof(ConstructScriptPage));
+    internal static DfWizardPageSelectGlobalDataField* ConstructSelectGlobalDataFieldPage(DfWizardPageSelectGlobalDataField* p) => Constructed(p, nameof(ConstructSelectGlobalDataFieldPage));
+    internal static CalendarControlData* InitCalendarControlData(CalendarControlData* p) => Constructed(p, nameof(InitCalendarControlData));
+    internal static CheckboxControlData* InitCheckboxControlData(CheckboxControlData* p) => Constructed(p, nameof(InitCheckboxControlData));
+    internal static DatePickerControlData* InitDatePickerControlData(DatePickerControlData* p) => Constructed(p, nameof(InitDatePickerControlData));
+    internal static LayerListCtrl* InitLayerListCtrl(LayerListCtrl* p) => Constructed(p, nameof(InitLayerListCtrl));
+    internal static BTWinFormsDataNavigator* InitWinFormsDataNavigator(BTWinFormsDataNavigator* p) => Constructed(p, nameof(InitWinFormsDataNavigator));
+    internal static ListItemData* wof(ListItemData* p) => Constructed(p, nameof(wof));
+    internal static NumberControlData* wse(NumberControlData* p) => Constructed(p, nameof(wse));
+    internal static RadioButtonControlData* wtx(RadioButtonControlData* p) => Constructed(p, nameof(wtx));
+    internal static TimePickerControlData* wwv(TimePickerControlData* p) => Constructed(p, nameof(wwv));
+    internal static ColumnManager* svw(ColumnManager* p) => Constructed(p, nameof(svw));
+    internal static ColumnInfo* swn(ColumnInfo* p) => Constructed(p, nameof(swn));
 
     internal static ColorPickerButton* ColorPickerButton_Constructor(ColorPickerButton* p, bool flag)
     {
@@ -202,9 +216,6 @@ internal unsafe partial class Module1
     internal static void DestructImage(SImage* p) => HostCalls.Record(p, nameof(DestructImage));
     internal static void DestroyXmlString(SXmlString* p) => DestroyString(&p->Xml);
     internal static void xwp(SObject* p, SObject* source) => *p = *source;
-    internal static void InstallPerformanceCounterCategory() => HostCalls.Record(null, nameof(InstallPerformanceCounterCategory));
-    internal static void RemovePerformanceCounterCategory() => HostCalls.Record(null, nameof(RemovePerformanceCounterCategory));
-    internal static void CreatePerformanceCounterInstances() => HostCalls.Record(null, nameof(CreatePerformanceCounterInstances));
 
     /// <summary>A stand-in page has no controls, so OnInitDialog leaves the focus to the system (TRUE).</summary>
     internal static int InitPropertyPage(SPropertyPage* p)

@@ -39,22 +39,39 @@ internal unsafe partial class Module1
 
     internal static bool RequiresNativeInit() => __native_startup_state != __enative_startup_state.__initialized;
 
-    /// <summary>Queues f on the process exit list (set up on first use, doubled when full).</summary>
+    /// <summary>
+    /// Queues f on this domain's exit list: the process list in the default domain (run by
+    /// OnProcessExit), else the app-domain list (run at unload). Set up on first use, doubled when full.
+    /// </summary>
     internal static void _atexit_m(delegate*<void> f)
     {
-        if (s_onExitBegin == null)
-            _initatexit_m();
-        var begin = (void**)EncodePointer(s_onExitBegin);
-        var end = (void**)EncodePointer(s_onExitEnd);
-        if ((ulong)(end - begin) == s_exitListSize)
+        if (AppDomain.CurrentDomain.IsDefaultAppDomain())
         {
-            begin = (void**)Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((long)s_exitListSize * 16)).ToPointer();
-            end = begin + s_exitListSize;
-            s_exitListSize *= 2;
+            if (s_onExitBegin == null)
+                _initatexit_m();
+            QueueExit(ref s_onExitBegin, ref s_onExitEnd, ref s_exitListSize, f);
+        }
+        else
+        {
+            if (__onexitbegin_app_domain == null)
+                _initatexit_app_domain();
+            QueueExit(ref __onexitbegin_app_domain, ref __onexitend_app_domain, ref __exit_list_size_app_domain, f);
+        }
+    }
+
+    private static void QueueExit(ref void* encodedBegin, ref void* encodedEnd, ref ulong size, delegate*<void> f)
+    {
+        var begin = (void**)EncodePointer(encodedBegin);
+        var end = (void**)EncodePointer(encodedEnd);
+        if ((ulong)(end - begin) == size)
+        {
+            begin = (void**)Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((long)size * 16)).ToPointer();
+            end = begin + size;
+            size *= 2;
         }
         *end++ = EncodePointer(f);
-        s_onExitBegin = EncodePointer(begin);
-        s_onExitEnd = EncodePointer(end);
+        encodedBegin = EncodePointer(begin);
+        encodedEnd = EncodePointer(end);
     }
 
     /// <summary>Runs the process exit list, last queued first, then frees it.</summary>
@@ -118,14 +135,18 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Sets up the exit lists, runs native startup once per process (this module then owns it),
-    /// marks managed and native init done and registers for the unload events.
+    /// Sets up the exit lists, runs native startup once per process (this module then owns it; a
+    /// startup still in progress fails this stage), marks managed and native init done and
+    /// registers for the unload events.
     /// </summary>
     internal static void InitializeModule(LanguageSupport* b)
     {
         if (__onexitbegin_app_domain == null)
             _initatexit_app_domain();
         OnDefaultAppDomainInitFailed(b);
+        SetStringHandleTarget((NativeModuleHandle*)b, "The C++ module failed to load during native initialization.\n");
+        if (__native_startup_state == __enative_startup_state.__initializing)
+            throw new InvalidOperationException("Native startup is already in progress.");
         if (RequiresNativeInit() && __native_startup_state == __enative_startup_state.__uninitialized)
         {
             s_processStartupState = Progress.State.Started;

@@ -31,9 +31,22 @@ namespace BarTender.Managed
     public static class DataNavigationStrip
     {
         /// <summary>
-        /// Width in pixels the navigation strip needs; set by whoever lays the strip out.
+        /// Width in pixels the navigation strip needs: the laid-out width of a tool strip holding
+        /// its first, previous, record number, next and last items.
         /// </summary>
-        public static int RequiredWidth { get; set; }
+        public static int RequiredWidth
+        {
+            get
+            {
+                using (var strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden })
+                {
+                    for (int i = 0; i < 4; i++)
+                        strip.Items.Add(new ToolStripButton(new System.Drawing.Bitmap(16, 16)));
+                    strip.Items.Insert(2, new ToolStripTextBox());
+                    return strip.PreferredSize.Width;
+                }
+            }
+        }
     }
 
     public class DataEntryPropertyPage : UserControl

@@ -1,8 +1,9 @@
 // Replacement for the global data store client: a small working store of folders, fields and
-// document references, kept in memory. Its service is the plain file StoreFileName points to; the
-// first successful connection loads it, one entry a line ('#' starts a comment, names ignore case):
+// document references, kept in memory. Its service is the plain file StoreFileName points to
+// (default: $GLOBAL_DATA_STORE_FILE); the first connection loads it, one entry a line ('#' starts
+// a comment, names ignore case):
 //   version=1                 database version (default 1; below MinimumDatabaseVersion is not supported)
-//   access=denied             the user may not use the store
+//   access=denied             the user may not use the store and gets none of its contents
 //   folder=Path/To/Folder     folder paths use '/' or '\'
 //   field=Path/To/FieldName   a field; its folders are created
 //   reference=Document|Field  a document refers to a field
@@ -37,7 +38,7 @@ namespace BarTender.Managed.GlobalData
     {
         public const int MinimumDatabaseVersion = 1;
 
-        private static string s_storeFileName;
+        private static string s_storeFileName = Environment.GetEnvironmentVariable("GLOBAL_DATA_STORE_FILE");
         private static GlobalDataClient s_instance = new GlobalDataClient();
 
         private readonly object m_lock = new object();
@@ -367,6 +368,12 @@ namespace BarTender.Managed.GlobalData
                     string[] parts = value.Split('|');
                     References(parts[0].Trim()).Add(parts[1].Trim());
                 }
+            }
+            if (m_accessDenied)
+            {
+                m_folders.Clear();
+                m_fields.Clear();
+                m_references.Clear();
             }
             m_loaded = true;
         }

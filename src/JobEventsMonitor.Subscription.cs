@@ -6,19 +6,15 @@ using Maestro.Interface;
 internal partial class JobEventsMonitor
 {
     /// <summary>
-    /// Starts tracking job spoolerId on printer: the handlers of this class are subscribed to the
-    /// event monitor for that job, completion is cleared and the completed event reset. A job still
-    /// being tracked is unsubscribed first, since the state is shared.
+    /// Starts tracking job spoolerId on printer: after a Reset (a job still being tracked is
+    /// unsubscribed, since the state is shared), the handlers of this class are subscribed to the
+    /// event monitor for that job.
     /// </summary>
     public static void Initialize(string printer, uint spoolerId)
     {
-        if (JobEventsMonitor.m_initialized)
-            JobEventsMonitor.UnsubscribeEvents();
+        JobEventsMonitor.Reset();
         JobEventsMonitor.m_printerName = printer;
         JobEventsMonitor.m_spoolerId = spoolerId;
-        JobEventsMonitor.m_completed = false;
-        JobEventsMonitor.m_printedPages = 0;
-        JobEventsMonitor.m_completedEvent.Reset();
         EventMonitor monitor = JobEventsMonitor.m_eventMonitor;
         monitor.SubscribeJobEvent(printer, spoolerId, JobEventType.Spooled, OnJobSpooled);
         monitor.SubscribeJobEvent(printer, spoolerId, JobEventType.Started, OnJobStarted);
@@ -44,7 +40,6 @@ internal partial class JobEventsMonitor
         JobEventsMonitor.m_initialized = false;
         JobEventsMonitor.m_wasInitialized = false;
         JobEventsMonitor.m_completed = false;
-        JobEventsMonitor.m_printedPages = 0;
         JobEventsMonitor.m_completedEvent.Reset();
         JobEventsMonitor.m_lastStatus = string.Empty;
         nint num = new IntPtr((void*)Module1.GetStringBuffer((ATL.MfcStringData*)Module1.GetString(34149U)));

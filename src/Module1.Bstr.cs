@@ -1,8 +1,7 @@
 // Own code: sets the BSTR held by an ATL CComBSTR from a wide string of given length (the 3-argument
-// overload the 2-argument SetBstrFromWideString calls). A BSTR is an AllocHGlobal block: a 4-byte
-// byte count, the UTF-16 characters, a NUL; the BSTR points at the characters (SysFreeString frees it).
+// overload the 2-argument SetBstrFromWideString calls). A BSTR is a malloc block: a 4-byte byte
+// count, the UTF-16 characters, a NUL; the BSTR points at the characters (SysFreeString frees it).
 using System;
-using System.Runtime.InteropServices;
 
 internal unsafe partial class Module1
 {
@@ -16,15 +15,9 @@ internal unsafe partial class Module1
         if (lpsz != null)
         {
             long bytes = length * 2L;
-            byte* block;
-            try
-            {
-                block = (byte*)Marshal.AllocHGlobal(new IntPtr(bytes + 6)).ToPointer();
-            }
-            catch (OutOfMemoryException)
-            {
+            byte* block = (byte*)malloc((ulong)bytes + 6);
+            if (block == null)
                 return unchecked((int)0x8007000E);
-            }
             *(int*)block = (int)bytes;
             copy = (char*)(block + 4);
             Buffer.MemoryCopy(lpsz, copy, bytes, bytes);

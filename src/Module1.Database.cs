@@ -4,11 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
-using Seagull.Data.Configuration.Model.Transformers;
 using Seagull.Data.Core;
 using Seagull.Data.TextFileClient;
 
@@ -68,64 +68,18 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        return FindRecordSetByName(recordSets, new string(GetStringBuffer((ATL.MfcStringData*)recordSetName)));
-    }
-
-    private static RecordSetData FindRecordSetByName(List<RecordSetData> recordSets, string name)
-    {
-        foreach (var recordSet in recordSets)
+        string name = new string(GetStringBuffer((ATL.MfcStringData*)recordSetName));
+        RecordSetData found = recordSets.Find(recordSet => recordSet?.Name == name);
+        for (int i = 0; found == null && i < recordSets.Count; i++)
         {
-            if (recordSet != null && recordSet.Name == name)
-            {
-                return recordSet;
-            }
+            found = GetRecordSetData((recordSets[i] as MultiRecordSetData)?.RecordSets, recordSetName);
         }
-        foreach (var recordSet in recordSets)
-        {
-            var multiRecordSetData = recordSet as MultiRecordSetData;
-            if (multiRecordSetData?.RecordSets != null)
-            {
-                var found = FindRecordSetByName(multiRecordSetData.RecordSets, name);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-        }
-        return null;
-    }
-
-    /// <summary>
-    /// Every record set that is not a multi record set, in document order.
-    /// </summary>
-    private static IEnumerable<RecordSetData> GetLeafRecordSets(List<RecordSetData> recordSets)
-    {
-        if (recordSets == null)
-        {
-            yield break;
-        }
-        foreach (var recordSet in recordSets)
-        {
-            var multiRecordSetData = recordSet as MultiRecordSetData;
-            if (multiRecordSetData == null)
-            {
-                if (recordSet != null)
-                {
-                    yield return recordSet;
-                }
-                continue;
-            }
-            foreach (var child in GetLeafRecordSets(multiRecordSetData.RecordSets))
-            {
-                yield return child;
-            }
-        }
+        return found;
     }
 
     internal static RecordSetData retrieveRecordSetData(FormatDoc* pFormatDoc, ATL.MfcString* recordSetName)
     {
-        var databaseSetupData = GetDatabaseSetupData(pFormatDoc);
-        return databaseSetupData == null ? null : GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
+        return GetRecordSetData(GetDatabaseSetupData(pFormatDoc)?.RecordSets, recordSetName);
     }
 
     /// <summary>
@@ -143,7 +97,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CheckColumnReferenceInFormat(DatabaseSetupData databaseSetupData, ATL.MfcString* recordSetName, ATL.MfcString* tableName, ATL.MfcString* columnName)
     {
-        var recordSetData = databaseSetupData == null ? null : GetRecordSetData(databaseSetupData.RecordSets, recordSetName);
+        var recordSetData = GetRecordSetData(databaseSetupData?.RecordSets, recordSetName);
         if (recordSetData?.LastKnownSchemaFieldList == null || IsStringEmpty((ATL.MfcStringData*)columnName))
         {
             return false;
@@ -252,11 +206,7 @@ internal unsafe partial class Module1
         {
             return false;
         }
-        string header;
-        using (var reader = File.OpenText(builder.FileName))
-        {
-            header = reader.ReadLine();
-        }
+        string header = File.ReadLines(builder.FileName).FirstOrDefault();
         if (header == null)
         {
             return false;
@@ -288,7 +238,7 @@ internal unsafe partial class Module1
         }
         var oldFirst = DatabaseParser.ParseBracketedFieldName(oldFieldDataList[0].Name);
         bool changed = false;
-        foreach (var recordSetData in GetLeafRecordSets(databaseSetupData.RecordSets))
+        foreach (var recordSetData in GetFlattenedRecordSets(databaseSetupData) ?? new List<RecordSetData>())
         {
             var newFieldDataList = CloneFieldDataList(recordSetData.LastKnownSchemaFieldList);
             string command = recordSetData.SelectCommand?.Command;
@@ -330,7 +280,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The last known schema fields of every record set of the host's current document: fieldNames as
+    /// The last known schema fields of the host's current document (GetFlattenedRecordSets): fieldNames as
     /// shown (table and field aliases applied), storedNames as the setup stores them. Empty lists when
     /// there is no current document or setup.
     /// </summary>
@@ -338,18 +288,10 @@ internal unsafe partial class Module1
     {
         fieldNames = new List<string>();
         storedNames = new List<string>();
-        var databaseSetupData = ActiveFormatDoc == null ? null : GetDatabaseSetupData(ActiveFormatDoc);
-        if (databaseSetupData == null)
+        var recordSets = ActiveFormatDoc == null ? null : GetFlattenedRecordSets(GetDatabaseSetupData(ActiveFormatDoc));
+        foreach (var recordSetData in recordSets ?? new List<RecordSetData>())
         {
-            return;
-        }
-        foreach (var recordSetData in GetLeafRecordSets(databaseSetupData.RecordSets))
-        {
-            if (recordSetData.LastKnownSchemaFieldList == null)
-            {
-                continue;
-            }
-            foreach (var field in recordSetData.LastKnownSchemaFieldList)
+            foreach (var field in recordSetData.LastKnownSchemaFieldList ?? new List<FieldData>())
             {
                 var fieldName = DatabaseParser.ParseBracketedFieldName(field.Name);
                 if (fieldName == null)

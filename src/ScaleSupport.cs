@@ -3,6 +3,7 @@
 // model is in the scale-models depot.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Seagull.Framework.Utility;
 using Seagull.Scales.Configuration;
@@ -28,15 +29,7 @@ internal static unsafe class ScaleSupport
     private static List<string> GetUsableScaleNames()
     {
         List<string> models = ScaleModelsDepot.Load(scaleModelsDepotFile).Models;
-        var names = new List<string>();
-        foreach (ScaleDefinition scale in ScalesDepot.Load(scalesDepotFile).Scales)
-        {
-            if (models.Contains(scale.Model))
-            {
-                names.Add(scale.Name);
-            }
-        }
-        return names;
+        return ScalesDepot.Load(scalesDepotFile).Scales.Where(scale => models.Contains(scale.Model)).Select(scale => scale.Name).ToList();
     }
 
     /// <summary>

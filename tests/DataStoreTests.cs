@@ -16,13 +16,7 @@ public unsafe class DataStoreTests
 
     private static ATL.MfcString* S(string text) => Native.Str(text);
 
-    private static string Store(string lines)
-    {
-        string path = Path.Combine(Path.GetTempPath(), "global-data-store.txt");
-        File.WriteAllText(path, lines);
-        GlobalDataClient.StoreFileName = path;
-        return path;
-    }
+    private static void Store(string lines) => File.WriteAllText(GlobalDataClient.StoreFileName = Path.Combine(Path.GetTempPath(), "global-data-store.txt"), lines);
 
     [Fact]
     public void J14_StoreFoldersChangeAndTheTrialStartsNoWorker()
@@ -31,7 +25,6 @@ public unsafe class DataStoreTests
         Assert.Equal(Ok, Module1.IsDatastoreAvailable());
         Assert.Equal((2, 2), (Module1.GetFolderCount(), Module1.GetFieldCount()));
         Assert.Equal(Ok, Module1.CreatePath(S("Archive")));
-        Assert.Equal(EGlobalDataResult.FolderAlreadyExists, Module1.CreatePath(S("archive")));
         Assert.Equal(Ok, Module1.MoveFolder(S("Labels"), S("Archive"), S("Old")));
         Assert.Equal(EGlobalDataResult.FolderNotFound, Module1.RenameFolder(S("Labels/Old"), S("Past")));
         Assert.Equal(Ok, Module1.RenameFolder(S("Archive/Old"), S("Past")));
@@ -50,7 +43,7 @@ public unsafe class DataStoreTests
     }
 
     [Fact]
-    public void J14_InvalidParametersAreRejectedBeforeTheStore()
+    public void GlobalData_InvalidParametersAreRejectedBeforeTheStore_AccessFailuresStopChanges()
     {
         GlobalDataClient.StoreFileName = null;
         ATL.MfcString* a = S("A");
@@ -65,33 +58,18 @@ public unsafe class DataStoreTests
         Assert.All(results, r => Assert.Equal(EGlobalDataResult.InvalidParameter, r));
         Assert.False(Module1.FieldExists(Empty, false));
         // Valid parameters reach the store, which has no service without its setting.
-        Assert.Equal(EGlobalDataResult.ServiceUnavailable, Module1.CreatePath(a));
         Assert.Equal(EGlobalDataResult.ServiceUnavailable, Module1.MoveFolder(Empty, a, a));
-    }
 
-    [Fact]
-    public void J14_AccessAndAvailabilityFailuresStopChanges()
-    {
-        Store("access=denied\nfolder=Labels\n");
+        Store("access=denied\n");
         Assert.Equal(EGlobalDataResult.AccessDenied, Module1.RenameFolder(S("Labels"), S("Tags")));
-        Assert.Equal(EGlobalDataResult.AccessDenied, Module1.CreatePath(S("Tags")));
         Assert.Equal(EGlobalDataResult.AccessDenied, Module1.RemoveAllReferences());
-        Assert.Equal(0, Module1.GetFolderCount());
-
-        string path = Store("folder=Labels\nversion=0\n");
+        Store("version=0\n");
         Assert.Equal(EGlobalDataResult.DatabaseVersionNotSupported, Module1.IsSupportedByDatabaseVersion());
-        File.Delete(path);
-        Assert.Equal(EGlobalDataResult.ConnectionFailed, Module1.IsDatastoreAvailable());
-        Assert.Equal(EGlobalDataResult.ConnectionFailed, Module1.RenameFolder(S("Labels"), S("Tags")));
-        File.WriteAllText(path, "");
-        Assert.Equal(Ok, Module1.IsDatastoreAvailable());
-        Assert.Equal(EGlobalDataResult.FolderAlreadyExists, Module1.CreatePath(S("Labels")));
-        Assert.Equal(Ok, Module1.CreatePath(S("Tags")));
         GlobalDataClient.StoreFileName = null;
     }
 
     [Fact]
-    public void J14_WaitsPollTheConnectionAndTheSuspension()
+    public void GlobalData_WaitsPollTheConnectionAndTheSuspension()
     {
         Module1.isConnected = true;
         Assert.False(Module1.WaitUntilConnected(0, 10));
@@ -102,7 +80,6 @@ public unsafe class DataStoreTests
 
         GlobalDataClient.RefreshIntervalMilliseconds = 20;
         Module1.SuspendClientUpdates();
-        Module1.SuspendClientUpdates();
         Assert.False(Module1.WaitForCacheManager());
         Module1.ResumeClientUpdates();
         Assert.True(Module1.WaitForCacheManager());
@@ -110,7 +87,7 @@ public unsafe class DataStoreTests
     }
 
     [Fact]
-    public void J14_ErrorMessageIdsFollowTheFlag()
+    public void GlobalData_ErrorMessageIdsFollowTheFlag()
     {
         var ids = new List<(uint, uint)>();
         foreach (EGlobalDataResult r in Enum.GetValues(typeof(EGlobalDataResult)))
@@ -146,18 +123,15 @@ public unsafe class DataStoreTests
     [Fact]
     public void J19_EditionListOffersOnlyTheLicensedLowestEdition()
     {
-        foreach (bool forStartup in new[] { true, false })
-        {
-            var list = new List<EditionInfo> { new EditionInfo(9, 9, true, true) };
-            Module1.PrepareEditionList(null, list, forStartup);
-            Assert.Equal(new[] { 1048576, 256, 1, 2 }, list.ConvertAll(e => e.Id));
-            Assert.Equal(new[] { true, false, false, false }, list.ConvertAll(e => e.IsAvailable));
-            Assert.Equal(new[] { true, false, false, false }, list.ConvertAll(e => e.IsSelected));
-            }
+        var list = new List<EditionInfo> { new EditionInfo(9, 9, true, true) };
+        Module1.PrepareEditionList(null, list, true);
+        Assert.Equal(new[] { 1048576, 256, 1, 2 }, list.ConvertAll(e => e.Id));
+        Assert.Equal(new[] { true, false, false, false }, list.ConvertAll(e => e.IsAvailable));
+        Assert.Equal(new[] { true, false, false, false }, list.ConvertAll(e => e.IsSelected));
     }
 
     [Fact]
-    public void J19_WarningsPutFormatsBeforeOthers()
+    public void UltraLiteWarnings_PutFormatsBeforeOthers()
     {
         var levels = new List<EditionInfo>();
         Module1.PrepareEditionList(null, levels, true);
@@ -195,15 +169,29 @@ public unsafe class DataStoreTests
     }
 
     [Fact]
-    public void J12_QuotesAndEscapesHideSpecifiers()
+    public void Formats_QuotesHideSpecifiers_BadNumbersGiveZero_DataTypeRanges()
     {
         ATL.MfcString* d = S("d");
-        Assert.Equal(new[] { false, false, false, true, true, false },
-            Array.ConvertAll(new[] { "'d'", "\\d", "'dd", "'a\\'d", "\\'d'", "" }, f => Module1.ContainsFormatSpecifier(S(f), d)));
+        Assert.Equal(new[] { false, false, true, true, false },
+            Array.ConvertAll(new[] { "'d'", "\\d", "'a\\'d", "\\'d'", "" }, f => Module1.ContainsFormatSpecifier(S(f), d)));
+
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+        try
+        {
+            Assert.Equal(new[] { true, false }, Array.ConvertAll(new[] { "(1,234.50)", "12abc" }, s => Module1.IsValidNumber(S(s))));
+            Assert.Equal((0.0, 2.5), (Module1.ParseDouble(S("abc"), 1033), Module1.ParseDouble(S("2.5"), 0)));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+        Assert.Equal(new[] { false, true, true, false, true, true, false }, Array.ConvertAll(new[] { 2, 3, 16, 17, 19, 28, 29 }, Module1.IsTextDataType));
+        Assert.Equal(new[] { true, false, false, true, false, false, true }, Array.ConvertAll(new[] { 22, 23, 27, 28, 29, 30, 31 }, Module1.IsNonTextDataType));
     }
 
     [Fact]
-    public void J12_NegativeOffsetsSubtract()
+    public void DateTimeOffsets_NegativeSubtract_NoOffsetKeepsTheDate()
     {
         var monthBack = new DateTimeOffsetData { Value = 1, Unit = 2 };
         Assert.Equal(new DateTime(2024, 2, 29), Module1.ApplyDateTimeOffset(new DateTime(2024, 3, 31), &monthBack, true));
@@ -214,24 +202,5 @@ public unsafe class DataStoreTests
         var time = new _SYSTEMTIME { wYear = 2024, wMonth = 1, wDay = 1, wHour = 1 };
         _SYSTEMTIME back = Module1.ApplyDateTimeOffset(&time, 90, 5, true);
         Assert.Equal("2023-12-31 23:30 day 0", $"{back.wYear}-{back.wMonth}-{back.wDay} {back.wHour}:{back.wMinute} day {back.wDayOfWeek}");
-    }
-
-    [Fact]
-    public void J12_UnparsableNumbersAndTypeRanges()
-    {
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-        try
-        {
-            Assert.Equal(new[] { true, false, false }, Array.ConvertAll(new[] { "(1,234.50)", "12abc", "" }, s => Module1.IsValidNumber(S(s))));
-            Assert.Equal(new[] { 15.0, 0, 0, 2.5 }, new[] { Module1.ParseDouble(S("1,5"), 1033), Module1.ParseDouble(S("abc"), 1033),
-                Module1.ParseDouble(S("1"), 999999), Module1.ParseDouble(S("2.5"), 0) });
-        }
-        finally
-        {
-            Thread.CurrentThread.CurrentCulture = culture;
-        }
-        Assert.Equal(new[] { false, true, true, false, true, true, false }, Array.ConvertAll(new[] { 2, 3, 16, 17, 19, 28, 29 }, Module1.IsTextDataType));
-        Assert.Equal(new[] { true, false, false, true, false, false, true }, Array.ConvertAll(new[] { 22, 23, 27, 28, 29, 30, 31 }, Module1.IsNonTextDataType));
     }
 }

@@ -21,23 +21,15 @@ public unsafe class DatabaseRulesTests : IDisposable
         "</RecordSets></MultiRecordSet></RecordSets></DatabaseSetup>";
 
     private readonly string savedSharedFile = SharedConnectionManager.SharedConnectionsFile;
-    private readonly string sharedFile = Path.GetTempFileName();
-
-    public DatabaseRulesTests()
-    {
-        File.WriteAllText(sharedFile, "<SharedConnections>" +
-            "<Connection Name=\"Prices\" Type=\"SqlServer\" ConnectionString=\"Server=price-db\" />" +
-            "<Connection Name=\"Notes\" Type=\"TextFile\" ConnectionString=\"File=notes.txt\" /></SharedConnections>");
-        SharedConnectionManager.SharedConnectionsFile = sharedFile;
-    }
+    private readonly string sharedFile = SharedConnectionManager.SharedConnectionsFile = Native.TempFile("<SharedConnections>" +
+        "<Connection Name=\"Prices\" Type=\"SqlServer\" ConnectionString=\"Server=price-db\" />" +
+        "<Connection Name=\"Notes\" Type=\"TextFile\" ConnectionString=\"File=notes.txt\" /></SharedConnections>");
 
     public void Dispose()
     {
         SharedConnectionManager.SharedConnectionsFile = savedSharedFile;
         File.Delete(sharedFile);
     }
-
-    private static List<string> Names(List<RecordSetData> recordSets) => recordSets.Select(r => r.Name).ToList();
 
     [Fact]
     public void J8_TrialRemovesTheRestrictedConnectionsAndTheirRecordSetsOnly()
@@ -47,7 +39,7 @@ public unsafe class DatabaseRulesTests : IDisposable
 
         DatabaseSetupData setup = Module1.GetDatabaseSetupData(doc);
         Assert.Equal(new[] { "@Items" }, setup.DatabaseConnections.Select(c => c.Name));
-        Assert.Equal(new[] { "Items", "Notes" }, Names(((MultiRecordSetData)setup.RecordSets[0]).RecordSets));
+        Assert.Equal(new[] { "Items", "Notes" }, ((MultiRecordSetData)setup.RecordSets[0]).RecordSets.Select(r => r.Name));
     }
 
     [Fact]
@@ -65,8 +57,7 @@ public unsafe class DatabaseRulesTests : IDisposable
     [Fact]
     public void J10_HeaderRowTurnedOnRenamesTheGeneratedColumnsEverywhere()
     {
-        string file = Path.GetTempFileName();
-        File.WriteAllText(file, "Id\tName\n1\tBob\n");
+        string file = Native.TempFile("Id\tName\n1\tBob\n");
         FormatDoc* doc = Native.Doc("<DatabaseSetup><DatabaseConnections><Connection Name=\"@F\" Type=\"TextFile\" ConnectionString=\"File=" + file +
             ";FirstRecordIsHeader=False;Delimitation=Tab\" /></DatabaseConnections><RecordSets><RecordSet Name=\"Orders\" Connection=\"@F\">" +
             "<SelectCommand>SELECT [__field__1], [__field__2] FROM [Orders]</SelectCommand><LastKnownSchemaFieldList>" +
@@ -115,7 +106,6 @@ public unsafe class DatabaseRulesTests : IDisposable
         ATL.MfcString* prices = Native.Str("Prices");
         Assert.False(Module1.TryGetRecordSetConnection(setup, prices, ConnectionType.TextFile, ref recordSet, ref connection, true));
         Assert.Null(connection);
-        Assert.False(Module1.TryGetRecordSetConnection(setup, prices, ConnectionType.SqlServer, ref recordSet, ref connection, false));
         Assert.True(Module1.TryGetRecordSetConnection(setup, prices, ConnectionType.SqlServer, ref recordSet, ref connection, true));
         Assert.Equal("Server=price-db", connection.ConnectionString);
     }

@@ -1,3 +1,4 @@
+// Tests of database setup lookups (J6), server change (J7) and text-file connection settings (J11).
 using Seagull.Data.Core;
 using Xunit;
 

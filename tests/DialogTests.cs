@@ -1,3 +1,4 @@
+// Tests of the managed dialogs over native windows (J17) and of scales and image capture (J18).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -144,15 +145,9 @@ public unsafe class DialogTests
     [Fact]
     public void RfidPasswordFields_NumericRangeEndsOnlyOn3564_SplashShowsTitle()
     {
-        FormatDoc* doc = Native.Doc("<DatabaseSetup><RecordSets><RecordSet Name=\"Orders\"><LastKnownSchemaFieldList>" +
-            "<Field Name=\"[Orders].[Lot]\" /></LastKnownSchemaFieldList></RecordSet></RecordSets></DatabaseSetup>");
-        Module1.ActiveFormatDoc = doc;
-        Module1.NamedDataSources[(IntPtr)doc] = new List<string> { "Serial", "Batch" };
         using (var dialog = new RFIDPasswordEntryDialog())
         {
-            Module1.PopulateRfidPasswordDialog(dialog);
-            Module1.ActiveFormatDoc = null;
-            Module1.NamedDataSources.Remove((IntPtr)doc);
+            Native.WithActiveDoc("Lot", () => Module1.PopulateRfidPasswordDialog(dialog), "Serial", "Batch");
             Assert.Equal(new object[] { "Serial", "Batch" }, Input<ComboBox>(dialog, "NamedDataSource").Items.Cast<object>());
             Input<ComboBox>(dialog, "DatabaseField").SelectedIndex = 0;
             Assert.Equal("[Orders].[Lot]", dialog.SelectedStoredFieldName);
@@ -180,9 +175,7 @@ public unsafe class DialogTests
     [Fact]
     public void J18_ScaleSetupWritesTheChosenScaleFromTheDepots()
     {
-        string scales = Path.GetTempFileName(), models = Path.GetTempFileName();
-        File.WriteAllLines(scales, new[] { "Old\tRetired", "Bench\tWS-10", "Floor\tWS-20" });
-        File.WriteAllLines(models, new[] { "WS-10", "WS-20" });
+        string scales = Native.TempFile("Old\tRetired\nBench\tWS-10\nFloor\tWS-20\n"), models = Native.TempFile("WS-10\nWS-20\n");
         SetDepots(scales, models);
         ATL.MfcString* name = Native.Str("Bench");
         string[] offered = null;
@@ -206,19 +199,14 @@ public unsafe class DialogTests
 
     private static void SetDepots(string scales, string models)
     {
-        fixed (char* s = scales, m = models)
-        {
-            Module1.SetScalesDepotLocation(s);
-            Module1.SetScaleModelsDepotLocation(m);
-        }
+        Module1.SetScalesDepotLocation(Native.Chars(scales));
+        Module1.SetScaleModelsDepotLocation(Native.Chars(models));
     }
 
     [Fact]
     public void ScaleRules_CancelKeepsTheName_AutoSelectKeepsOrReplaces_FaceDetectionNeedsReadableXml()
     {
-        string scales = Path.GetTempFileName(), models = Path.GetTempFileName();
-        File.WriteAllLines(scales, new[] { "Bench\tWS-10", "Floor\tWS-10" });
-        File.WriteAllLines(models, new[] { "WS-10" });
+        string scales = Native.TempFile("Bench\tWS-10\nFloor\tWS-10\n"), models = Native.TempFile("WS-10\n");
         SetDepots(scales, models);
         ATL.MfcString* name = Native.Str("Floor");
         Assert.False(Drive(h => Module1.ShowScaleSetupDialog((HWND__*)h, name), "Cancel", d => Input<ComboBox>(d, "ScaleName").SelectedIndex = 0));

@@ -1,8 +1,7 @@
-// Tests of J4 (rules), J5, J20, J21: job status, printer features, quantities, counters.
+// Tests of print-job status (J4), printer capabilities (J5), quantities and copies (J20), counters (J21).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -11,20 +10,19 @@ using BarTender.Managed.Serialization;
 using Maestro.Interface;
 using Microsoft.Win32.SafeHandles;
 using Xunit;
+using static Native;
 
 public unsafe class PrintingTests : IDisposable
 {
-    private static char* W(string s) => (char*)Marshal.StringToHGlobalUni(s);
-
-    private static void Start(uint job) => Module1.InitializeJobMonitor(W("Desk Printer"), job);
+    private static void Start(uint job) => Module1.InitializeJobMonitor(Chars("Desk Printer"), job);
 
     private static int Raise(uint job, JobEventType type, JobEventInfo info) => EventMonitor.RaiseJobEvent("Desk Printer", job, type, info);
 
     private static (string, string) Status()
     {
-        ATL.MfcString* status = Native.Str(""), description = Native.Str("");
+        ATL.MfcString* status = Str(""), description = Str("");
         Module1.CopyJobStatusToNative(status, description);
-        return (Native.Text(status), Native.Text(description));
+        return (Text(status), Text(description));
     }
 
     // Whether the event behind the native handle the host waits on is signaled.
@@ -41,7 +39,7 @@ public unsafe class PrintingTests : IDisposable
             HostStrings.Set(id, null);
         Module1.ResetJobMonitor();
         *Module1.GetReturnPrintDataInstance() = default;
-        Module1.InitializeBartenderData(W(""), W(""));
+        Module1.InitializeBartenderData(Chars(""), Chars(""));
         Module1.PendingFirstQuantity = Module1.PendingSecondQuantity = 0;
         Module1.PendingQuantityChanged = false;
         Module1.PerformanceCategoryName = Module1.PerformanceCategoryHelp = null;
@@ -49,7 +47,37 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J4_CancelEndsWithoutCompleting_InactiveReturnDataKeepsNoPages()
+    public void J4_JobCompletesWithPageCountThroughTheSpooler()
+    {
+        HostStrings.Set(34157U, "Job queued");
+        XMLReturnPrintDataSingleton* returnData = Module1.GetReturnPrintDataInstance();
+        returnData->Active = true;
+        Start(41U);
+        Assert.True(Module1.IsJobMonitorInitialized());
+        Raise(41U, JobEventType.Spooled, new JobEventInfo());
+        Assert.Equal(("Queued", "Job queued"), Status());
+
+        Raise(41U, JobEventType.Printed, new JobEventInfo());
+        Raise(41U, JobEventType.Completed, new JobEventInfo { PagesPrinted = 7 });
+        Assert.Equal("Sent (Printing Verified)", Status().Item1);
+        Assert.True(Module1.IsJobMonitorCompleted());
+        Assert.False(Module1.IsJobMonitorInitialized());
+        Assert.Equal(7, returnData->PagesPrinted[0]);
+        Assert.True(Signaled());
+        // Monitoring ended: the spooler's later events reach nobody.
+        Assert.Equal(0, Raise(41U, JobEventType.Sent, new JobEventInfo()));
+
+        // The message data services session reaches the host's services.
+        Assert.False(Module1.IsMessageDataServicesEnabled());
+        HostSettings.Set("MessageDataServices", "True");
+        Assert.True(Module1.IsMessageDataServicesEnabled());
+        Module1.StartJobMonitorSession(77, default, Chars("Desk Printer"), null, null, null, null, null, 41, default, null, 5U, null, false, null, true);
+        Assert.Contains(HostCalls.Log, e => e.Name == "StartPrintJobMonitor" && e.Args.StartsWith("77|") && e.Args.Contains("|Desk Printer|"));
+        HostSettings.Set("MessageDataServices", null);
+    }
+
+    [Fact]
+    public void JobMonitor_CancelEndsWithoutCompleting_InactiveReturnDataKeepsNoPages()
     {
         HostStrings.Set(34151U, "Job cancelled");
         XMLReturnPrintDataSingleton* data = Module1.GetReturnPrintDataInstance();
@@ -57,18 +85,15 @@ public unsafe class PrintingTests : IDisposable
         Start(5U);
         Raise(5U, JobEventType.Cancelled, new JobEventInfo { PagesPrinted = 2 });
         Assert.Equal(("Cancelled", "Job cancelled"), Status());
-        Assert.False(Module1.IsJobMonitorCompleted());
-        Assert.False(Module1.IsJobMonitorInitialized());
-        Assert.True(Module1.WasJobMonitorInitialized());
-        Assert.True(Signaled());
+        Assert.False(Module1.IsJobMonitorCompleted() || Module1.IsJobMonitorInitialized());
+        Assert.True(Module1.WasJobMonitorInitialized() && Signaled());
         Assert.Equal(2, data->PagesPrinted[0]);
 
         data->Active = false;
         Start(6U);
         Assert.False(Signaled());
         Raise(6U, JobEventType.Completed, new JobEventInfo { PagesPrinted = 9 });
-        Assert.True(Module1.IsJobMonitorCompleted());
-        Assert.True(Signaled());
+        Assert.True(Module1.IsJobMonitorCompleted() && Signaled());
         Assert.Equal(2, data->PagesPrinted[0]);
 
         // Disposing a monitor stops the shared subscription but leaves the flag as it was.
@@ -82,24 +107,24 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J4_EachMonitoringErrorEndsWithItsText_JobErrorKeepsMonitoring()
+    public void JobMonitor_EachMonitoringErrorEndsWithItsText_JobErrorKeepsMonitoring()
     {
         var ids = new Dictionary<ErrorType, uint>
         {
             { ErrorType.EventMonitoringDisabled, 34158U }, { ErrorType.SpoolFileReadFailed, 34161U },
             { ErrorType.SpoolFileWriteFailed, 34160U }, { ErrorType.PrinterDeleted, 34159U }, { ErrorType.SpoolDriverFailure, 34149U },
         };
-        uint job = 10U;
         foreach (KeyValuePair<ErrorType, uint> error in ids)
         {
             HostStrings.Set(error.Value, "error " + error.Value);
-            Start(++job);
+            Start(10U);
             Assert.Equal(1, EventMonitor.RaiseError(error.Key));
             Assert.Equal(("Unknown", "error " + error.Value), Status());
-            Assert.False(Module1.IsJobMonitorInitialized() || Module1.IsJobMonitorCompleted());
-            Assert.True(Signaled());
-            Assert.Equal(0, EventMonitor.RaiseError(error.Key));
         }
+        Assert.False(Module1.IsJobMonitorInitialized() || Module1.IsJobMonitorCompleted());
+        Assert.True(Signaled());
+        Assert.Equal(0, EventMonitor.RaiseError(ErrorType.PrinterDeleted));
+
         Start(20U);
         Raise(20U, JobEventType.Error, new JobEventInfo { PrinterStatus = "Out of labels" });
         Assert.Equal(("Error", "Out of labels"), Status());
@@ -109,31 +134,22 @@ public unsafe class PrintingTests : IDisposable
     [Fact]
     public void J5_PrinterFeaturesComeFromTheSettingsFiles()
     {
-        string models = Path.GetTempFileName(), printers = Path.GetTempFileName();
-        File.WriteAllText(models, "Disc 100 = CD, EPDI, ForceLeadTools\n");
-        File.WriteAllText(printers, "# printers\nShipping = Thermal, Roll, NewDeviceContext\n");
-        Module1.InitializeBartenderData(W(models), W(printers));
-        Assert.True(Module1.IsThermalPrinter(W("shipping"), W("Other")));
-        Assert.True(Module1.IsCdPrinter(W("Shipping"), W("Disc 100")));
-        Assert.False(Module1.IsCdPrinter(W("Shipping"), W("Other")));
-        Assert.False(Module1.IsPagePrinter(W("Shipping"), W("Disc 100")));
-        Assert.True(Module1.IsEpdiPrinterModel(W("Disc 100")));
-        File.Delete(models);
-        File.Delete(printers);
-    }
+        string models = TempFile("Disc 100 = CD, EPDI, ForceLeadTools\n"), printers = TempFile("# printers\nShipping = Thermal, Roll, NewDeviceContext\n");
+        Module1.InitializeBartenderData(Chars(models), Chars(printers));
+        Assert.True(Module1.IsThermalPrinter(Chars("shipping"), Chars("Other")));
+        Assert.True(Module1.IsCdPrinter(Chars("Shipping"), Chars("Disc 100")));
+        Assert.False(Module1.IsCdPrinter(Chars("Shipping"), Chars("Other")));
+        Assert.False(Module1.IsPagePrinter(Chars("Shipping"), Chars("Disc 100")));
+        Assert.True(Module1.IsEpdiPrinterModel(Chars("Disc 100")));
 
-    [Fact]
-    public void J5_OnlySetting7ReloadsThePrinterSettings()
-    {
-        string printers = Path.GetTempFileName();
-        File.WriteAllText(printers, "Office = Page\n");
-        Module1.InitializeBartenderData(W(""), W(printers));
-        File.WriteAllText(printers, "Office = Card\n");
+        // Only a change of setting 7 reloads the printer settings.
+        System.IO.File.WriteAllText(printers, "Shipping = Page\n");
         Module1.OnLocationSettingChanged(null, 6);
-        Assert.True(Module1.IsPagePrinter(W("Office"), W("")));
+        Assert.False(Module1.IsPagePrinter(Chars("Shipping"), Chars("")));
         Module1.OnLocationSettingChanged(null, 7);
-        Assert.False(Module1.IsPagePrinter(W("Office"), W("")));
-        File.Delete(printers);
+        Assert.True(Module1.IsPagePrinter(Chars("Shipping"), Chars("")));
+        System.IO.File.Delete(models);
+        System.IO.File.Delete(printers);
     }
 
     [Fact]
@@ -151,16 +167,10 @@ public unsafe class PrintingTests : IDisposable
         Module1.CopySerializedCopiesData((SerializedCopiesData*)&target, (SerializedCopiesData*)&source);
         Assert.Equal(8, target.Copies);
 
-        FormatDoc* doc = Native.Doc("<DatabaseSetup><RecordSets><RecordSet Name=\"Orders\"><LastKnownSchemaFieldList>" +
-            "<Field Name=\"[Orders].[Sku]\" /></LastKnownSchemaFieldList></RecordSet></RecordSets></DatabaseSetup>");
-        Module1.ActiveFormatDoc = doc;
-        Module1.NamedDataSources[(IntPtr)doc] = new List<string> { "Lot" };
         var fields = new List<PrintConditionField> { new PrintConditionField("Old", false) };
         GCHandle handle = GCHandle.Alloc(fields);
-        Module1.SetConditionalPrintFields((void*)GCHandle.ToIntPtr(handle));
+        WithActiveDoc("Sku", () => Module1.SetConditionalPrintFields((void*)GCHandle.ToIntPtr(handle)), "Lot");
         handle.Free();
-        Module1.ActiveFormatDoc = null;
-        Module1.NamedDataSources.Remove((IntPtr)doc);
         Assert.Equal(new[] { "Lot False", "[Orders].[Sku] True" }, fields.Select(f => f.Name + " " + f.IsDatabaseField));
 
         PerformancePublisher* publisher = Module1.GetPerformancePublisher();
@@ -174,7 +184,7 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J20_QuantityTypeAndValueBounds()
+    public void PrintQuantity_TypeAndValueBounds()
     {
         Module1.SetPrintQuantity(null, 0, 5);
         Assert.False(Module1.PendingQuantityChanged);

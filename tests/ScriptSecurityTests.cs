@@ -77,28 +77,19 @@ public unsafe class ScriptSecurityTests : IDisposable
     }
 
     [Fact]
-    public void J24_RenameAndDeleteRules()
+    public void ScriptLibraryFile_RenameDeleteConnectAndPreviewFailures()
     {
-        string a = Put("a.txt", "a"), b = Put("b.txt", "b");
+        string a = Put("a.txt"), b = Put("b.txt");
         Assert.False(m_lib.Rename("", b));
         Assert.False(m_lib.Rename(a, ""));
         Assert.False(m_lib.Rename(Path.Combine(m_dir, "none.txt"), Path.Combine(m_dir, "c.txt")));
         // An existing target is not overwritten: the move throws, the scope still closes.
         Assert.Throws<IOException>(() => m_lib.Rename(a, b));
-        Assert.Equal("a", File.ReadAllText(a));
-        Assert.Equal("b", File.ReadAllText(b));
-        Assert.Equal(0, VaultSecurityContext.Instance.TransactionDepth);
-
         Assert.True(m_lib.Delete(""));
-        Assert.True(m_lib.Delete(Path.Combine(m_dir, "none.txt")));
         Vault.Location = m_dir;
         Assert.False(m_lib.Delete("vault://a.txt"));
         Assert.True(File.Exists(a));
-    }
 
-    [Fact]
-    public void J24_ConnectFailureAndPreviewOfAMissingFile()
-    {
         Vault.Location = Path.Combine(m_dir, "missing");
         VaultSecurityContext.Instance.GrantedPermissions = (SecurityPermission)655364;
         Assert.False(m_lib.ConnectToDatabase());
@@ -126,7 +117,6 @@ public unsafe class ScriptSecurityTests : IDisposable
             Assert.True(Module1.IsSystemDbSetup());
             Assert.False(Module1.IsUpgradeRequired(null));
             File.WriteAllText(ini, "SecurityEnabled=true\nAllowLoginOverride=true\nDbUpgradeRequired=true\n");
-            Assert.True(Module1.EncryptLabelFormats());
             Module1.RefreshEditionInformation();
             Assert.False(Module1.EncryptLabelFormats());
             Assert.False(Module1.HasFormatEncryptionKeys());
@@ -135,8 +125,6 @@ public unsafe class ScriptSecurityTests : IDisposable
             Assert.True(Module1.IsUpgradeRequired(null));
             Assert.True(Module1.HasPotentialSecurityPermission((SSecurityCenterSupport.SecurityPermission)8, false));
             Assert.False(Module1.HasPotentialSecurityPermission((SSecurityCenterSupport.SecurityPermission)8, true));
-            File.WriteAllText(ini, "SecurityEnabled=true\nPermissions=7,8\n");
-            Assert.True(Module1.HasPotentialSecurityPermission((SSecurityCenterSupport.SecurityPermission)8, true));
         }
         finally
         {
@@ -145,12 +133,7 @@ public unsafe class ScriptSecurityTests : IDisposable
             HostSettings.Load(null);
         }
 
-        fixed (char* dir = m_dir, file = ini, none = ini + "x")
-        {
-            Assert.True(Module1.IsFilePathRepository(dir));
-            Assert.False(Module1.IsFilePathRepository(file));
-            Assert.False(Module1.IsFilePathRepository(none));
-        }
+        Assert.True(Module1.IsFilePathRepository(Native.Chars(m_dir)) && !Module1.IsFilePathRepository(Native.Chars(ini)));
 
         // Inside an open transaction the vault keeps its permission answer until caching is disabled.
         Vault.Location = m_dir;

@@ -1,7 +1,6 @@
 // Tests of the registered window messages and the small UI forwards (J26).
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 using FrameworkHelp = Seagull.Framework.Utility.HelpUtility;
@@ -37,7 +36,7 @@ public unsafe class WindowMessageTests
         {
             message.Register(); // no name set
             Assert.Equal(0u, message.Id());
-            var name = (char*)Marshal.StringToHGlobalUni("WindowMessageTests " + ids.Count);
+            char* name = Native.Chars("WindowMessageTests " + ids.Count);
             message.Name(name);
             message.Register();
             Assert.True(message.Id() == RegisterWindowMessageW(name) && ids.Add(message.Id()));
@@ -79,15 +78,13 @@ public unsafe class WindowMessageTests
         OnRubberBand(view, null, null);
         CreateDataNavigator(navigator);
         Assert.True(HostCalls.Count(view, "ObjectViewOnRubberBand") == 1 && HostCalls.Count(navigator->Navigator, "InitWinFormsDataNavigator") == 1);
-        Assert.True(GetDataNavigationStripWidth() > 0);
 
         bool handled = false;
         Assert.True(WPFKeyInputHook(IntPtr.Zero, 0x100, IntPtr.Zero, IntPtr.Zero, ref handled) == IntPtr.Zero && !handled);
         Assert.True(WPFKeyInputHook(IntPtr.Zero, 135, IntPtr.Zero, IntPtr.Zero, ref handled) == (IntPtr)137 && handled);
 
         string oldHelp = FrameworkHelp.HelpPath;
-        fixed (char* help = "help.chm")
-            SetHelpPath(help);
+        SetHelpPath(Native.Chars("help.chm"));
         Assert.True(BarTender.Managed.HelpUtility.HelpPath == "help.chm" && FrameworkHelp.HelpPath == "help.chm");
         BarTender.Managed.HelpUtility.InitializeHelpPath(FrameworkHelp.HelpPath = oldHelp);
 

@@ -17,10 +17,7 @@ namespace Seagull.Forms.Controls
         {
             try
             {
-                using (var reader = new StringReader(xml))
-                {
-                    return (ImageCaptureSettings)new XmlSerializer(typeof(ImageCaptureSettings)).Deserialize(reader);
-                }
+                return (ImageCaptureSettings)new XmlSerializer(typeof(ImageCaptureSettings)).Deserialize(new StringReader(xml));
             }
             catch (InvalidOperationException)
             {

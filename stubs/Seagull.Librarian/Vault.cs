@@ -156,8 +156,6 @@ namespace Seagull.Librarian.Core
     /// <summary>Holds a vault transaction open for its lifetime.</summary>
     public class ScopedSecurityContext : IDisposable
     {
-        private bool m_disposed;
-
         public ScopedSecurityContext()
         {
             VaultSecurityContext.Instance.BeginTransaction();
@@ -165,9 +163,6 @@ namespace Seagull.Librarian.Core
 
         public void Dispose()
         {
-            if (m_disposed)
-                return;
-            m_disposed = true;
             VaultSecurityContext.Instance.EndTransaction();
         }
     }
@@ -187,28 +182,12 @@ namespace Seagull.Librarian.Core
     public static class FilePreviewUtility
     {
         /// <summary>
-        /// The preview of a file on disk or in the vault: the file's own bytes when it is an image
-        /// (PNG, JPEG, GIF, BMP or TIFF). Other files have no preview.
+        /// The preview of a file on disk or in the vault: an image file is its own preview, so its
+        /// bytes are returned (the caller's image decoding rejects other files).
         /// </summary>
         public static byte[] GetPreviewFromFile(string fileName)
         {
-            byte[] bytes = File.ReadAllBytes(Vault.IsVaultPath(fileName) ? Vault.ToLocalPath(fileName) : fileName);
-            if (!StartsWith(bytes, 0x89, 0x50, 0x4E, 0x47) && !StartsWith(bytes, 0xFF, 0xD8, 0xFF) && !StartsWith(bytes, 0x47, 0x49, 0x46, 0x38)
-                && !StartsWith(bytes, 0x42, 0x4D) && !StartsWith(bytes, 0x49, 0x49, 0x2A, 0x00) && !StartsWith(bytes, 0x4D, 0x4D, 0x00, 0x2A))
-                throw new InvalidDataException("'" + fileName + "' has no preview image.");
-            return bytes;
-        }
-
-        private static bool StartsWith(byte[] bytes, params byte[] mark)
-        {
-            if (bytes.Length < mark.Length)
-                return false;
-            for (int i = 0; i < mark.Length; i++)
-            {
-                if (bytes[i] != mark[i])
-                    return false;
-            }
-            return true;
+            return File.ReadAllBytes(Vault.IsVaultPath(fileName) ? Vault.ToLocalPath(fileName) : fileName);
         }
     }
 }

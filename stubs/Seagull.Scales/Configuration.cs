@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
@@ -42,10 +43,7 @@ namespace Seagull.Scales.Configuration
         {
             try
             {
-                using (var reader = new StringReader(xml))
-                {
-                    return (ScaleSettings)new XmlSerializer(typeof(ScaleSettings)).Deserialize(reader);
-                }
+                return (ScaleSettings)new XmlSerializer(typeof(ScaleSettings)).Deserialize(new StringReader(xml));
             }
             catch (InvalidOperationException)
             {
@@ -65,26 +63,15 @@ namespace Seagull.Scales.Configuration
     /// </summary>
     public class ScalesDepot
     {
-        public List<ScaleDefinition> Scales { get; } = new List<ScaleDefinition>();
+        public List<ScaleDefinition> Scales { get; private set; }
 
-        /// <summary>
-        /// A path that is not set or a file that does not exist gives an empty depot.
-        /// </summary>
         public static ScalesDepot Load(string path)
         {
-            var depot = new ScalesDepot();
-            if (path != null && File.Exists(path))
+            return new ScalesDepot
             {
-                foreach (string line in File.ReadAllLines(path))
-                {
-                    string[] parts = line.Split(new[] { '\t' }, 2);
-                    if (parts[0].Trim().Length > 0)
-                    {
-                        depot.Scales.Add(new ScaleDefinition { Name = parts[0].Trim(), Model = parts.Length > 1 ? parts[1].Trim() : "" });
-                    }
-                }
-            }
-            return depot;
+                Scales = ScaleModelsDepot.ReadLines(path).Select(line => line.Split(new[] { '\t' }, 2))
+                    .Select(parts => new ScaleDefinition { Name = parts[0].Trim(), Model = parts.Length > 1 ? parts[1].Trim() : "" }).ToList()
+            };
         }
     }
 
@@ -93,25 +80,20 @@ namespace Seagull.Scales.Configuration
     /// </summary>
     public class ScaleModelsDepot
     {
-        public List<string> Models { get; } = new List<string>();
+        public List<string> Models { get; private set; }
 
-        /// <summary>
-        /// A path that is not set or a file that does not exist gives an empty depot.
-        /// </summary>
         public static ScaleModelsDepot Load(string path)
         {
-            var depot = new ScaleModelsDepot();
-            if (path != null && File.Exists(path))
-            {
-                foreach (string line in File.ReadAllLines(path))
-                {
-                    if (line.Trim().Length > 0)
-                    {
-                        depot.Models.Add(line.Trim());
-                    }
-                }
-            }
-            return depot;
+            return new ScaleModelsDepot { Models = ReadLines(path).ToList() };
+        }
+
+        /// <summary>
+        /// The file's lines, trimmed, without empty ones; none when the path is not set or the
+        /// file does not exist (an empty depot).
+        /// </summary>
+        internal static IEnumerable<string> ReadLines(string path)
+        {
+            return path != null && File.Exists(path) ? File.ReadAllLines(path).Select(line => line.Trim()).Where(line => line.Length > 0) : new string[0];
         }
     }
 
@@ -126,13 +108,10 @@ namespace Seagull.Scales.Configuration
     {
         private readonly ComboBox scale;
 
-        public ScaleSetupForm(IEnumerable<string> scaleNames, string selectedScaleName)
+        public ScaleSetupForm(List<string> scaleNames, string selectedScaleName)
         {
             scale = AddInput(nameof(ScaleName), new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            foreach (string name in scaleNames)
-            {
-                scale.Items.Add(name);
-            }
+            scale.Items.AddRange(scaleNames.ToArray());
             scale.SelectedItem = selectedScaleName;
         }
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 /// <summary>
@@ -34,13 +33,11 @@ public static class HostSettings
             s_set[key] = value;
     }
 
-    /// <summary>Reads the file given to Load again, so edits to it take effect.</summary>
+    /// <summary>Reads the file given to Load again, so edits to it take effect (no file: no file values).</summary>
     internal static void Reload()
     {
-        if (s_path == null)
-            return;
         var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        foreach (string line in File.ReadAllLines(s_path))
+        foreach (string line in s_path != null ? File.ReadAllLines(s_path) : new string[0])
         {
             int eq = line.IndexOf('=');
             if (eq > 0 && !line.TrimStart().StartsWith("#"))
@@ -58,8 +55,6 @@ public static class HostSettings
 
     internal static bool IsOn(string key) => bool.TryParse(Get(key), out bool on) && on;
 
-    internal static int GetInt(string key, int defaultValue) => int.TryParse(Get(key), out int v) ? v : defaultValue;
-
     internal static List<string> GetList(string key) =>
         (Get(key) ?? "").Split(',').Select(s => s.Trim()).Where(s => s.Length != 0).ToList();
 }
@@ -67,41 +62,19 @@ public static class HostSettings
 /// <summary>The host's string table, empty until the host's part fills it.</summary>
 public static unsafe class HostStrings
 {
-    private static readonly Dictionary<uint, string> s_text = new Dictionary<uint, string>();
     private static readonly Dictionary<uint, IntPtr> s_native = new Dictionary<uint, IntPtr>();
-    private static readonly Dictionary<uint, string> s_assigned = new Dictionary<uint, string>();
 
     public static void Set(uint id, string text)
     {
-        lock (s_text)
-            s_text[id] = text;
+        fixed (char* p = text)
+            Module1.AssignString(Get(id), p);
     }
 
     /// <summary>
     /// The native string for id; an unknown id gives an empty string. Each id keeps one native
-    /// string for the life of the process, updated when the table entry changes.
+    /// string for the life of the process, which Set updates.
     /// </summary>
-    internal static ATL.MfcString* Get(uint id)
-    {
-        lock (s_text)
-        {
-            if (!s_native.TryGetValue(id, out IntPtr slot))
-            {
-                slot = Marshal.AllocHGlobal(sizeof(ATL.MfcString));
-                *(long*)slot = 0L;
-                s_native[id] = slot;
-            }
-            s_text.TryGetValue(id, out string text);
-            text = text ?? "";
-            if (!s_assigned.TryGetValue(id, out string old) || old != text)
-            {
-                fixed (char* p = text)
-                    Module1.AssignString((ATL.MfcString*)slot, p);
-                s_assigned[id] = text;
-            }
-            return (ATL.MfcString*)slot;
-        }
-    }
+    internal static ATL.MfcString* Get(uint id) => (ATL.MfcString*)Module1.KeyedBlock(s_native, id, sizeof(ATL.MfcString));
 }
 
 /// <summary>The host's message box answers with Result (IDOK = 1 unless the host's part sets another).</summary>

@@ -7,28 +7,15 @@ internal unsafe partial class Module1
     // The first entry of the edition list PrepareEditionList builds: the lowest edition.
     private const int LowestEdition = 1048576;
 
-    private static PerformancePublisher* s_performancePublisher;
-    private static XMLReturnPrintDataSingleton* s_returnPrintData;
-
     /// <summary>The host's publisher, created zeroed on first use.</summary>
-    internal static PerformancePublisher* GetPerformancePublisher()
-    {
-        if (s_performancePublisher == null)
-            s_performancePublisher = Zeroed((PerformancePublisher*)@new((ulong)sizeof(PerformancePublisher)));
-        return s_performancePublisher;
-    }
+    internal static PerformancePublisher* GetPerformancePublisher() => ClassStatic<PerformancePublisher>("Instance");
 
     internal static void PerformancePublisher_IncrementCounter(PerformancePublisher* p) => p->Counter++;
     internal static void PerformancePublisher_IncrementSeconds(PerformancePublisher* p) => p->Seconds++;
     internal static void PerformancePublisher_IncrementSize(PerformancePublisher* p, int size) => p->Size += size;
 
     /// <summary>The host's return-print-data collector, created inactive on first use.</summary>
-    internal static XMLReturnPrintDataSingleton* GetReturnPrintDataInstance()
-    {
-        if (s_returnPrintData == null)
-            s_returnPrintData = Zeroed((XMLReturnPrintDataSingleton*)@new((ulong)sizeof(XMLReturnPrintDataSingleton)));
-        return s_returnPrintData;
-    }
+    internal static XMLReturnPrintDataSingleton* GetReturnPrintDataInstance() => ClassStatic<XMLReturnPrintDataSingleton>("Instance");
 
     internal static bool IsReturnPrintDataActive(XMLReturnPrintDataSingleton* p) => p->Active;
 
@@ -40,7 +27,7 @@ internal unsafe partial class Module1
 
     internal static void PrintCopiesData_Copy(PrintCopiesData* p, PrintCopiesData* source) => *p = *source;
 
-    internal static bool GetFormatDocSaveFlag(FormatDoc* doc) => ((byte*)doc)[8] != 0;
+    internal static bool GetFormatDocSaveFlag(FormatDoc* doc) => doc->SaveFlag;
 
     internal static void populateIsCustomCommand(DbConfigurationInfo* p, bool value) => p->IsCustomCommand = value;
     internal static void populateShouldConvertSQLPerDatabaseType(DbConfigurationInfo* p, bool value) => p->ShouldConvertSqlPerDatabaseType = value;
@@ -142,19 +129,8 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The designer's measurement unit: 0 inches, 1 centimeters, 2 millimeters (setting Units).</summary>
-    internal static int GetUnits() => HostSettings.GetInt("Units", 0);
+    internal static int GetUnits() => int.TryParse(HostSettings.Get("Units"), out int units) ? units : 0;
 
     /// <summary>Enough places to show about a thousandth of an inch: inches 3, centimeters 2, millimeters 1.</summary>
-    internal static int GetDecimalPlaces(int units)
-    {
-        switch (units)
-        {
-            case 0:
-                return 3;
-            case 2:
-                return 1;
-            default:
-                return 2;
-        }
-    }
+    internal static int GetDecimalPlaces(int units) => units == 0 ? 3 : units == 2 ? 1 : 2;
 }

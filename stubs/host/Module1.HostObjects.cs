@@ -60,30 +60,15 @@ internal unsafe partial class Module1
     private static readonly Dictionary<string, IntPtr> s_classStatics = new Dictionary<string, IntPtr>();
 
     /// <summary>
-    /// The static native object of type T that belongs to one class (a message map or runtime
-    /// class): allocated zeroed on first use, then the same address for that class every time.
+    /// The static native object of type T that belongs to one owner (a class's message map or
+    /// runtime class, a singleton): allocated zeroed on first use, then the same address every time.
     /// </summary>
-    private static T* ClassStatic<T>(string owner) where T : unmanaged
-    {
-        string key = typeof(T).Name + ":" + owner;
-        lock (s_classStatics)
-        {
-            if (!s_classStatics.TryGetValue(key, out IntPtr p))
-            {
-                p = Marshal.AllocHGlobal(sizeof(T));
-                Zeroed((T*)p);
-                s_classStatics[key] = p;
-            }
-            return (T*)p;
-        }
-    }
+    private static T* ClassStatic<T>(string owner) where T : unmanaged => (T*)KeyedBlock(s_classStatics, typeof(T).Name + ":" + owner, sizeof(T));
 
     /// <summary>In-place construction: the host objects start out all zero.</summary>
     private static T* Zeroed<T>(T* p) where T : unmanaged
     {
-        byte* q = (byte*)p;
-        for (int i = 0; i < sizeof(T); i++)
-            q[i] = 0;
+        *p = default;
         return p;
     }
 
@@ -256,11 +241,9 @@ internal unsafe partial class Module1
         return !engine->Cancelled;
     }
 
-    internal static void RunScriptCommand(ScriptEditorEngine_PCT* engine, bool flag, char* method, char* code)
-    {
-        string args = (method == null ? "" : new string(method)) + "|" + (code == null ? "" : new string(code));
-        HostCalls.Record(engine, nameof(RunScriptCommand), args);
-    }
+    // new string((char*)null) is "", so null texts are recorded empty.
+    internal static void RunScriptCommand(ScriptEditorEngine_PCT* engine, bool flag, char* method, char* code) =>
+        HostCalls.Record(engine, nameof(RunScriptCommand), new string(method) + "|" + new string(code));
 
     internal static void SetTextFileCommand(FormatDoc* doc, ATL.MfcString* objectName, _GUID dataSourceGuid, void* reserved, ATL.MfcString* eventName, BtScriptEditor_AllObjectsBridge.DataSourceType type)
     {
@@ -271,7 +254,7 @@ internal unsafe partial class Module1
     /// <summary>The host's message box: the text is recorded, the answer is HostMessageBox.Result.</summary>
     internal static int SeagullMessage(uint id, CWnd* parent, char* text, long a1, long a2, long a3, long a4, long a5, long a6, long a7, long a8, long a9, long a10, long a11, long a12, long a13, long a14, long a15)
     {
-        HostCalls.Record(parent, nameof(SeagullMessage), id + "|" + (text == null ? "" : new string(text)));
+        HostCalls.Record(parent, nameof(SeagullMessage), id + "|" + new string(text));
         return HostMessageBox.Result;
     }
 

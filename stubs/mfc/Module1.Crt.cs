@@ -172,11 +172,11 @@ internal unsafe partial class Module1
         return n;
     }
 
-    /// <summary>Frees a BSTR: the block starts 4 bytes (the byte count) before the characters.</summary>
+    /// <summary>Frees a BSTR: the malloc block starts 4 bytes (the byte count) before the characters.</summary>
     internal static void SysFreeString(char* bstr)
     {
         if (bstr != null)
-            Marshal.FreeHGlobal(new IntPtr((byte*)bstr - 4));
+            free((byte*)bstr - 4);
     }
 
     /// <summary>Frees a BSTR value (VT_BSTR, not by reference) and leaves VT_EMPTY; E_INVALIDARG for null.</summary>
@@ -197,16 +197,9 @@ internal unsafe partial class Module1
     {
         if (instance != 0 || id < 32512 || id > 32651)
             return null;
-        lock (s_cursors)
-        {
-            if (!s_cursors.TryGetValue(id, out IntPtr handle))
-            {
-                handle = new IntPtr(@new(8));
-                ((HICON__*)handle)->unused = (int)id;
-                s_cursors.Add(id, handle);
-            }
-            return (HICON__*)handle;
-        }
+        var cursor = (HICON__*)KeyedBlock(s_cursors, id, sizeof(HICON__));
+        cursor->unused = (int)id;
+        return cursor;
     }
 
     /// <summary>Makes cursor current and returns the previous one.</summary>

@@ -50,7 +50,6 @@ internal sealed class MfcWindowState
 internal unsafe partial class Module1
 {
     private static char* s_emptyString;
-    private static CRuntimeClass* s_wndRuntimeClass;
     private static void* s_moduleState;
     private static readonly Dictionary<(IntPtr, int), IntPtr> s_configSlots = new Dictionary<(IntPtr, int), IntPtr>();
     internal static readonly Dictionary<IntPtr, MfcWindowState> s_mfcWindows = new Dictionary<IntPtr, MfcWindowState>();
@@ -67,6 +66,22 @@ internal unsafe partial class Module1
 
     /// <summary>The module state block (one per process).</summary>
     internal static void* AfxGetModuleState() => s_moduleState != null ? s_moduleState : (s_moduleState = @new(64));
+
+    /// <summary>The zeroed native block of size bytes kept in blocks for key: made on first use, the same address after.</summary>
+    internal static void* KeyedBlock<TKey>(Dictionary<TKey, IntPtr> blocks, TKey key, int size)
+    {
+        lock (blocks)
+        {
+            if (!blocks.TryGetValue(key, out IntPtr p))
+            {
+                p = new IntPtr(@new((ulong)size));
+                if (p == IntPtr.Zero)
+                    AfxThrowMemoryException();
+                blocks.Add(key, p);
+            }
+            return p.ToPointer();
+        }
+    }
 
     // ---- Strings ----
 
@@ -109,8 +124,8 @@ internal unsafe partial class Module1
     /// <summary>Ordinal comparison: &lt;0, 0, &gt;0; a null p counts as empty.</summary>
     internal static int CompareString(ATL.MfcString* s, char* p)
     {
-        ATL.MfcStringData empty = default;
-        return CompareWide(GetStringBuffer((ATL.MfcStringData*)s), p != null ? p : GetStringBuffer(&empty), ulong.MaxValue, false);
+        char empty = '\0';
+        return CompareWide(GetStringBuffer((ATL.MfcStringData*)s), p != null ? p : &empty, ulong.MaxValue, false);
     }
 
     /// <summary>Copies p (null = empty) into s, then frees the old buffer (p may point into it).</summary>
@@ -170,38 +185,31 @@ internal unsafe partial class Module1
     /// <summary>MFC string length prefix: FF FEFF when unicode, then the length in 1, 1+2, 1+2+4 or 1+2+4+8 bytes.</summary>
     internal static void AfxWriteStringLength(CArchive* ar, ulong length, int unicode)
     {
-        var bytes = new List<byte>();
-        void Put(ulong v, int size)
-        {
-            for (int i = 0; i < size; i++)
-                bytes.Add((byte)(v >> (8 * i)));
-        }
+        var w = new BinaryWriter(ArchiveStream(ar));
         if (unicode != 0)
         {
-            Put(0xFF, 1);
-            Put(0xFFFE, 2);
+            w.Write((byte)0xFF);
+            w.Write((ushort)0xFFFE);
         }
         if (length < 0xFF)
-            Put(length, 1);
-        else
         {
-            Put(0xFF, 1);
-            if (length < 0xFFFE)
-                Put(length, 2);
-            else
-            {
-                Put(0xFFFF, 2);
-                if (length < 0xFFFFFFFF)
-                    Put(length, 4);
-                else
-                {
-                    Put(0xFFFFFFFF, 4);
-                    Put(length, 8);
-                }
-            }
+            w.Write((byte)length);
+            return;
         }
-        fixed (byte* p = bytes.ToArray())
-            WriteToArchive(ar, p, (uint)bytes.Count);
+        w.Write((byte)0xFF);
+        if (length < 0xFFFE)
+        {
+            w.Write((ushort)length);
+            return;
+        }
+        w.Write((ushort)0xFFFF);
+        if (length < 0xFFFFFFFF)
+        {
+            w.Write((uint)length);
+            return;
+        }
+        w.Write(uint.MaxValue);
+        w.Write(length);
     }
 
     /// <summary>CArchive &gt;&gt; int: reads 4 bytes; a short read throws CArchiveException endOfFile (3).</summary>
@@ -298,20 +306,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The settings object's string slot for key (one native ATL.MfcString per (settings, key)).</summary>
-    internal static ATL.MfcString* xca(eq* settings, int key)
-    {
-        lock (s_configSlots)
-        {
-            if (!s_configSlots.TryGetValue((new IntPtr(settings), key), out IntPtr slot))
-            {
-                slot = new IntPtr(@new(8));
-                if (slot == IntPtr.Zero)
-                    AfxThrowMemoryException();
-                s_configSlots.Add((new IntPtr(settings), key), slot);
-            }
-            return (ATL.MfcString*)slot;
-        }
-    }
+    internal static ATL.MfcString* xca(eq* settings, int key) => (ATL.MfcString*)KeyedBlock(s_configSlots, (new IntPtr(settings), key), 8);
 
     // ---- CWnd stand-in ----
 
@@ -373,38 +368,24 @@ internal unsafe partial class Module1
     /// <summary>CWnd::PreTranslateMessage translates nothing itself (0).</summary>
     internal static int WndPreTranslateMessage(CWnd* wnd, tagMSG* msg) => 0;
 
-    internal static CRuntimeClass* GetWndRuntimeClass()
-    {
-        if (s_wndRuntimeClass == null)
-        {
-            var rc = (CRuntimeClass*)@new((ulong)sizeof(CRuntimeClass));
-            rc->m_lpszClassName = (sbyte*)Marshal.StringToHGlobalAnsi("CWnd");
-            rc->m_nObjectSize = sizeof(CWnd);
-            rc->m_wSchema = 0xFFFF;
-            s_wndRuntimeClass = rc;
-        }
-        return s_wndRuntimeClass;
-    }
+    internal static CRuntimeClass* GetWndRuntimeClass() => ClassStatic<CRuntimeClass>("CWnd");
 
     // ---- std::tr1 shared pointers, std::list ----
 
-    internal static void ReleaseFirstSharedBase(std.tr1.FirstSharedBase* p) => ReleaseShared((void**)p);
+    internal static void ReleaseFirstSharedBase(std.tr1.FirstSharedBase* p) => ReleaseSharedHandleBase((std.tr1.SharedHandleBase*)p);
 
-    internal static void ReleaseSecondSharedBase(std.tr1.SecondSharedBase* p) => ReleaseShared((void**)p);
-
-    internal static void ReleaseSharedHandleBase(std.tr1.SharedHandleBase* p) => ReleaseShared((void**)p);
+    internal static void ReleaseSecondSharedBase(std.tr1.SecondSharedBase* p) => ReleaseSharedHandleBase((std.tr1.SharedHandleBase*)p);
 
     /// <summary>Drops one use; the last one deletes the object and the count. The pointer is emptied.</summary>
-    private static void ReleaseShared(void** p)
+    internal static void ReleaseSharedHandleBase(std.tr1.SharedHandleBase* p)
     {
-        int* uses = (int*)p[1];
-        if (uses != null && --*uses == 0)
+        if (p->_Rep != null && --*p->_Rep == 0)
         {
-            delete(p[0]);
-            delete(uses);
+            delete(p->_Ptr);
+            delete(p->_Rep);
         }
-        p[0] = null;
-        p[1] = null;
+        p->_Ptr = null;
+        p->_Rep = null;
     }
 
     internal static void DestructPathItemListBase(std.PathItemListBase* list) => ClearPathNodes(&list->_List, true);

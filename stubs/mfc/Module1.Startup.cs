@@ -147,10 +147,8 @@ internal unsafe partial class Module1
         SetStringHandleTarget((NativeModuleHandle*)b, "The C++ module failed to load during native initialization.\n");
         if (__native_startup_state == __enative_startup_state.__initializing)
             throw new InvalidOperationException("Native startup is already in progress.");
-        if (RequiresNativeInit() && __native_startup_state == __enative_startup_state.__uninitialized)
+        if (__native_startup_state == __enative_startup_state.__uninitialized)
         {
-            s_processStartupState = Progress.State.Started;
-            __native_startup_state = __enative_startup_state.__initializing;
             __native_startup_state = __enative_startup_state.__initialized;
             s_nativeStartupOwned = true;
             s_processStartupState = Progress.State.Finished;

@@ -97,22 +97,10 @@ public struct CCmdUI { }
 
 public struct CDataExchange { }
 
-public unsafe struct AFX_MSGMAP
-{
-    public void* pfnGetBaseMap;
-    public void* lpEntries;
-}
+/// <summary>Message maps and runtime classes are only handed on by address (one block per class).</summary>
+public struct AFX_MSGMAP { }
 
-public unsafe struct CRuntimeClass
-{
-    public sbyte* m_lpszClassName;
-    public int m_nObjectSize;
-    public uint m_wSchema;
-    public void* m_pfnCreateObject;
-    public void* m_pfnGetBaseClass;
-    public CRuntimeClass* m_pNextClass;
-    public void* m_pClassInit;
-}
+public struct CRuntimeClass { }
 
 /// <summary>List node (a POSITION is a node pointer). In a CStringList the data field holds the
 /// ATL.MfcString itself.</summary>
@@ -231,7 +219,8 @@ namespace std
     /// <summary>Owns its items (each _Myval an @new block).</summary>
     public struct PathItemListBase { public PathItemNodeList _List; }
 
-    public struct PathItemList { public PathItemNodeList _List; }
+    /// <summary>Read as PathItemListBase.</summary>
+    public struct PathItemList { }
 
     /// <summary>Holds item pointers it does not own.</summary>
     public struct PathItemPointerList { public PathItemNodeList _List; }
@@ -243,33 +232,28 @@ namespace std
 
 namespace std.tr1
 {
-    /// <summary>Shared pointer: _Ptr the object, _Rep an @new'd int use count; both freed at 0.</summary>
+    /// <summary>
+    /// Shared pointer: _Ptr the object, _Rep an @new'd int use count; both freed at 0. The other
+    /// shared pointer types below have this layout and are read as it.
+    /// </summary>
     public unsafe struct SharedHandleBase { public void* _Ptr; public int* _Rep; }
 
-    public unsafe struct SharedHandleHolder { public void* _Ptr; public int* _Rep; }
+    public struct SharedHandleHolder { }
 
-    public unsafe struct FirstSharedBase { public void* _Ptr; public int* _Rep; }
+    public struct FirstSharedBase { }
 
-    public unsafe struct FirstSharedHolder { public void* _Ptr; public int* _Rep; }
+    public struct FirstSharedHolder { }
 
-    public unsafe struct SecondSharedBase { public void* _Ptr; public int* _Rep; }
+    public struct SecondSharedBase { }
 
-    public unsafe struct SecondSharedHolder { public void* _Ptr; public int* _Rep; }
+    public struct SecondSharedHolder { }
 }
 
 namespace Gdiplus
 {
     /// <summary>nativePath: GCHandle (as IntPtr) of a System.Drawing.Drawing2D.GraphicsPath.</summary>
-    public struct GraphicsPath
-    {
-        public System.IntPtr nativePath;
-        public int lastResult;
-    }
+    public struct GraphicsPath { public System.IntPtr nativePath; }
 
     /// <summary>nativePen: GCHandle (as long) of a System.Drawing.Pen.</summary>
-    public struct Pen
-    {
-        public long nativePen;
-        public int lastResult;
-    }
+    public struct Pen { public long nativePen; }
 }

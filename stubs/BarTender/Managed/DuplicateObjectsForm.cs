@@ -1,5 +1,6 @@
 // Replacement for the managed duplicate-objects dialog: one input per property, OK/Cancel.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace BarTender.Managed
@@ -19,10 +20,7 @@ namespace BarTender.Managed
             horizontalOffset = AddInput(nameof(HorizontalOffset), new NumericUpDown { Minimum = -1000000000m, Maximum = 1000000000m });
             verticalOffset = AddInput(nameof(VerticalOffset), new NumericUpDown { Minimum = -1000000000m, Maximum = 1000000000m });
             units = AddInput(nameof(Units), new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            foreach (Units unit in Enum.GetValues(typeof(Units)))
-            {
-                units.Items.Add(unit);
-            }
+            units.Items.AddRange(Enum.GetValues(typeof(Units)).Cast<object>().ToArray());
             units.SelectedIndex = 0;
             cloneDataSourceValues = AddInput(nameof(CloneDataSourceValues), new CheckBox());
             // Duplicating to one side only is a choice on front/back designs alone.

@@ -2,6 +2,7 @@
 // the host's color drop-down for the color; OK/Cancel.
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace BarTender.Managed.FillOptions
@@ -20,10 +21,7 @@ namespace BarTender.Managed.FillOptions
         public FillOptionsForm()
         {
             mode = AddInput(nameof(Mode), new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            foreach (FillMode fillMode in Enum.GetValues(typeof(FillMode)))
-            {
-                mode.Items.Add(fillMode);
-            }
+            mode.Items.AddRange(Enum.GetValues(typeof(FillMode)).Cast<object>().ToArray());
             mode.SelectedIndex = 0;
             Button color = AddInput("Color", new Button { BackColor = Color.Black });
             color.Click += delegate

@@ -123,13 +123,7 @@ namespace BarTender.Managed.GlobalData
 
         public EGlobalDataResult IsSupportedByCurrentDatabaseVersion()
         {
-            lock (m_lock)
-            {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
-                return m_version < MinimumDatabaseVersion ? EGlobalDataResult.DatabaseVersionNotSupported : EGlobalDataResult.Success;
-            }
+            return WhenConnected(() => m_version < MinimumDatabaseVersion ? EGlobalDataResult.DatabaseVersionNotSupported : EGlobalDataResult.Success);
         }
 
         /// <summary>Turns connection change notification on; returns whether it was on already.</summary>
@@ -151,27 +145,21 @@ namespace BarTender.Managed.GlobalData
 
         public EGlobalDataResult CreatePath(string path)
         {
-            lock (m_lock)
+            return WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 path = Normalize(path);
                 if (m_folders.Contains(path))
                     return EGlobalDataResult.FolderAlreadyExists;
                 AddFolder(path);
                 return EGlobalDataResult.Success;
-            }
+            });
         }
 
         /// <summary>Removes the folder, its subfolders, their fields and every reference to those fields.</summary>
         public EGlobalDataResult DeleteFolderAndContents(string path, bool waitForRefresh)
         {
-            lock (m_lock)
+            EGlobalDataResult result = WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 path = Normalize(path);
                 if (!m_folders.Contains(path))
                     return EGlobalDataResult.FolderNotFound;
@@ -182,66 +170,55 @@ namespace BarTender.Managed.GlobalData
                     foreach (HashSet<string> fields in m_references.Values)
                         fields.Remove(field);
                 }
-            }
-            if (waitForRefresh)
+                return EGlobalDataResult.Success;
+            });
+            if (result == EGlobalDataResult.Success && waitForRefresh)
                 Refresh();
-            return EGlobalDataResult.Success;
+            return result;
         }
 
         /// <summary>Moves oldPath/folderName with its contents to newPath/folderName (an empty path is the top).</summary>
         public EGlobalDataResult MoveFolder(string oldPath, string newPath, string folderName)
         {
-            lock (m_lock)
+            return WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 newPath = Normalize(newPath);
                 if (newPath.Length != 0 && !m_folders.Contains(newPath))
                     return EGlobalDataResult.FolderNotFound;
                 return Relocate(Combine(Normalize(oldPath), folderName), Combine(newPath, folderName));
-            }
+            });
         }
 
         /// <summary>Gives the folder at path the name newName, keeping its place and contents.</summary>
         public EGlobalDataResult RenameFolder(string path, string newName)
         {
-            lock (m_lock)
+            return WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 path = Normalize(path);
                 int slash = path.LastIndexOf('/');
                 return Relocate(path, Combine(slash < 0 ? "" : path.Substring(0, slash), newName));
-            }
+            });
         }
 
         /// <summary>A renamed document keeps its references under the new name.</summary>
         public EGlobalDataResult RenameReference(string oldDocument, string newDocument)
         {
-            lock (m_lock)
+            return WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 if (m_references.TryGetValue(oldDocument, out HashSet<string> fields))
                 {
                     m_references.Remove(oldDocument);
                     References(newDocument).UnionWith(fields);
                 }
                 return EGlobalDataResult.Success;
-            }
+            });
         }
 
         /// <summary>Drops the document's references to fields it no longer uses.</summary>
         public EGlobalDataResult RemoveDeadReferences(string document, List<string> fieldsInUse)
         {
-            lock (m_lock)
+            return WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 if (m_references.TryGetValue(document, out HashSet<string> fields))
                 {
                     var inUse = new HashSet<string>(fieldsInUse ?? new List<string>(), StringComparer.OrdinalIgnoreCase);
@@ -250,19 +227,16 @@ namespace BarTender.Managed.GlobalData
                         m_references.Remove(document);
                 }
                 return EGlobalDataResult.Success;
-            }
+            });
         }
 
         public EGlobalDataResult RemoveAllReferences()
         {
-            lock (m_lock)
+            return WhenConnected(() =>
             {
-                EGlobalDataResult result = Connected();
-                if (result != EGlobalDataResult.Success)
-                    return result;
                 m_references.Clear();
                 return EGlobalDataResult.Success;
-            }
+            });
         }
 
         /// <summary>Waits up to RefreshIntervalMilliseconds for client updates to be resumed; true when they are.</summary>
@@ -318,6 +292,16 @@ namespace BarTender.Managed.GlobalData
         private void Notify(EGlobalDataResult result)
         {
             OnCacheRefreshed?.Invoke(result);
+        }
+
+        /// <summary>Runs the operation under the lock when the store is connected; else gives the connection's result.</summary>
+        private EGlobalDataResult WhenConnected(Func<EGlobalDataResult> operation)
+        {
+            lock (m_lock)
+            {
+                EGlobalDataResult result = Connected();
+                return result == EGlobalDataResult.Success ? operation() : result;
+            }
         }
 
         private EGlobalDataResult Connected()

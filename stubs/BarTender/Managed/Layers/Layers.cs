@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace BarTender.Managed.Layers
 {
@@ -18,20 +19,7 @@ namespace BarTender.Managed.Layers
         /// <summary>
         /// The layer with the id, or null when there is none.
         /// </summary>
-        public LayerListItem this[Guid id]
-        {
-            get
-            {
-                foreach (LayerListItem layer in this)
-                {
-                    if (layer.Id == id)
-                    {
-                        return layer;
-                    }
-                }
-                return null;
-            }
-        }
+        public LayerListItem this[Guid id] => this.FirstOrDefault(layer => layer.Id == id);
     }
 
     public class LayerPropertiesForm : Seagull.Forms.DialogForm
@@ -53,7 +41,6 @@ namespace BarTender.Managed.Layers
 
         public bool CanMoveLayerUp { get; private set; }
         public bool CanMoveLayerDown { get; private set; }
-        public bool CanDeleteLayer { get; private set; }
 
         /// <summary>
         /// Work queued for the control's dispatcher; DispatcherInvoke runs it.
@@ -75,15 +62,13 @@ namespace BarTender.Managed.Layers
         public bool ThemeApplied { get; internal set; }
 
         /// <summary>
-        /// Sets the toolbar buttons from the active layer's place: up and down move it, delete
-        /// needs another layer to remain.
+        /// Sets the toolbar's move buttons from the active layer's place.
         /// </summary>
         public void RefreshToolbar()
         {
             bool hasActive = ActiveLayer != null;
             CanMoveLayerUp = hasActive && ActiveLayerIndex > 0;
             CanMoveLayerDown = hasActive && ActiveLayerIndex < Layers.Count - 1;
-            CanDeleteLayer = hasActive && Layers.Count > 1;
         }
 
         public void DispatcherInvoke()

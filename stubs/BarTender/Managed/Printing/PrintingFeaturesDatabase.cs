@@ -21,7 +21,6 @@ namespace BarTender.Managed
 
     public static class PrintingFeaturesDatabase
     {
-        private static readonly object s_lock = new object();
         private static string s_modelFile;
         private static string s_printerFile;
         private static Dictionary<string, HashSet<string>> s_models = Read(null);
@@ -29,22 +28,16 @@ namespace BarTender.Managed
 
         internal static void Load(string modelFile, string printerFile)
         {
-            lock (s_lock)
-            {
-                s_modelFile = modelFile;
-                s_printerFile = printerFile;
-            }
+            s_modelFile = modelFile;
+            s_printerFile = printerFile;
             Reload();
         }
 
         /// <summary>Reads both files named at Initialize again.</summary>
         public static void Reload()
         {
-            lock (s_lock)
-            {
-                s_models = Read(s_modelFile);
-                s_printers = Read(s_printerFile);
-            }
+            s_models = Read(s_modelFile);
+            s_printers = Read(s_printerFile);
         }
 
         public static bool IsThermalPrinter(string printer, string model) => Has(printer, model, "Thermal");
@@ -71,10 +64,7 @@ namespace BarTender.Managed
 
         private static bool Has(string printer, string model, string feature)
         {
-            lock (s_lock)
-            {
-                return Lists(s_printers, printer, feature) || Lists(s_models, model, feature);
-            }
+            return Lists(s_printers, printer, feature) || Lists(s_models, model, feature);
         }
 
         private static bool Lists(Dictionary<string, HashSet<string>> entries, string name, string feature)

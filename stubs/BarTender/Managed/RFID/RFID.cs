@@ -8,7 +8,7 @@ namespace BarTender.Managed.RFID
     public class RFIDPasswordEntryDialog : Seagull.Forms.DialogForm
     {
         private readonly ComboBox namedDataSources, databaseFields;
-        private List<string> storedFieldNames = new List<string>();
+        private List<string> storedFieldNames;
 
         public RFIDPasswordEntryDialog()
         {
@@ -18,7 +18,8 @@ namespace BarTender.Managed.RFID
 
         public void SetNamedDataSources(List<string> names)
         {
-            Fill(namedDataSources, names);
+            namedDataSources.Items.Clear();
+            namedDataSources.Items.AddRange(names.ToArray());
         }
 
         /// <summary>
@@ -26,23 +27,15 @@ namespace BarTender.Managed.RFID
         /// </summary>
         public void SetDatabaseFields(List<string> fieldNames, List<string> storedNames)
         {
-            Fill(databaseFields, fieldNames);
-            storedFieldNames = storedNames ?? new List<string>();
+            databaseFields.Items.Clear();
+            databaseFields.Items.AddRange(fieldNames.ToArray());
+            storedFieldNames = storedNames;
         }
 
         /// <summary>
         /// The chosen field as the setup stores it; null when none is chosen.
         /// </summary>
-        public string SelectedStoredFieldName => databaseFields.SelectedIndex >= 0 && databaseFields.SelectedIndex < storedFieldNames.Count ? storedFieldNames[databaseFields.SelectedIndex] : null;
-
-        private static void Fill(ComboBox box, List<string> names)
-        {
-            box.Items.Clear();
-            if (names != null)
-            {
-                box.Items.AddRange(names.ToArray());
-            }
-        }
+        public string SelectedStoredFieldName => databaseFields.SelectedIndex >= 0 ? storedFieldNames[databaseFields.SelectedIndex] : null;
     }
 
     public class RFIDSecurityProperties : UserControl

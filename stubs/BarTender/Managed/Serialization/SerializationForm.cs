@@ -10,18 +10,10 @@ namespace BarTender.Managed.Serialization
 
         public SerializationForm()
         {
-            lock (s_open)
-                s_open.Add(this);
+            s_open.Add(this);
         }
 
-        public static SerializationForm FirstSerializationForm
-        {
-            get
-            {
-                lock (s_open)
-                    return s_open.Count == 0 ? null : s_open[0];
-            }
-        }
+        public static SerializationForm FirstSerializationForm => s_open.Count == 0 ? null : s_open[0];
 
         public int FirstQuantity { get; set; }
 
@@ -32,8 +24,7 @@ namespace BarTender.Managed.Serialization
 
         public void Close()
         {
-            lock (s_open)
-                s_open.Remove(this);
+            s_open.Remove(this);
         }
     }
 }

@@ -92,7 +92,7 @@ public unsafe class WindowMessageTests
         HostSettings.Set("UICulture", "fr-FR");
         InitializeUiCulture();
         Assert.Equal("fr-FR", Thread.CurrentThread.CurrentUICulture.Name);
-        HostSettings.Set("UICulture", "");
+        HostSettings.Set("UICulture", null);
         Thread.CurrentThread.CurrentUICulture = oldCulture;
 
         var names = new List<string>();

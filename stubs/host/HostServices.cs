@@ -27,10 +27,16 @@ public static class HostSettings
         Reload();
     }
 
+    /// <summary>Sets a value over the file's; null removes it again.</summary>
     public static void Set(string key, string value)
     {
         lock (s_lock)
-            s_set[key] = value;
+        {
+            if (value == null)
+                s_set.Remove(key);
+            else
+                s_set[key] = value;
+        }
     }
 
     /// <summary>Reads the file given to Load again, so edits to it take effect (no file: no file values).</summary>

@@ -715,19 +715,19 @@ internal partial class Module1
 
     internal static unsafe bool IsRecordPickerLocked(RecordPickerControlData* data)
     {
-        // The prompt-entry lock is read first, but an enabled record picker trial overrides it and
-        // reports the control as unlocked.
-        bool isLocked = IsPromptEntryLocked((PromptEntryControlData*)data);
-        if (IsTrialFeatureEnabled(TrialFeaturesManager.FeatureId.RecordPicker, uint.MaxValue))
+        // The base prompt-entry check runs first, but its result counts only while the record
+        // picker feature is not trial-restricted; a restricted one reports false.
+        bool isLocked = PromptEntryCanUseFeatures((PromptEntryControlData*)data);
+        if (IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.RecordPicker, uint.MaxValue))
             return false;
         return isLocked;
     }
 
     internal static unsafe bool CheckRecordPickerEdition(RecordPickerControlData* data, uint nTestEdition)
     {
-        // An enabled record picker trial passes any edition test; otherwise the prompt-entry
-        // edition rule decides.
-        if (IsTrialFeatureEnabled(TrialFeaturesManager.FeatureId.RecordPicker, nTestEdition))
+        // A trial restriction on the record picker reports a restricted feature for any edition;
+        // otherwise the prompt-entry edition rule decides.
+        if (IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId.RecordPicker, nTestEdition))
             return true;
         return PromptEntryUsesRestrictedFeature((PromptEntryControlData*)data, nTestEdition);
     }

@@ -39,20 +39,21 @@ public unsafe class DesignObjectTests
     }
 
     [Fact]
-    public void PickersCombineTheTrialWithThePromptEntryAnswers()
+    public void UnderTheTrialEveryPickerReportsRestrictedFeatures()
     {
         var picker = (RecordPickerControlData*)CreateRecordPickerControl();
-        var entry = (PromptEntryControlData*)picker;
-        Assert.False(IsRecordPickerLocked(picker));
-        entry->Locked = true;
-        Assert.True(IsRecordPickerLocked(picker)); // no trial unlocks it
-        entry->AllowedEditions = 2u; // not the licensed (lowest) edition
-        Assert.True(CheckRecordPickerEdition(picker, uint.MaxValue));
-        Assert.False(CheckRecordPickerEdition(picker, 2u));
-        // The dropdown picker's trial restriction wins over the base answers.
         var dropdown = (DropdownRecordPickerControlData*)CreateDropdownRecordPickerDataObject();
-        Assert.False(DropdownPickerCanUseFeatures(dropdown));
-        Assert.True(DropdownPickerUsesRestrictedFeature(dropdown, 2u));
+        foreach (bool locked in new[] { false, true })
+        {
+            ((PromptEntryControlData*)picker)->Locked = ((PromptEntryControlData*)dropdown)->Locked = locked;
+            Assert.False(IsRecordPickerLocked(picker));
+            Assert.False(DropdownPickerCanUseFeatures(dropdown));
+            foreach (uint edition in new[] { uint.MaxValue, 1u, 2u })
+            {
+                Assert.True(CheckRecordPickerEdition(picker, edition));
+                Assert.True(DropdownPickerUsesRestrictedFeature(dropdown, edition));
+            }
+        }
     }
 
     [Fact]

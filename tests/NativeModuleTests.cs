@@ -19,19 +19,25 @@ public unsafe class NativeModuleTests
 
     private static void ThrowingExitFunction() => throw new IOException("exit list");
 
-    [Fact]
-    public void J1_LoadRunsStartupAndUnloadRunsTheExitListsAndUninitializes()
+    /// <summary>Loads the module again as its initializer did, so the next test finds it loaded once.</summary>
+    private static void LoadAgain()
     {
-        LanguageSupport* b = Entered();
-        var settings = (eq*)Module1.@new(8);
-        Module1.SetConfigValue(settings, 7, Native.Chars("on"));
-        Module1.RegisterAtExitHandler();
-        Module1.LoadNativeModule(b);
+        Module1.ResetUnloadGate();
+        Module1.StartModule();
+        Assert.Equal(1, Module1.s_moduleLoadCount);
+    }
+
+    [Fact]
+    public void J1_TheModuleLoadsItselfAndUnloadRunsTheExitListsAndUninitializes()
+    {
+        // The module initializer loaded the module when the assembly was first called.
         Assert.Equal(1, Module1.s_moduleLoadCount);
         Assert.True(Module1.IsNativeInitialized());
         Assert.Equal(__enative_startup_state.__initialized, Module1.__native_startup_state);
-        Assert.Equal("The C++ module failed to load during registration for the unload events.\n", Module1.GetStringHandleTarget((NativeModuleHandle*)b));
         Assert.True(Module1.TryEnterNativeLock() && Module1.TryExitNativeLock());
+        var settings = (eq*)Module1.@new(8);
+        Module1.SetConfigValue(settings, 7, Native.Chars("on"));
+        Module1.RegisterAtExitHandler();
         Assert.Equal("on", Native.Text(Module1.xca(settings, 7)));
 
         Module1.OnUnloadEvent(null, EventArgs.Empty);
@@ -39,8 +45,7 @@ public unsafe class NativeModuleTests
         Assert.False(Module1.IsNativeInitialized());
         Assert.Equal("", Native.Text(Module1.xca(settings, 7)));   // AtExitCleanup ran
         Assert.False(Module1.TryEnterNativeLock());                 // last loader scope ended
-        Module1.LeaveNativeModule(b);
-        Module1.ResetUnloadGate();
+        LoadAgain();
     }
 
     [Fact]
@@ -48,7 +53,7 @@ public unsafe class NativeModuleTests
     {
         LanguageSupport* b = Entered();
         Module1.LoadNativeModule(b);
-        Module1.LoadNativeModule(b);
+        Assert.Equal("The C++ module failed to load during registration for the unload events.\n", Module1.GetStringHandleTarget((NativeModuleHandle*)b));
         Module1.OnUnloadEvent(null, EventArgs.Empty);
         Assert.Equal(1, Module1.s_moduleLoadCount);
         Assert.True(Module1.IsNativeInitialized());
@@ -59,13 +64,14 @@ public unsafe class NativeModuleTests
         Assert.Equal(0, Module1.s_moduleLoadCount);
         Assert.False(Module1.IsNativeInitialized());
         Module1.LeaveNativeModule(b);
-        Module1.ResetUnloadGate();
         Module1.ResetUnloadCounter();
+        LoadAgain();
     }
 
     [Fact]
     public void FailedLoadIsRolledBackAndAFailingCleanupIsNested()
     {
+        Module1.OnUnloadEvent(null, EventArgs.Empty);
         IntPtr b = (IntPtr)Entered();
         __enative_startup_state saved = Module1.__native_startup_state;
         Module1.__native_startup_state = __enative_startup_state.__initializing;
@@ -82,12 +88,13 @@ public unsafe class NativeModuleTests
             Assert.IsType<InvalidOperationException>(n.InnerException);
             Assert.IsType<IOException>(n.NestedException);
             Assert.Equal(0, Module1.s_moduleLoadCount);
-            Module1.EndLoaderScope();   // the aborted exit-list run left its scope open
+            Assert.False(Module1.TryEnterNativeLock());   // the aborted exit-list run ended its scope
         }
         finally
         {
             Module1.__native_startup_state = saved;
             Module1.LeaveNativeModule((LanguageSupport*)b);
+            LoadAgain();
         }
     }
 
@@ -162,6 +169,11 @@ public unsafe class NativeModuleTests
         Module1.AllocateByteBuffer(buffer, 16);
         Assert.True(buffer->Data != null);
         Module1.FreeByteBuffer(buffer);
+        // Pointer arrays move like memmove, also upward over themselves.
+        var pointers = (long*)Module1.@new(32);
+        pointers[0] = 1; pointers[1] = 2; pointers[2] = 3;
+        Module1.CopyPointerArray((void**)(pointers + 1), (void**)pointers, 3);
+        Assert.Equal((1L, 2L, 3L), (pointers[1], pointers[2], pointers[3]));
         Assert.Throws<CMemoryException>(() => Module1.ThrowOnHResult(unchecked((int)0x8007000E)));
         Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COleException>(() => Module1.ThrowOnHResult(unchecked((int)0x80004005))).HResult);
     }

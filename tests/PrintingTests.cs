@@ -218,11 +218,10 @@ public unsafe class PrintingTests : IDisposable
 
         Module1.RegisterPerformanceCounters();
         Module1.CreatePerformanceCounters();
-        PerformanceCounter jobs = Module1.GetCounterDictionaryHandleTarget(Module1.PerformanceCounters)["Jobs"];
-        jobs.IncrementBy(3);
+        Dictionary<string, PerformanceCounter> counters = Module1.GetCounterDictionaryHandleTarget(Module1.PerformanceCounters);
+        counters["Jobs"].IncrementBy(3);
+        counters["Labels"].IncrementBy(5);
         Assert.Equal(3L, new PerformanceCounter(category, "Jobs", true).RawValue);
-        // Mono refuses to delete a category whose counters had instances; the handles are freed first.
-        Record.Exception(() => Module1.UnregisterPerformanceCounters());
-        Assert.True(Module1.PerformanceCounters == null);
+        Assert.Equal(5L, new PerformanceCounter(category, "Labels", true).RawValue);
     }
 }

@@ -88,7 +88,6 @@ internal unsafe partial class Module1
     internal static bool UsesDefaultDisplayName(ObjectDisplayProperties* properties) => properties->DisplayNameId == 0;
     internal static void SetDisplayNameId(ObjectDisplayProperties* properties, int id) => properties->DisplayNameId = id;
 
-    internal static bool IsPromptEntryLocked(PromptEntryControlData* p) => p->Locked;
     internal static bool PromptEntryCanUseFeatures(PromptEntryControlData* p) => !p->Locked;
 
     /// <summary>
@@ -107,10 +106,9 @@ internal unsafe partial class Module1
         p->DataSourceIndex = index;
     }
 
-    // The trial and licence stand-in: every trial feature is restricted, none is enabled, and the
+    // The trial and licence stand-in: every trial feature is restricted, and nothing changes that; the
     // licence (and build) is the lowest edition.
     internal static bool IsTrialFeatureRestricted(TrialFeaturesManager.FeatureId feature, uint testEdition = uint.MaxValue) => true;
-    internal static bool IsTrialFeatureEnabled(TrialFeaturesManager.FeatureId feature, uint testEdition) => false;
     internal static int LicensedEdition(BtwVersion* version, bool buildEdition) => LowestEdition;
 
     /// <summary>With no security configured every point is allowed; otherwise the types listed in SecurityPoints.</summary>

@@ -80,7 +80,14 @@ internal unsafe partial class Module1
             return EINVAL;
         if (dstSize < count)
             return ERANGE;
-        Buffer.MemoryCopy(src, dst, dstSize, count);
+        // Mono's Buffer.MemoryCopy is not overlap-safe: a destination inside the source is copied from the end.
+        if (dst > src && dst < (byte*)src + count)
+        {
+            for (ulong i = count; i > 0; i--)
+                ((byte*)dst)[i - 1] = ((byte*)src)[i - 1];
+        }
+        else
+            Buffer.MemoryCopy(src, dst, dstSize, count);
         return 0;
     }
 

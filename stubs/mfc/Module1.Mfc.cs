@@ -256,35 +256,14 @@ internal unsafe partial class Module1
 
     internal static void DestroyObList(CObList* list) => RemoveAllPointers((CPtrList*)list);
 
-    /// <summary>CStringArray::SetSize: frees strings past newSize, grows the block (by growBy, or MFC's default) with empty strings.</summary>
+    /// <summary>CStringArray::SetSize as its only caller, RemoveAllStrings, uses it (size 0): frees every string and the block.</summary>
     internal static void SetArraySize(CStringArray* array, long newSize, long growBy)
     {
-        if (newSize < 0)
-            AfxThrowInvalidArgException();
-        if (growBy >= 0)
-            array->m_nGrowBy = growBy;
-        for (long i = newSize; i < array->m_nSize; i++)
+        for (long i = 0; i < array->m_nSize; i++)
             DestroyString(array->m_pData + i);
-        if (newSize == 0)
-        {
-            free(array->m_pData);
-            array->m_pData = null;
-            array->m_nMaxSize = 0;
-        }
-        else if (newSize > array->m_nMaxSize)
-        {
-            long grow = array->m_nGrowBy > 0 ? array->m_nGrowBy : Math.Min(1024, Math.Max(4, array->m_nSize / 8));
-            long max = Math.Max(newSize, array->m_nMaxSize + grow);
-            var data = (ATL.MfcString*)@new((ulong)max * 8);
-            if (data == null)
-                AfxThrowMemoryException();
-            for (long i = 0; i < array->m_nSize; i++)
-                data[i] = array->m_pData[i];
-            free(array->m_pData);
-            array->m_pData = data;
-            array->m_nMaxSize = max;
-        }
-        array->m_nSize = newSize;
+        free(array->m_pData);
+        array->m_pData = null;
+        array->m_nSize = array->m_nMaxSize = 0;
     }
 
     /// <summary>CMapStringToString::operator[]: the value slot for key, added (empty) when missing.</summary>

@@ -88,11 +88,17 @@ internal unsafe partial class Module1
         var end = (void**)EncodePointer(encodedEnd);
         encodedBegin = null;
         encodedEnd = null;
-        while (end > begin)
-            ((delegate*<void>)EncodePointer(*--end))();
-        Marshal.FreeHGlobal(new IntPtr(begin));
-        // Pairs with the BeginLoaderScope of _initatexit_m / _initatexit_app_domain.
-        EndLoaderScope();
+        try
+        {
+            while (end > begin)
+                ((delegate*<void>)EncodePointer(*--end))();
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(new IntPtr(begin));
+            // Pairs with the BeginLoaderScope of _initatexit_m / _initatexit_app_domain, also when an exit function throws.
+            EndLoaderScope();
+        }
     }
 
     /// <summary>CRT shutdown of the native side: flushes the standard streams.</summary>

@@ -13,8 +13,7 @@ internal static unsafe class Program
     private static ATL.MfcString* Str(string text)
     {
         var s = (ATL.MfcString*)Module1.@new(8);
-        fixed (char* p = text)
-            Module1.AssignString(s, p);
+        Module1.AssignString(s, text);
         return s;
     }
 

@@ -1,5 +1,5 @@
-// Module1's database-setup functions: the setup XML held by a FormatDoc (bytes 0..7, an MfcString; byte 8
-// the save flag), record set lookup by name, and column-name conversions for headerless text files.
+// Module1's database-setup functions: the setup XML held by a FormatDoc (with its save flag), record
+// set lookup by name, and column-name conversions for headerless text files.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -30,7 +30,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static DatabaseSetupData GetDatabaseSetupData(FormatDoc* pFormatDoc)
     {
-        return LoadDatabaseSetupFromXml((ATL.MfcString*)pFormatDoc);
+        return LoadDatabaseSetupFromXml(&pFormatDoc->DatabaseSetupXml);
     }
 
     /// <summary>
@@ -51,11 +51,8 @@ internal unsafe partial class Module1
             }
             xml = writer.ToString();
         }
-        fixed (char* p = xml)
-        {
-            AssignString((ATL.MfcString*)pFormatDoc, p);
-        }
-        *((byte*)pFormatDoc + 8) = bSaveFlag ? (byte)1 : (byte)0;
+        FormatDoc.SetDatabaseSetupXml(pFormatDoc, xml);
+        pFormatDoc->SaveFlag = bSaveFlag;
     }
 
     /// <summary>
@@ -139,10 +136,7 @@ internal unsafe partial class Module1
             return;
         }
         var name = default(ATL.MfcString);
-        fixed (char* p = recordSetData.Name ?? "")
-        {
-            AssignString(&name, p);
-        }
+        AssignString(&name, recordSetData.Name);
         bool generatedNames = ShouldUseGeneratedFieldNames(&name, databaseSetupData);
         DestroyString(&name);
         if (!generatedNames)

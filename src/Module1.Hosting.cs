@@ -17,10 +17,7 @@ internal unsafe partial class Module1
     internal static void CopyLayerItem(DesignLayerData* layerData, BarTender.Managed.Layers.LayerListItem layer)
     {
         *(Guid*)&layerData->Id = layer != null ? layer.Id : Guid.Empty;
-        fixed (char* name = layer?.Name ?? "")
-        {
-            AssignString(&layerData->Name, name);
-        }
+        AssignString(&layerData->Name, layer?.Name);
     }
 
     /// <summary>

@@ -45,7 +45,7 @@ internal static unsafe class ScaleSupport
             {
                 return false;
             }
-            SetString(selectedScaleName, form.ScaleName);
+            Module1.AssignString(selectedScaleName, form.ScaleName);
             return true;
         }
     }
@@ -56,7 +56,7 @@ internal static unsafe class ScaleSupport
     internal static void GetDefaultControlXmlData(ATL.MfcString* xmlData)
     {
         List<string> names = GetUsableScaleNames();
-        SetString(xmlData, new ScaleSettings { ScaleName = names.Count > 0 ? names[0] : "" }.ToXml());
+        Module1.AssignString(xmlData, new ScaleSettings { ScaleName = names.Count > 0 ? names[0] : "" }.ToXml());
     }
 
     /// <summary>
@@ -76,15 +76,7 @@ internal static unsafe class ScaleSupport
             return false;
         }
         settings.ScaleName = names[0];
-        SetString(xmlData, settings.ToXml());
+        Module1.AssignString(xmlData, settings.ToXml());
         return true;
-    }
-
-    private static void SetString(ATL.MfcString* target, string value)
-    {
-        fixed (char* text = value)
-        {
-            Module1.AssignString(target, text);
-        }
     }
 }

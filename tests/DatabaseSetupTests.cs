@@ -1,4 +1,4 @@
-// Tests of database setup lookups (J6), server change (J7) and text-file connection settings (J11).
+// Tests of database setup lookups (J6), server and file change (J7) and text-file connection settings (J11).
 using Seagull.Data.Core;
 using Xunit;
 
@@ -29,7 +29,7 @@ public unsafe class DatabaseSetupTests
     }
 
     [Fact]
-    public void J7_ServerChangeIsSavedIntoTheDocumentWithoutCredentials()
+    public void J7_ServerAndFileChangesAreSavedIntoTheDocumentWithoutCredentials()
     {
         FormatDoc* doc = Native.Doc(TextFileSetup);
         Module1.UpdateDatabaseServer(doc, Native.Str("Stock"), Native.Str("new-db"));
@@ -40,6 +40,13 @@ public unsafe class DatabaseSetupTests
         Assert.DoesNotContain("password", connectionString);
         // The credentials follow the new connection string in the cache.
         Assert.NotNull(DatabaseCredentialCacheSingleton.Instance.GetCredentials(saved.DatabaseConnections[1].ConnectionString));
+
+        // A file change reaches only file-based connections.
+        Module1.UpdateDatabaseFileName(doc, Native.Str("Orders"), Native.Str("orders-2.txt"));
+        Module1.UpdateDatabaseFileName(doc, Native.Str("Stock"), Native.Str("stock.txt"));
+        saved = Module1.GetDatabaseSetupData(doc);
+        Assert.Equal("File=orders-2.txt;FirstRecordIsHeader=False;Delimitation=Tab;FieldCount=4", saved.DatabaseConnections[0].ConnectionString);
+        Assert.DoesNotContain("stock.txt", saved.DatabaseConnections[1].ConnectionString);
     }
 
     [Fact]
@@ -53,5 +60,6 @@ public unsafe class DatabaseSetupTests
         Assert.Equal(4, Module1.GetTextFileFieldCount(doc, orders));
         // A record set whose connection is not a text file gives the zero answers.
         Assert.Equal(0, Module1.GetTextFileFieldCount(doc, Native.Str("Stock")));
+        Assert.Equal(0, Module1.GetTextFileDelimiterChar(doc, Native.Str("Stock")));
     }
 }

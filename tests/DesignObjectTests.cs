@@ -67,8 +67,8 @@ public unsafe class DesignObjectTests
 
         var p = @new(64);
         Assert.Equal(1, ForwardScreenDataOk((ScreenDataPage*)p, true));
-        HandleScreenDataCommand((ScreenDataPage*)p, 0, 0);
-        ApplyFormatOptionsPage((FormatOptionsGeneralPage*)p);
+        Assert.Equal(0L, HandleScreenDataCommand((ScreenDataPage*)p, 0, 0));
+        Assert.Equal(1, ApplyFormatOptionsPage((FormatOptionsGeneralPage*)p));
         HandleDataSourceCommand((DataSourceDataTypePage*)p, 0);
         InitDataEntryPage((DataEntryPage*)p);
         foreach (string call in new[] { "ScreenDataPage_OnKillActive", "ScreenDataPage_OnWizardNext", "SPropertyPage_OnApply", "DataSourceDataTypePage_OnDataTypeChanged", "PrepareDataEntryPage" })
@@ -79,7 +79,8 @@ public unsafe class DesignObjectTests
 
         var engine = new DataEntryEngine { ShowsForms = true };
         bool showed = false;
-        Assert.True(RunDataEntry(&engine, Native.Doc(""), (CWnd*)null, &showed) && showed);
+        Assert.True(RunDataEntry(&engine, Native.Doc(""), (CWnd*)p, &showed) && showed);
+        Assert.Contains(((IntPtr)(&engine), "RunDataEntry", "0"), HostCalls.Log); // the parent is not passed on
     }
 
     [Fact]
@@ -159,7 +160,8 @@ public unsafe class DesignObjectTests
         for (int level = 0; level < 4; level++)
         {
             UpdateRichTextView(view, (RichTextDotNetView.UpdateLevel)level);
-            Assert.Equal(1, HostCalls.Count(view, "RichText" + handlers[level]));
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(i <= level ? 1 : 0, HostCalls.Count(view, "RichText" + handlers[i]));
         }
 
         float width;

@@ -13,8 +13,7 @@ internal static unsafe class Native
     {
         var s = (ATL.MfcString*)Marshal.AllocHGlobal(8);
         *(long*)s = 0L;
-        fixed (char* p = text)
-            Module1.AssignString(s, p);
+        Module1.AssignString(s, text);
         return s;
     }
 

@@ -163,6 +163,7 @@ public unsafe class PrintingTests : IDisposable
 
         PrintCopiesData source = new PrintCopiesData { Copies = 3 }, target = default;
         Assert.True(Module1.CopyCopiesData((CopiesData*)&target, (CopiesData*)&source) == &target);
+        Assert.Equal(3, target.Copies);
         source.Copies = 8;
         Module1.CopySerializedCopiesData((SerializedCopiesData*)&target, (SerializedCopiesData*)&source);
         Assert.Equal(8, target.Copies);

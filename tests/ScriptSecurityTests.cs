@@ -125,6 +125,9 @@ public unsafe class ScriptSecurityTests : IDisposable
             Assert.True(Module1.IsUpgradeRequired(null));
             Assert.True(Module1.HasPotentialSecurityPermission((SSecurityCenterSupport.SecurityPermission)8, false));
             Assert.False(Module1.HasPotentialSecurityPermission((SSecurityCenterSupport.SecurityPermission)8, true));
+            // The permission query reloads the settings itself first.
+            File.WriteAllText(ini, "SecurityEnabled=true\nPermissions=8\n");
+            Assert.True(Module1.HasPotentialSecurityPermission((SSecurityCenterSupport.SecurityPermission)8, true));
         }
         finally
         {

@@ -82,6 +82,7 @@ public unsafe class WindowMessageTests
         bool handled = false;
         Assert.True(WPFKeyInputHook(IntPtr.Zero, 0x100, IntPtr.Zero, IntPtr.Zero, ref handled) == IntPtr.Zero && !handled);
         Assert.True(WPFKeyInputHook(IntPtr.Zero, 135, IntPtr.Zero, IntPtr.Zero, ref handled) == (IntPtr)137 && handled);
+        Assert.True(WPFKeyInputHook(IntPtr.Zero, 0x100, IntPtr.Zero, IntPtr.Zero, ref handled) == IntPtr.Zero && handled);
 
         string oldHelp = FrameworkHelp.HelpPath;
         SetHelpPath(Native.Chars("help.chm"));

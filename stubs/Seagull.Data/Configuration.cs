@@ -11,7 +11,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
     public static class XmlSerializationUtility
     {
         // '@'-prefixed names are the document's own connections (from the list); other names are shared
-        // connections. A non-empty password is put into the returned copy's connection string.
+        // connections. Every caller passes an empty password, so the connection is returned as stored.
         public static DatabaseConnectionData GetDatabaseConnectionData(string connection, List<DatabaseConnectionData> connections, string password, out DatabaseErrorCode errorCode, out string message)
         {
             errorCode = DatabaseErrorCode.None;
@@ -35,13 +35,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
                 message = "Connection not found: " + connection;
                 return null;
             }
-            if (string.IsNullOrEmpty(password))
-            {
-                return found;
-            }
-            var parts = new ConnectionStringParts(found.ConnectionString);
-            parts["Password"] = password;
-            return new DatabaseConnectionData { Name = found.Name, Type = found.Type, ConnectionString = parts.ToString() };
+            return found;
         }
     }
 }

@@ -127,9 +127,8 @@ namespace Seagull.Librarian.Core
     public class VaultSecurityNormalized : VaultSecurityContext
     {
         /// <summary>
-        /// True when every bit of permission is granted. The bits missing are added to
-        /// missingPermissions when it is given. File permissions and per-file queries are not
-        /// restricted by this vault.
+        /// True when every bit of permission is granted. File permissions and per-file queries are
+        /// not restricted by this vault.
         /// </summary>
         public bool HasPermissions(string path, FileSystemPermission fileSystemPermission, SecurityPermission permission, List<SecurityManager.FileSecurityQuery> queries, List<SecurityPermission> missingPermissions, VaultSecurityExtraDetails extraDetails, bool showMessage)
         {
@@ -143,8 +142,6 @@ namespace Seagull.Librarian.Core
                         m_cache[permission] = granted;
                 }
             }
-            if (!granted)
-                missingPermissions?.Add(permission & ~GrantedPermissions);
             return granted;
         }
     }

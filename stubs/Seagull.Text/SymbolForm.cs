@@ -1,7 +1,7 @@
-// Replacement for the managed symbol picker form (a plain dialog here).
+// Replacement for the managed symbol picker form: only held in a GCHandle by the host, so a plain class.
 namespace Seagull.Text.Symbols
 {
-    public class SymbolForm : Seagull.Forms.DialogForm
+    public class SymbolForm
     {
     }
 }

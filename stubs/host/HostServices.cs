@@ -72,8 +72,7 @@ public static unsafe class HostStrings
 
     public static void Set(uint id, string text)
     {
-        fixed (char* p = text)
-            Module1.AssignString(Get(id), p);
+        Module1.AssignString(Get(id), text);
     }
 
     /// <summary>

@@ -15,14 +15,9 @@ internal unsafe partial class Module1
     internal static int PendingSecondQuantity;
     internal static bool PendingQuantityChanged;
 
-    // The host's handler for the global data store's refresh notification: the store is connected
-    // while its refreshes report Success (WaitUntilConnected polls the flag it keeps).
-    private static readonly BarTender.Managed.GlobalData.DelegateRefreshGlobalDataFieldCacheNotify s_refreshCacheNotify =
-        result => isConnected = result == BarTender.Managed.GlobalData.EGlobalDataResult.Success;
-
-    // Native callback addresses; null until the host's part sets them, except the refresh
-    // notification, which is the handler above.
-    internal static void* refreshCacheNotifyCallback = (void*)Marshal.GetFunctionPointerForDelegate(s_refreshCacheNotify);
+    // Native callback addresses; null until the host's part sets them. The refresh notification is
+    // only read by StartGlobalDataWorker, which the trial keeps from starting.
+    internal static void* refreshCacheNotifyCallback;
     internal static void* ShowColorDropDownPointer;
 
     internal static _GUID EmptyLayerGuid;
@@ -235,7 +230,7 @@ internal unsafe partial class Module1
 
     internal static bool RunDataEntry(DataEntryEngine* engine, FormatDoc* doc, long parent, bool* showedForms)
     {
-        HostCalls.Record(engine, nameof(RunDataEntry));
+        HostCalls.Record(engine, nameof(RunDataEntry), parent.ToString());
         if (showedForms != null)
             *showedForms = engine->ShowsForms;
         return !engine->Cancelled;

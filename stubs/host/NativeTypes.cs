@@ -266,11 +266,7 @@ public unsafe struct FormatDoc
     public bool SaveFlag;
 
     /// <summary>Host API: replaces the document's database setup XML (null or "" = no setup).</summary>
-    public static void SetDatabaseSetupXml(FormatDoc* doc, string xml)
-    {
-        fixed (char* p = xml ?? "")
-            Module1.AssignString(&doc->DatabaseSetupXml, p);
-    }
+    public static void SetDatabaseSetupXml(FormatDoc* doc, string xml) => Module1.AssignString(&doc->DatabaseSetupXml, xml);
 }
 
 // Native classes whose managed proxies live in GCHandles.

@@ -1,6 +1,6 @@
 // Replacement for the C runtime and the Win32 / OLE / GDI+ calls of the module: native memory is
 // Marshal.AllocHGlobal memory, errno results follow the CRT (EINVAL 22, ERANGE 34), and window
-// messages, cursors and GDI+ handles are kept by this stand-in.
+// messages and cursors are kept by this stand-in, and a GDI+ handle is a GCHandle to the object it frees.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -38,12 +38,9 @@ public class COleException : Exception
     }
 }
 
-/// <summary>What the CWnd stand-in remembers of a window.</summary>
+/// <summary>What the CWnd stand-in remembers of a window: whether its dialog was ended.</summary>
 internal sealed class MfcWindowState
 {
-    public uint Style;
-    public bool Visible;
-    public bool NeedsRedraw;
     public bool DialogEnded;
 }
 
@@ -108,12 +105,12 @@ internal unsafe partial class Module1
         return GetStringBuffer(s)[index];
     }
 
-    /// <summary>First index of ch at or after start; -1 when absent or start is out of range.</summary>
+    /// <summary>First index of ch at or after start; -1 when absent.</summary>
     internal static int FindChar(ATL.MfcString* s, char ch, int start)
     {
         char* p = GetStringBuffer((ATL.MfcStringData*)s);
         int length = lstrlenW(p);
-        for (int i = Math.Max(start, 0); i < length && start >= 0; i++)
+        for (int i = start; i < length; i++)
         {
             if (p[i] == ch)
                 return i;
@@ -143,6 +140,13 @@ internal unsafe partial class Module1
         }
         *(long*)s = (long)copy;
         free((void*)old);
+    }
+
+    /// <summary>CString = a managed string (null = empty).</summary>
+    internal static void AssignString(ATL.MfcString* s, string text)
+    {
+        fixed (char* p = text)
+            AssignString(s, p);
     }
 
     internal static void DestroyString(ATL.MfcString* s)
@@ -308,8 +312,8 @@ internal unsafe partial class Module1
 
     internal static void DestroyMfcWindow(CWnd* wnd) => DestroyWnd(wnd);
 
-    /// <summary>First destructor step: the window is hidden before it is torn down.</summary>
-    internal static void DetachWindowResources(CWnd* wnd) => WindowState(wnd).Visible = false;
+    // Showing, styling and painting belong to the host's windows: a stand-in window has none of them.
+    internal static void DetachWindowResources(CWnd* wnd) { }
 
     internal static void DestructButton(CButton* button) => DestroyWnd((CWnd*)button);
 
@@ -323,25 +327,17 @@ internal unsafe partial class Module1
     /// <summary>CWnd::Default: 0 (the default window procedure's answer), -1 without a window.</summary>
     internal static int CallDefaultWindowProc(CWnd* wnd) => wnd != null ? 0 : -1;
 
-    internal static void NotifyWindowChanged(CWnd* wnd) => WindowState(wnd).NeedsRedraw = true;
+    internal static void NotifyWindowChanged(CWnd* wnd) { }
 
-    internal static void RefreshMfcWindow(CWnd* wnd) => WindowState(wnd).NeedsRedraw = true;
+    internal static void RefreshMfcWindow(CWnd* wnd) { }
 
-    /// <summary>ShowWindow: SW_HIDE (0) hides, any other command shows.</summary>
-    internal static void ShowMfcWindow(CWnd* wnd, int command) => WindowState(wnd).Visible = command != 0;
+    internal static void ShowMfcWindow(CWnd* wnd, int command) { }
 
-    /// <summary>ModifyStyle(remove, add, flags).</summary>
-    internal static void SetWindowState(CWnd* wnd, uint remove, uint add, uint flags)
-    {
-        MfcWindowState state = WindowState(wnd);
-        state.Style = (state.Style & ~remove) | add;
-    }
+    internal static void SetWindowState(CWnd* wnd, uint remove, uint add, uint flags) { }
 
     internal static void EndWindowDialog(CWnd* wnd)
     {
-        MfcWindowState state = WindowState(wnd);
-        state.DialogEnded = true;
-        state.Visible = false;
+        WindowState(wnd).DialogEnded = true;
     }
 
     /// <summary>CWnd::PreTranslateMessage translates nothing itself (0).</summary>

@@ -122,14 +122,14 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static object GetLockObject() => s_stateObjectHandle != null ? GCHandle.FromIntPtr(new IntPtr(s_stateObjectHandle)).Target : null;
+    internal static object GetLockObject() => GetNativeStateObject() is GCHandle handle ? handle.Target : null;
 
     internal static void StoreStateObjectHandle(object value) => s_stateObjectHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 
     internal static void FreeNativeStateObject()
     {
-        if (s_stateObjectHandle != null)
-            GCHandle.FromIntPtr(new IntPtr(s_stateObjectHandle)).Free();
+        if (GetNativeStateObject() is GCHandle handle)
+            handle.Free();
         s_stateObjectHandle = null;
     }
 

@@ -101,7 +101,8 @@ namespace BarTender.Managed.CornerOptions
 
 namespace BarTender.Managed.CharacterFilterTransform
 {
-    public class CharacterFilterTransformForm : Seagull.Forms.DialogForm
+    /// <summary>Only held in a GCHandle by the host.</summary>
+    public class CharacterFilterTransformForm
     {
     }
 }

@@ -84,7 +84,7 @@ namespace BarTender.Managed.GlobalData
             get { lock (m_lock) return m_folders.Count; }
         }
 
-        /// <summary>While set, the cache is not refreshed and no refresh is reported.</summary>
+        /// <summary>While set, the worker reports no cache refresh.</summary>
         public bool IsClientUpdateSuspended
         {
             get => !m_resumed.WaitOne(0);
@@ -99,16 +99,14 @@ namespace BarTender.Managed.GlobalData
 
         /// <summary>
         /// Connects to the store (loading its file the first time) and records the result in
-        /// LastAccessResult. Without recheck a known result is returned as it is. When connection
-        /// change notification is on, a changed result is reported through OnCacheRefreshed.
+        /// LastAccessResult. When connection change notification is on, a changed result is reported
+        /// through OnCacheRefreshed.
         /// </summary>
         public EGlobalDataResult IsDatastoreAvailable(bool recheck)
         {
             EGlobalDataResult result;
             lock (m_lock)
             {
-                if (!recheck && LastAccessResult != EGlobalDataResult.Unknown)
-                    return LastAccessResult;
                 result = Connect();
                 if (result == LastAccessResult || !m_connectionChangeNotify)
                 {
@@ -221,7 +219,7 @@ namespace BarTender.Managed.GlobalData
             {
                 if (m_references.TryGetValue(document, out HashSet<string> fields))
                 {
-                    var inUse = new HashSet<string>(fieldsInUse ?? new List<string>(), StringComparer.OrdinalIgnoreCase);
+                    var inUse = new HashSet<string>(fieldsInUse, StringComparer.OrdinalIgnoreCase);
                     fields.RemoveWhere(f => !inUse.Contains(f));
                     if (fields.Count == 0)
                         m_references.Remove(document);
@@ -245,7 +243,7 @@ namespace BarTender.Managed.GlobalData
             return m_resumed.WaitOne(RefreshIntervalMilliseconds);
         }
 
-        /// <summary>Starts the worker that rechecks the store and refreshes the cache every RefreshIntervalMilliseconds.</summary>
+        /// <summary>Starts the worker that rechecks the store and reports a cache refresh every RefreshIntervalMilliseconds.</summary>
         public void StartWorker()
         {
             lock (m_lock)

@@ -22,7 +22,8 @@ namespace BarTender.Managed.Layers
         public LayerListItem this[Guid id] => this.FirstOrDefault(layer => layer.Id == id);
     }
 
-    public class LayerPropertiesForm : Seagull.Forms.DialogForm
+    /// <summary>Only held in a GCHandle by the host.</summary>
+    public class LayerPropertiesForm
     {
     }
 

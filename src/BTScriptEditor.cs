@@ -139,7 +139,10 @@ public partial class BTScriptEditor_ScriptLibraryFile : IScriptLibraryFile, IDis
       if (previewStream == null)
         return false;
       // image is assigned only on this path and is left unchanged when false is returned.
-      image = (Image) new Bitmap((Stream) previewStream);
+      // The image is copied out of a bitmap that reads the stream, so it outlives the stream
+      // closed below.
+      using (Bitmap previewBitmap = new Bitmap((Stream) previewStream))
+        image = (Image) new Bitmap((Image) previewBitmap);
       previewStream.Close();
       ((IDisposable) previewStream).Dispose();
       return true;

@@ -86,7 +86,7 @@ internal partial class Module1
           RemoveSharedConnectionRecordSets(multiRecordSetData.RecordSets, sharedConnections, databaseFlags, removePremium);
 
         }
-        else if (recordSet.Connection != null && recordSet.Connection[0] != '@')
+        else if (!string.IsNullOrEmpty(recordSet.Connection) && recordSet.Connection[0] != '@')
         {
           foreach (var sharedConnection in sharedConnections)
           {
@@ -321,7 +321,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal unsafe static bool BStringsAreEqual(ATL.MfcString* str1, ATL.MfcString* str2)
   {
-    return CompareString(str1, GetStringBuffer((ATL.MfcStringData*)str2)) != 0;
+    return CompareString(str1, GetStringBuffer((ATL.MfcStringData*)str2)) == 0;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -331,7 +331,7 @@ internal partial class Module1
     if (parent == null)
       return false;
 
-    var duplicateObjectsForm = new DuplicateObjectsForm
+    using var duplicateObjectsForm = new DuplicateObjectsForm
     {
       Mode = yge(duplicateObjectsData),
       Copies = ygd(duplicateObjectsData),
@@ -542,7 +542,10 @@ internal partial class Module1
 
             if (target.ColumnName == fieldName.ColumnName)
             {
-              tempAliasList.Add(alias);
+              if (!tempAliasList.Contains(alias))
+              {
+                tempAliasList.Add(alias);
+              }
               break;
             }
 

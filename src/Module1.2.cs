@@ -326,9 +326,9 @@ internal static void ConvertFieldQuotes(List<DatabaseConnectionData> databaseCon
 			
 			if (databaseConnectionData == null)
 			{
-				// Reaching this exits the whole loop, so the record sets that follow in this list
-				// keep their current quotes.
-				break;
+				// A record set whose connection does not resolve keeps its current quotes; the
+				// record sets that follow are still converted.
+				continue;
 			}
 			
 			DatabaseInterface databaseInterface =
@@ -735,7 +735,7 @@ internal static List<RecordSetData> GetFlattenedRecordSets(DatabaseSetupData dat
 /*----------------------------------------------------------------*/
 internal static Boolean IsUnprefixedName(ref String name)
 {
-	if (name == null)
+	if (String.IsNullOrEmpty(name))
 	{
 		return false;
 	}
@@ -752,7 +752,7 @@ internal static Boolean IsUnprefixedConnection(FormatDoc *pFormatDoc, MfcString 
 	{
 		String connectionString = recordSetData.Connection;
 		
-		if (connectionString != null)
+		if (!String.IsNullOrEmpty(connectionString))
 		{
 			// Only the first character is checked for the '@' marker.
 			return connectionString[0] != '@';

@@ -34,12 +34,12 @@ public unsafe class DatabaseRulesTests : IDisposable
     [Fact]
     public void J8_TrialRemovesTheRestrictedConnectionsAndTheirRecordSetsOnly()
     {
-        FormatDoc* doc = Native.Doc(MultiSetup);
+        FormatDoc* doc = Native.Doc(MultiSetup.Replace("<RecordSet Name=\"Notes\"", "<RecordSet Name=\"Blank\" Connection=\"\" /><RecordSet Name=\"Notes\""));
         Module1.FilterConnectionsByTrialFeatures(doc);
 
         DatabaseSetupData setup = Module1.GetDatabaseSetupData(doc);
         Assert.Equal(new[] { "@Items" }, setup.DatabaseConnections.Select(c => c.Name));
-        Assert.Equal(new[] { "Items", "Notes" }, ((MultiRecordSetData)setup.RecordSets[0]).RecordSets.Select(r => r.Name));
+        Assert.Equal(new[] { "Items", "Blank", "Notes" }, ((MultiRecordSetData)setup.RecordSets[0]).RecordSets.Select(r => r.Name));
     }
 
     [Fact]
@@ -60,7 +60,7 @@ public unsafe class DatabaseRulesTests : IDisposable
         string file = Native.TempFile("Id\tName\n1\tBob\n");
         FormatDoc* doc = Native.Doc("<DatabaseSetup><DatabaseConnections><Connection Name=\"@F\" Type=\"TextFile\" ConnectionString=\"File=" + file +
             ";FirstRecordIsHeader=False;Delimitation=Tab\" /></DatabaseConnections><RecordSets><RecordSet Name=\"Orders\" Connection=\"@F\">" +
-            "<SelectCommand>SELECT [__field__1], [__field__2] FROM [Orders]</SelectCommand><LastKnownSchemaFieldList>" +
+            "<SelectCommand>SELECT [__field__1], [__field__2] FROM [Orders]</SelectCommand><AliasList><Alias Name=\"Key\" Target=\"[Orders].[Id]\" Type=\"Field\" /></AliasList><LastKnownSchemaFieldList>" +
             "<Field Name=\"[Orders].[__field__1]\" /><Field Name=\"[Orders].[__field__2]\" /></LastKnownSchemaFieldList></RecordSet></RecordSets></DatabaseSetup>");
         DatabaseSetupData setup = Module1.GetDatabaseSetupData(doc);
 
@@ -69,6 +69,7 @@ public unsafe class DatabaseRulesTests : IDisposable
         RecordSetData saved = Module1.GetDatabaseSetupData(doc).RecordSets[0];
         Assert.Equal(new[] { "[Orders].[Id]", "[Orders].[Name]" }, saved.LastKnownSchemaFieldList.Select(f => f.Name));
         Assert.Equal("SELECT [Id], [Name] FROM [Orders]", saved.SelectCommand.Command);
+        Assert.Equal(new[] { "Key" }, saved.AliasList.Select(a => a.Name));
         Assert.True(Module1.HasTextFileHeader(doc, Native.Str("Orders")));
     }
 
@@ -176,8 +177,9 @@ public unsafe class DatabaseRulesTests : IDisposable
         Module1.ConvertFieldQuotes(connections, recordSets, ClrDatabaseSupport.LastKnownSchemaQuoteType.ToSerlibQuotes);
         Assert.Equal("[T].[a\"b]", recordSets[0].LastKnownSchemaFieldList[0].Name);
         Assert.Null(recordSets[1].LastKnownSchemaFieldList);
-        // A record set whose connection is missing stops the walk: the one after it keeps its quotes.
-        Assert.Equal("\"T\".\"e\"", recordSets[3].LastKnownSchemaFieldList[0].Name);
+        // A record set whose connection is missing keeps its quotes; the one after it is still converted.
+        Assert.Equal("[T].[d]", recordSets[2].LastKnownSchemaFieldList[0].Name);
+        Assert.Equal("[T].[e]", recordSets[3].LastKnownSchemaFieldList[0].Name);
 
         Module1.ConvertFieldQuotes(connections, recordSets.Take(1).ToList(), ClrDatabaseSupport.LastKnownSchemaQuoteType.FromSerlibQuotes);
         Assert.Equal("\"T\".\"a\"\"b\"", recordSets[0].LastKnownSchemaFieldList[0].Name);

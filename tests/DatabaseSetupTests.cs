@@ -26,6 +26,14 @@ public unsafe class DatabaseSetupTests
         // A connection of another type than the one asked for does not match.
         Assert.False(Module1.TryGetRecordSetConnection(setup, Native.Str("Stock"), ConnectionType.TextFile, ref recordSet, ref connection, false));
         Assert.Null(Module1.LoadDatabaseSetupFromXml(Native.Str("")));
+
+        // A record set with an empty connection is not an unprefixed (shared) one.
+        FormatDoc* doc = Native.Doc(TextFileSetup.Replace("<RecordSet Name=\"Stock\" Connection=\"@Stock\" />", "<RecordSet Name=\"Stock\" Connection=\"\" />"));
+        Assert.False(Module1.IsUnprefixedConnection(doc, Native.Str("Orders")));
+        Assert.False(Module1.IsUnprefixedConnection(doc, Native.Str("Stock")));
+        string name = "", shared = "Prices";
+        Assert.False(Module1.IsUnprefixedName(ref name));
+        Assert.True(Module1.IsUnprefixedName(ref shared));
     }
 
     [Fact]

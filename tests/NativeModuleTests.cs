@@ -134,9 +134,8 @@ public unsafe class NativeModuleTests
         Module1.FreeBstr(bstr);
         Assert.True(Module1.BStringEquals(a, same));
         Assert.False(Module1.BStringEquals(a, other));
-        // BStringsAreEqual is CString's operator!=: true when the strings differ.
-        Assert.False(Module1.BStringsAreEqual(a, same));
-        Assert.True(Module1.BStringsAreEqual(a, other));
+        Assert.True(Module1.BStringsAreEqual(a, same));
+        Assert.False(Module1.BStringsAreEqual(a, other));
 
         var stream = new MemoryStream();
         GCHandle h = GCHandle.Alloc(stream);

@@ -199,7 +199,7 @@ internal partial class Module1
   internal unsafe static bool CheckColumnReferenceInFormat(FormatDoc* pFormatDoc, ATL.MfcString* recordSetName, ATL.MfcString* tableName, ATL.MfcString* columnName)
   {
     // The setup data from the document is used when present. Otherwise the check runs against the
-    // value yam returns for the same document.
+    // value GetEmptyDatabaseSetup returns for the same document.
     DatabaseSetupData recordSet = GetDatabaseSetupData(pFormatDoc);
     if (recordSet != null)
     {
@@ -207,7 +207,7 @@ internal partial class Module1
     }
     else
     {
-      return CheckColumnReferenceInFormat(yam(pFormatDoc), recordSetName, tableName, columnName);
+      return CheckColumnReferenceInFormat(GetEmptyDatabaseSetup(pFormatDoc), recordSetName, tableName, columnName);
     }
   }
 
@@ -286,7 +286,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal unsafe static void FreeProxyHandle(PackedRecord8L* pthis)
+  internal unsafe static void FreeProxyHandle(DatabaseConfigurationProxyRoot* pthis)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -296,7 +296,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal unsafe static DatabaseConfigurationProxy.delegate_proxy_type GetProxyFromHandle(PackedRecord8L* pthis)
+  internal unsafe static DatabaseConfigurationProxy.delegate_proxy_type GetProxyFromHandle(DatabaseConfigurationProxyRoot* pthis)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -305,7 +305,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal unsafe static DatabaseConfigurationProxy.delegate_proxy_type ReadProxyFromHandle(PackedRecord8L* pthis)
+  internal unsafe static DatabaseConfigurationProxy.delegate_proxy_type ReadProxyFromHandle(DatabaseConfigurationProxyRoot* pthis)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -315,7 +315,7 @@ internal partial class Module1
 
   internal unsafe static void SetStringMapValue(CMapStringToString* pthis, char* key, char* newValue)
   {
-    AssignString(xye(pthis, key), newValue);
+    AssignString(GetStringMapSlot(pthis, key), newValue);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -333,14 +333,14 @@ internal partial class Module1
 
     using var duplicateObjectsForm = new DuplicateObjectsForm
     {
-      Mode = yge(duplicateObjectsData),
-      Copies = ygd(duplicateObjectsData),
-      Columns = ygc(duplicateObjectsData),
-      Rows = ygb(duplicateObjectsData),
-      HorizontalOffset = yga(duplicateObjectsData),
-      VerticalOffset = yfz(duplicateObjectsData),
-      DuplicateToOneSideOnly = !yfy(duplicateObjectsData),
-      CloneDataSourceValues = yfx(duplicateObjectsData),
+      Mode = GetDuplicateMode(duplicateObjectsData),
+      Copies = GetDuplicateCopies(duplicateObjectsData),
+      Columns = GetDuplicateColumns(duplicateObjectsData),
+      Rows = GetDuplicateRows(duplicateObjectsData),
+      HorizontalOffset = GetDuplicateHorizontalOffset(duplicateObjectsData),
+      VerticalOffset = GetDuplicateVerticalOffset(duplicateObjectsData),
+      DuplicateToOneSideOnly = !GetDuplicateBothSides(duplicateObjectsData),
+      CloneDataSourceValues = GetCloneDataSourceValues(duplicateObjectsData),
       IsFrontBackDesign = isFrontBackDesign,
       IsDuplicatingFromBack = isDuplicatingFromBack,
       AllowDuplicateToNextTemplates = !isPageTemplate
@@ -365,14 +365,14 @@ internal partial class Module1
     var win32 = new Seagull.Framework.Utility.WindowWrapper(parentHandle);
     if (duplicateObjectsForm.ShowDialog(win32) == System.Windows.Forms.DialogResult.OK)
     {
-      yfw(duplicateObjectsData, duplicateObjectsForm.Mode);
-      yfv(duplicateObjectsData, duplicateObjectsForm.Copies);
-      yfu(duplicateObjectsData, duplicateObjectsForm.Columns);
-      yft(duplicateObjectsData, duplicateObjectsForm.Rows);
-      yfs(duplicateObjectsData, duplicateObjectsForm.HorizontalOffset);
-      yfr(duplicateObjectsData, duplicateObjectsForm.VerticalOffset);
-      yfq(duplicateObjectsData, !duplicateObjectsForm.DuplicateToOneSideOnly);
-      yfp(duplicateObjectsData, duplicateObjectsForm.CloneDataSourceValues);
+      SetDuplicateMode(duplicateObjectsData, duplicateObjectsForm.Mode);
+      SetDuplicateCopies(duplicateObjectsData, duplicateObjectsForm.Copies);
+      SetDuplicateColumns(duplicateObjectsData, duplicateObjectsForm.Columns);
+      SetDuplicateRows(duplicateObjectsData, duplicateObjectsForm.Rows);
+      SetDuplicateHorizontalOffset(duplicateObjectsData, duplicateObjectsForm.HorizontalOffset);
+      SetDuplicateVerticalOffset(duplicateObjectsData, duplicateObjectsForm.VerticalOffset);
+      SetDuplicateBothSides(duplicateObjectsData, !duplicateObjectsForm.DuplicateToOneSideOnly);
+      SetCloneDataSourceValues(duplicateObjectsData, duplicateObjectsForm.CloneDataSourceValues);
       return true;
     }
 
@@ -632,11 +632,11 @@ internal partial class Module1
     databaseConnectionData.ConnectionString = textFileDbConnectionStringBuilder.ToString();
 
     ConvertSetupColumnNames(databaseSetupData, recordSetData.Name, ClrDatabaseSupport.ColumnNameType.Localized);
-    sou(recordSetData.LastKnownSchemaFieldList, ClrDatabaseSupport.ColumnNameType.Localized);
+    ConvertFieldNameList(recordSetData.LastKnownSchemaFieldList, ClrDatabaseSupport.ColumnNameType.Localized);
 
-    // If stq returns false, the method returns false. The connection string and column names
+    // If ReadTextFileSchema returns false, the method returns false. The connection string and column names
     // changed above are not restored.
-    if (!stq(pFormatDoc, databaseSetupData, recordSetData))
+    if (!ReadTextFileSchema(pFormatDoc, databaseSetupData, recordSetData))
     {
       return false;
     }
@@ -646,10 +646,10 @@ internal partial class Module1
     savePtfdataToFormatFile(pFormatDoc, databaseSetupData, false);
 
     // Aliases are applied to the saved old names so they can be matched against the document's
-    // references in sto.
+    // references in UpdateFieldReferences.
     ApplyAliasesToFieldNames(savedOldLastKnownFieldList, recordSetData.AliasList);
 
-    sto(pFormatDoc, savedOldLastKnownFieldList, ClrDatabaseSupport.ColumnNameType.Localized);
+    UpdateFieldReferences(pFormatDoc, savedOldLastKnownFieldList, ClrDatabaseSupport.ColumnNameType.Localized);
 
     return true;
   }
@@ -675,7 +675,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecuritySafeCritical]
-  internal unsafe static PackedRecord8L* AllocProxyHandle(PackedRecord8L* pthis)
+  internal unsafe static DatabaseConfigurationProxyRoot* AllocProxyHandle(DatabaseConfigurationProxyRoot* pthis)
   {
     var handle = GCHandle.Alloc(null);
     *(long*)pthis = ((IntPtr)handle).ToInt64();
@@ -684,7 +684,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal unsafe static PackedRecord8L* SetProxyHandleTarget(PackedRecord8L* pthis, DatabaseConfigurationProxy.delegate_proxy_type pApp)
+  internal unsafe static DatabaseConfigurationProxyRoot* SetProxyHandleTarget(DatabaseConfigurationProxyRoot* pthis, DatabaseConfigurationProxy.delegate_proxy_type pApp)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -705,7 +705,7 @@ internal partial class Module1
     {
       if (pColumnManager != null)
       {
-        result = svw(pColumnManager);
+        result = InitColumnManager(pColumnManager);
         isCreatedWithCurrentCtor = true;
       }
       else
@@ -726,7 +726,7 @@ internal partial class Module1
 
   internal unsafe static CRuntimeClass* GetColumnManagerRuntimeClass()
   {
-    return yiw();
+    return GetListBaseClassInfo();
   }
 
   internal unsafe static CObject* CreateColumnInfo()
@@ -739,7 +739,7 @@ internal partial class Module1
     {
       if (pColumnInfo != null)
       {
-        result = swn(pColumnInfo);
+        result = InitColumnInfo(pColumnInfo);
         isCreatedWithCurrentCtor = true;
       }
       else
@@ -760,37 +760,37 @@ internal partial class Module1
 
   internal unsafe static CRuntimeClass* GetColumnInfoRuntimeClass()
   {
-    return yiw();
+    return GetListBaseClassInfo();
   }
 
   internal unsafe static CArchive* ReadArchiveValue(CArchive* pthis, int* i)
   {
-    return syd(pthis, i);
+    return ReadArchiveInt(pthis, i);
   }
 
   internal unsafe static AFX_MSGMAP* GetCornersPageMessageMap(CornersPage* pthis)
   {
-    return syg();
+    return GetCornersPageThisMessageMap();
   }
 
   internal unsafe static void CopyToManagedCornerInfo(CornerInfo* src, BarTender.Managed.CornerOptions.CornerInfo dest)
   {
-    dest.CornerType = (BarTender.Managed.CornerOptions.CornerType)ykb(src);
-    dest.WidthEqualsHeight = yka(src);
-    dest.Width = yjz(src);
-    dest.Height = yjy(src);
+    dest.CornerType = (BarTender.Managed.CornerOptions.CornerType)GetCornerType(src);
+    dest.WidthEqualsHeight = GetWidthEqualsHeight(src);
+    dest.Width = GetCornerWidth(src);
+    dest.Height = GetCornerHeight(src);
 
   }
 
   internal unsafe static void ApplyCornersPageChanges(CornersPage* pthis)
   {
-    syu(pthis);
+    CornersPage_ApplyChanges(pthis);
   }
 
   internal unsafe static long HandleCornersPageMessage(CornersPage* pthis, ulong wParam, long lParam)
   {
-    // Returns 1 when syu reports success, otherwise 0. wParam and lParam are not used.
-    return syu(pthis) ? 1 : 0;
+    // Returns 1 when CornersPage_ApplyChanges reports success, otherwise 0. wParam and lParam are not used.
+    return CornersPage_ApplyChanges(pthis) ? 1 : 0;
   }
 
   internal unsafe static void DestroyPageWindow(Microsoft.VisualC.MFC.WindowObject* pWindow)
@@ -804,13 +804,13 @@ internal partial class Module1
 
   internal unsafe static int PrepareDataEntryColumnPage(DataEntryColumnPage* pthis)
   {
-    // tad runs before InitPropertyPage, the page preparation step whose result is returned.
-    tad(pthis);
+    // DataEntryColumnPage_Prepare runs before InitPropertyPage, the page preparation step whose result is returned.
+    DataEntryColumnPage_Prepare(pthis);
     return InitPropertyPage((SPropertyPage*)pthis);
   }
 
   [SecuritySafeCritical]
-  internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper GetEventsHelperFromHandle(PackedRecord8O* pthis)
+  internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper GetEventsHelperFromHandle(EventsHelperRoot* pthis)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -819,7 +819,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper ReadEventsHelperFromHandle(PackedRecord8O* pthis)
+  internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper ReadEventsHelperFromHandle(EventsHelperRoot* pthis)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -829,7 +829,7 @@ internal partial class Module1
 
   [SecuritySafeCritical]
   [DebuggerStepThrough]
-  internal unsafe static PackedRecord8H* AllocDelegateHandle(PackedRecord8H* pthis)
+  internal unsafe static DataEntryColumnPageProxyRoot* AllocDelegateHandle(DataEntryColumnPageProxyRoot* pthis)
   {
     var handle = GCHandle.Alloc(null);
     *(long*)pthis = ((IntPtr)handle).ToInt64();
@@ -838,7 +838,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal unsafe static void FreeDelegateHandle(PackedRecord8H* pthis)
+  internal unsafe static void FreeDelegateHandle(DataEntryColumnPageProxyRoot* pthis)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;
@@ -849,7 +849,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal unsafe static PackedRecord8H* SetDelegateHandleTarget(PackedRecord8H* pthis, DataEntryColumnPage.delegate_proxy_type t)
+  internal unsafe static DataEntryColumnPageProxyRoot* SetDelegateHandleTarget(DataEntryColumnPageProxyRoot* pthis, DataEntryColumnPage.delegate_proxy_type t)
   {
     var handle = new IntPtr(*(long*)pthis);
     var gcHandle = (GCHandle)handle;

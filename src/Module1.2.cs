@@ -501,13 +501,13 @@ internal static void RenameTextFileFields(RecordSetData recordSetData, DatabaseC
 }
 
 /*----------------------------------------------------------------*/
-internal static void ClearGzList(PaletteSlot *slots)
+internal static void ClearPaletteSlotList(PaletteSlot *slots)
 {
     RemoveAllPointers((CPtrList*)slots);
 }
 
 /*----------------------------------------------------------------*/
-internal static void ClearHaList(PackedRecord56F *records)
+internal static void ClearPointerListHolder(PointerListHolder *records)
 {
     RemoveAllPointers((CPtrList*)records);
 }

@@ -10,7 +10,7 @@ using System.Security;
 internal partial class Module1
 {
 	[SecuritySafeCritical]
-	internal static unsafe DataEntryColumnPage.delegate_proxy_type GetColumnPageProxy(PackedRecord8H* gcHandle)
+	internal static unsafe DataEntryColumnPage.delegate_proxy_type GetColumnPageProxy(DataEntryColumnPageProxyRoot* gcHandle)
 	{
 		// The record holds the raw GCHandle value as a 64-bit integer in its first eight bytes.
 		// Every Alloc/Set/Get/Free helper in this class reads and writes it the same way.
@@ -20,7 +20,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DataEntryColumnPage.delegate_proxy_type GetColumnPageProxyConst(PackedRecord8H* gcHandle)
+	internal static unsafe DataEntryColumnPage.delegate_proxy_type GetColumnPageProxyConst(DataEntryColumnPageProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -123,7 +123,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8I* AllocDataEntryPageProxy(PackedRecord8I* gcHandle)
+	internal static unsafe DataEntryPageProxyRoot* AllocDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle)
 	{
 		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
 		*(long*)gcHandle = val0.ToInt64();
@@ -132,7 +132,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeDataEntryPageProxy(PackedRecord8I* gcHandle)
+	internal static unsafe void FreeDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -142,7 +142,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe PackedRecord8I* SetDataEntryPageProxy(PackedRecord8I* gcHandle, DataEntryPage.delegate_proxy_type t)
+	internal static unsafe DataEntryPageProxyRoot* SetDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle, DataEntryPage.delegate_proxy_type t)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -151,7 +151,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DataEntryPage.delegate_proxy_type GetDataEntryPageProxy(PackedRecord8I* gcHandle)
+	internal static unsafe DataEntryPage.delegate_proxy_type GetDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -159,7 +159,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DataEntryPage.delegate_proxy_type GetDataEntryPageProxyConst(PackedRecord8I* gcHandle)
+	internal static unsafe DataEntryPage.delegate_proxy_type GetDataEntryPageProxyConst(DataEntryPageProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -844,7 +844,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static unsafe PackedRecord8M* AllocPathAwareDropDownProxy(PackedRecord8M* gcHandle)
+	internal static unsafe PathAwareDropDownProxyRoot* AllocPathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle)
 	{
 		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
 		*(long*)gcHandle = val0.ToInt64();
@@ -853,7 +853,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreePathAwareDropDownProxy(PackedRecord8M* gcHandle)
+	internal static unsafe void FreePathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -863,7 +863,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8M* SetPathAwareDropDownProxy(PackedRecord8M* gcHandle, DotNetPathAwareDropDown.delegate_proxy_type t)
+	internal static unsafe PathAwareDropDownProxyRoot* SetPathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle, DotNetPathAwareDropDown.delegate_proxy_type t)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -872,7 +872,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DotNetPathAwareDropDown.delegate_proxy_type GetPathAwareDropDownProxy(PackedRecord8M* gcHandle)
+	internal static unsafe DotNetPathAwareDropDown.delegate_proxy_type GetPathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;
@@ -880,7 +880,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DotNetPathAwareDropDown.delegate_proxy_type GetPathAwareDropDownProxyConst(PackedRecord8M* gcHandle)
+	internal static unsafe DotNetPathAwareDropDown.delegate_proxy_type GetPathAwareDropDownProxyConst(PathAwareDropDownProxyRoot* gcHandle)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
 		GCHandle handle = (GCHandle)intPtr;

@@ -77,7 +77,7 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal static unsafe PackedRecord8N* AllocDelegateHandle(PackedRecord8N* handle)
+    internal static unsafe DropdownRecordPickerPageProxyRoot* AllocDelegateHandle(DropdownRecordPickerPageProxyRoot* handle)
     {
         *(IntPtr*)handle = GCHandle.ToIntPtr(GCHandle.Alloc(null));
         return handle;
@@ -85,7 +85,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void FreeDelegateHandle(PackedRecord8N* handle)
+    internal static unsafe void FreeDelegateHandle(DropdownRecordPickerPageProxyRoot* handle)
     {
         // The slot must hold a live handle. GCHandle.FromIntPtr throws on IntPtr.Zero, so freeing
         // a slot twice fails instead of silently freeing a stale handle.
@@ -98,7 +98,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe PackedRecord8N* SetDelegateHandleTarget(PackedRecord8N* handle, DropdownRecordPickerPage.delegate_proxy_type target)
+    internal static unsafe DropdownRecordPickerPageProxyRoot* SetDelegateHandleTarget(DropdownRecordPickerPageProxyRoot* handle, DropdownRecordPickerPage.delegate_proxy_type target)
     {
         // Replacing the target keeps the same handle, so the value stored in the slot does not
         // change. Passing null releases the old object while keeping the handle allocated.
@@ -108,7 +108,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe DropdownRecordPickerPage.delegate_proxy_type GetDelegateHandleTarget(PackedRecord8N* handle)
+    internal static unsafe DropdownRecordPickerPage.delegate_proxy_type GetDelegateHandleTarget(DropdownRecordPickerPageProxyRoot* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(*(IntPtr*)handle);
         // The cast throws InvalidCastException if a different type was stored; a handle with no
@@ -117,7 +117,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe DropdownRecordPickerPage.delegate_proxy_type GetDelegateProxyTarget(PackedRecord8N* handle)
+    internal static unsafe DropdownRecordPickerPage.delegate_proxy_type GetDelegateProxyTarget(DropdownRecordPickerPageProxyRoot* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(*(IntPtr*)handle);
         return (DropdownRecordPickerPage.delegate_proxy_type)gcHandle.Target;
@@ -836,7 +836,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal static unsafe PackedRecord8P* AllocRecordPickerHandle(PackedRecord8P* handle)
+    internal static unsafe RecordPickerPageProxyRoot* AllocRecordPickerHandle(RecordPickerPageProxyRoot* handle)
     {
         *(IntPtr*)handle = GCHandle.ToIntPtr(GCHandle.Alloc(null));
         return handle;
@@ -844,7 +844,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void FreeRecordPickerHandle(PackedRecord8P* handle)
+    internal static unsafe void FreeRecordPickerHandle(RecordPickerPageProxyRoot* handle)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(*(IntPtr*)handle);
         gcHandle.Free();
@@ -853,7 +853,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe PackedRecord8P* SetRecordPickerHandleTarget(PackedRecord8P* handle, RecordPickerPage.delegate_proxy_type target)
+    internal static unsafe RecordPickerPageProxyRoot* SetRecordPickerHandleTarget(RecordPickerPageProxyRoot* handle, RecordPickerPage.delegate_proxy_type target)
     {
         GCHandle gcHandle = GCHandle.FromIntPtr(*(IntPtr*)handle);
         gcHandle.Target = target;

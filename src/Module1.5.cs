@@ -21,7 +21,7 @@ internal sealed partial class Module1
 	/// no target yet returns null, and a target of another type throws InvalidCastException.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static unsafe RecordPickerPage.delegate_proxy_type GetRecordPickerProxy(PackedRecord8P* b)
+	internal static unsafe RecordPickerPage.delegate_proxy_type GetRecordPickerProxy(RecordPickerPageProxyRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle target = (GCHandle)ptr;
@@ -29,7 +29,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe RecordPickerPage.delegate_proxy_type GetRecordPickerProxyForHandle(PackedRecord8P* b)
+	internal static unsafe RecordPickerPage.delegate_proxy_type GetRecordPickerProxyForHandle(RecordPickerPageProxyRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle target = (GCHandle)ptr;
@@ -41,7 +41,7 @@ internal sealed partial class Module1
 		return GetRfidSecurityPageThisMessageMap();
 	}
 
-	internal static unsafe void ForwardToMfcWindowA(Microsoft.VisualC.MFC.RfidSecurityPageWindow* b)
+	internal static unsafe void ForwardToRfidSecurityPageWindow(Microsoft.VisualC.MFC.RfidSecurityPageWindow* b)
 	{
 		CallWindowBase((CWnd*)b);
 	}
@@ -64,7 +64,7 @@ internal sealed partial class Module1
 	/// </summary>
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8G* AllocRfidSecurityHandle(PackedRecord8G* b)
+	internal static unsafe RfidSecurityPropertiesRoot* AllocRfidSecurityHandle(RfidSecurityPropertiesRoot* b)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)b = intPtr.ToInt64();
@@ -77,7 +77,7 @@ internal sealed partial class Module1
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void FreeRfidSecurityHandle(PackedRecord8G* b)
+	internal static unsafe void FreeRfidSecurityHandle(RfidSecurityPropertiesRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -91,7 +91,7 @@ internal sealed partial class Module1
 	/// </summary>
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe PackedRecord8G* SetRfidSecurityHandleTarget(PackedRecord8G* b, RFIDSecurityProperties t)
+	internal static unsafe RfidSecurityPropertiesRoot* SetRfidSecurityHandleTarget(RfidSecurityPropertiesRoot* b, RFIDSecurityProperties t)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -100,7 +100,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe RFIDSecurityProperties GetRfidSecurityPropertiesHandleTarget(PackedRecord8G* b)
+	internal static unsafe RFIDSecurityProperties GetRfidSecurityPropertiesHandleTarget(RfidSecurityPropertiesRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -108,7 +108,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe RFIDSecurityProperties GetRfidSecurityPropertiesFromHandle(PackedRecord8G* b)
+	internal static unsafe RFIDSecurityProperties GetRfidSecurityPropertiesFromHandle(RfidSecurityPropertiesRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -170,7 +170,7 @@ internal sealed partial class Module1
 		return GetScriptPageThisMessageMap();
 	}
 
-	internal static unsafe void ForwardToMfcWindowB(Microsoft.VisualC.MFC.ScriptPageWindow* b)
+	internal static unsafe void ForwardToScriptPageWindow(Microsoft.VisualC.MFC.ScriptPageWindow* b)
 	{
 		CallWindowBase((CWnd*)b);
 	}
@@ -462,7 +462,7 @@ internal sealed partial class Module1
 		RemoveAllPointers((CPtrList*)b);
 	}
 
-	internal static unsafe void ClearPointerListOwner(PackedRecord56I* b)
+	internal static unsafe void ClearPointerListOwner(PointerListOwner* b)
 	{
 		RemoveAllPointers((CPtrList*)b);
 	}
@@ -517,12 +517,12 @@ internal sealed partial class Module1
 		return AddPointerToTail((CPtrList*)b, (void*)newElement);
 	}
 
-	internal static unsafe void ForwardTr1PcCleanup(std.tr1.FirstSharedHolder* b)
+	internal static unsafe void ForwardTr1FirstSharedCleanup(std.tr1.FirstSharedHolder* b)
 	{
 		ReleaseFirstSharedBase((std.tr1.FirstSharedBase*)b);
 	}
 
-	internal static unsafe void ForwardTr1PdCleanup(std.tr1.SecondSharedHolder* b)
+	internal static unsafe void ForwardTr1SecondSharedCleanup(std.tr1.SecondSharedHolder* b)
 	{
 		ReleaseSecondSharedBase((std.tr1.SecondSharedBase*)b);
 	}
@@ -548,7 +548,7 @@ internal sealed partial class Module1
 		return GetDataSourceThisMessageMap();
 	}
 
-	internal static unsafe void ForwardToMfcPh(Microsoft.VisualC.MFC.DataSourcePageWindow* b)
+	internal static unsafe void ForwardToDataSourcePageWindow(Microsoft.VisualC.MFC.DataSourcePageWindow* b)
 	{
 		CallWindowBase((CWnd*)b);
 	}
@@ -570,7 +570,7 @@ internal sealed partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8J* AllocDataSourceHandle(PackedRecord8J* b)
+	internal static unsafe DataSourceDataTypePageProxyRoot* AllocDataSourceHandle(DataSourceDataTypePageProxyRoot* b)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)b = intPtr.ToInt64();
@@ -579,7 +579,7 @@ internal sealed partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeDataSourceHandle(PackedRecord8J* b)
+	internal static unsafe void FreeDataSourceHandle(DataSourceDataTypePageProxyRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -589,7 +589,7 @@ internal sealed partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe PackedRecord8J* SetDataSourceHandleTarget(PackedRecord8J* b, DataSourceDataTypePage.delegate_proxy_type t)
+	internal static unsafe DataSourceDataTypePageProxyRoot* SetDataSourceHandleTarget(DataSourceDataTypePageProxyRoot* b, DataSourceDataTypePage.delegate_proxy_type t)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -598,7 +598,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DataSourceDataTypePage.delegate_proxy_type GetDataSourceProxy(PackedRecord8J* b)
+	internal static unsafe DataSourceDataTypePage.delegate_proxy_type GetDataSourceProxy(DataSourceDataTypePageProxyRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -606,7 +606,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe DataSourceDataTypePage.delegate_proxy_type GetDataSourceProxyFromHandle(PackedRecord8J* b)
+	internal static unsafe DataSourceDataTypePage.delegate_proxy_type GetDataSourceProxyFromHandle(DataSourceDataTypePageProxyRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -623,7 +623,7 @@ internal sealed partial class Module1
 		// The wrapper only carries the window handle; the native window stays owned by its
 		// creator.
 		IntPtr handle = new IntPtr(parentControl);
-		GetFillOptionsForm((PackedRecord8D*)b).ParentControl = new WindowWrapper(handle);
+		GetFillOptionsForm((FillOptionsFormRoot*)b).ParentControl = new WindowWrapper(handle);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -631,23 +631,23 @@ internal sealed partial class Module1
 	{
 		IntPtr handle = new IntPtr(parent);
 		// Only DialogResult.OK counts as true; Cancel or closing the window gives false.
-		return GetFillOptionsForm((PackedRecord8D*)b).ShowDialog(new WindowWrapper(handle)) == DialogResult.OK;
+		return GetFillOptionsForm((FillOptionsFormRoot*)b).ShowDialog(new WindowWrapper(handle)) == DialogResult.OK;
 	}
 
 	internal static unsafe void SetFillOptionsColorDropDownCallback(BtFillOptionsPageManaged* b, DelegateShowColorDropDown callback)
 	{
-		GetFillOptionsForm((PackedRecord8D*)b).ShowColorDropDownCallback = callback;
+		GetFillOptionsForm((FillOptionsFormRoot*)b).ShowColorDropDownCallback = callback;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsFillOptionsSolidMode(BtFillOptionsPageManaged* b)
 	{
-		return GetFillOptionsForm((PackedRecord8D*)b).Mode == FillOptionsForm.FillMode.Solid;
+		return GetFillOptionsForm((FillOptionsFormRoot*)b).Mode == FillOptionsForm.FillMode.Solid;
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8D* AllocFillOptionsHandle(PackedRecord8D* b)
+	internal static unsafe FillOptionsFormRoot* AllocFillOptionsHandle(FillOptionsFormRoot* b)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)b = intPtr.ToInt64();
@@ -656,7 +656,7 @@ internal sealed partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeFillOptionsHandle(PackedRecord8D* b)
+	internal static unsafe void FreeFillOptionsHandle(FillOptionsFormRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -666,7 +666,7 @@ internal sealed partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe PackedRecord8D* SetFillOptionsFormTarget(PackedRecord8D* b, FillOptionsForm t)
+	internal static unsafe FillOptionsFormRoot* SetFillOptionsFormTarget(FillOptionsFormRoot* b, FillOptionsForm t)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -675,7 +675,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe FillOptionsForm GetFillOptionsForm(PackedRecord8D* b)
+	internal static unsafe FillOptionsForm GetFillOptionsForm(FillOptionsFormRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -687,14 +687,14 @@ internal sealed partial class Module1
 		return GetModifyRfidThisMessageMap();
 	}
 
-	internal static unsafe void ForwardToMfcPk(Microsoft.VisualC.MFC.ModifyRfidPageWindow* b)
+	internal static unsafe void ForwardToModifyRfidPageWindow(Microsoft.VisualC.MFC.ModifyRfidPageWindow* b)
 	{
 		CallWindowBase((CWnd*)b);
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8F* AllocRfidEncoderHandle(PackedRecord8F* b)
+	internal static unsafe RfidEncoderPropertiesRoot* AllocRfidEncoderHandle(RfidEncoderPropertiesRoot* b)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)b = intPtr.ToInt64();
@@ -703,7 +703,7 @@ internal sealed partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeRfidEncoderHandle(PackedRecord8F* b)
+	internal static unsafe void FreeRfidEncoderHandle(RfidEncoderPropertiesRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -713,7 +713,7 @@ internal sealed partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe PackedRecord8F* SetRfidEncoderHandleTarget(PackedRecord8F* b, RFIDEncoderProperties t)
+	internal static unsafe RfidEncoderPropertiesRoot* SetRfidEncoderHandleTarget(RfidEncoderPropertiesRoot* b, RFIDEncoderProperties t)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -722,7 +722,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe RFIDEncoderProperties GetRfidEncoderProperties(PackedRecord8F* b)
+	internal static unsafe RFIDEncoderProperties GetRfidEncoderProperties(RfidEncoderPropertiesRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -730,7 +730,7 @@ internal sealed partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe RFIDEncoderProperties GetRfidEncoderPropertiesFromHandle(PackedRecord8F* b)
+	internal static unsafe RFIDEncoderProperties GetRfidEncoderPropertiesFromHandle(RfidEncoderPropertiesRoot* b)
 	{
 		IntPtr ptr = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)ptr;
@@ -742,7 +742,7 @@ internal sealed partial class Module1
 		return GetScalePageThisMessageMap();
 	}
 
-	internal static unsafe void ForwardToMfcPm(Microsoft.VisualC.MFC.ScalePageWindow* b)
+	internal static unsafe void ForwardToScalePageWindow(Microsoft.VisualC.MFC.ScalePageWindow* b)
 	{
 		CallWindowBase((CWnd*)b);
 	}
@@ -895,7 +895,7 @@ internal sealed partial class Module1
 		return CreateControlOfType(b, typeof(BtImageBox), dwStyle, rect, pParentWnd, nID);
 	}
 
-	internal static unsafe void ForwardToMfcPr(Microsoft.VisualC.MFC.ImageBoxWindow* b)
+	internal static unsafe void ForwardToImageBoxWindow(Microsoft.VisualC.MFC.ImageBoxWindow* b)
 	{
 		CallWindowBase((CWnd*)b);
 	}

@@ -296,7 +296,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecuritySafeCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static PackedRecord8C* InitHandle(PackedRecord8C* b)
+	internal static NullTargetRoot* InitHandle(NullTargetRoot* b)
 	{
 		IntPtr handle = GCHandle.ToIntPtr(GCHandle.Alloc(null));
 		*(long*)b = handle.ToInt64();
@@ -305,7 +305,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static void FreeHandle(PackedRecord8C* b)
+	internal static void FreeHandle(NullTargetRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Free();
@@ -314,7 +314,7 @@ internal unsafe partial class Module1
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecuritySafeCritical]
-	internal static PackedRecord8A* InitHandle(PackedRecord8A* b)
+	internal static DataNavigatorProxyRoot* InitHandle(DataNavigatorProxyRoot* b)
 	{
 		IntPtr handle = GCHandle.ToIntPtr(GCHandle.Alloc(null));
 		*(long*)b = handle.ToInt64();
@@ -323,7 +323,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static void FreeHandle(PackedRecord8A* b)
+	internal static void FreeHandle(DataNavigatorProxyRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Free();
@@ -332,7 +332,7 @@ internal unsafe partial class Module1
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal static PackedRecord8A* SetHandleTarget(PackedRecord8A* b, BTWinFormsDataNavigator.delegate_proxy_type t)
+	internal static DataNavigatorProxyRoot* SetHandleTarget(DataNavigatorProxyRoot* b, BTWinFormsDataNavigator.delegate_proxy_type t)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Target = t;
@@ -340,14 +340,14 @@ internal unsafe partial class Module1
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal static BTWinFormsDataNavigator.delegate_proxy_type GetNavigatorProxy(PackedRecord8A* b)
+	internal static BTWinFormsDataNavigator.delegate_proxy_type GetNavigatorProxy(DataNavigatorProxyRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		return (BTWinFormsDataNavigator.delegate_proxy_type)handle.Target;
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal static BTWinFormsDataNavigator.delegate_proxy_type GetNavigatorProxyConst(PackedRecord8A* b)
+	internal static BTWinFormsDataNavigator.delegate_proxy_type GetNavigatorProxyConst(DataNavigatorProxyRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		return (BTWinFormsDataNavigator.delegate_proxy_type)handle.Target;
@@ -365,7 +365,7 @@ internal unsafe partial class Module1
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecuritySafeCritical]
-	internal static PackedRecord8E* InitHandle(PackedRecord8E* b)
+	internal static LayerPropertiesFormRoot* InitHandle(LayerPropertiesFormRoot* b)
 	{
 		IntPtr handle = GCHandle.ToIntPtr(GCHandle.Alloc(null));
 		*(long*)b = handle.ToInt64();
@@ -374,7 +374,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static void FreeHandle(PackedRecord8E* b)
+	internal static void FreeHandle(LayerPropertiesFormRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Free();
@@ -383,7 +383,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static PackedRecord8E* SetHandleTarget(PackedRecord8E* b, BarTender.Managed.Layers.LayerPropertiesForm t)
+	internal static LayerPropertiesFormRoot* SetHandleTarget(LayerPropertiesFormRoot* b, BarTender.Managed.Layers.LayerPropertiesForm t)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Target = t;
@@ -391,14 +391,14 @@ internal unsafe partial class Module1
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal static BarTender.Managed.Layers.LayerPropertiesForm GetLayerPropertiesForm(PackedRecord8E* b)
+	internal static BarTender.Managed.Layers.LayerPropertiesForm GetLayerPropertiesForm(LayerPropertiesFormRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		return (BarTender.Managed.Layers.LayerPropertiesForm)handle.Target;
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal static BarTender.Managed.Layers.LayerPropertiesForm GetLayerPropertiesFormConst(PackedRecord8E* b)
+	internal static BarTender.Managed.Layers.LayerPropertiesForm GetLayerPropertiesFormConst(LayerPropertiesFormRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		return (BarTender.Managed.Layers.LayerPropertiesForm)handle.Target;
@@ -872,7 +872,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecuritySafeCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static PackedRecord8K* InitHandle(PackedRecord8K* b)
+	internal static DataValuesPageProxyRoot* InitHandle(DataValuesPageProxyRoot* b)
 	{
 		IntPtr handle = GCHandle.ToIntPtr(GCHandle.Alloc(null));
 		*(long*)b = handle.ToInt64();
@@ -881,7 +881,7 @@ internal unsafe partial class Module1
 
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal static void FreeHandle(PackedRecord8K* b)
+	internal static void FreeHandle(DataValuesPageProxyRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Free();
@@ -890,7 +890,7 @@ internal unsafe partial class Module1
 
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static PackedRecord8K* SetHandleTarget(PackedRecord8K* b, DataValuesPage.delegate_proxy_type t)
+	internal static DataValuesPageProxyRoot* SetHandleTarget(DataValuesPageProxyRoot* b, DataValuesPage.delegate_proxy_type t)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		handle.Target = t;
@@ -898,14 +898,14 @@ internal unsafe partial class Module1
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal static DataValuesPage.delegate_proxy_type GetDataValuesProxy(PackedRecord8K* b)
+	internal static DataValuesPage.delegate_proxy_type GetDataValuesProxy(DataValuesPageProxyRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		return (DataValuesPage.delegate_proxy_type)handle.Target;
 	}
 
 	[System.Security.SecuritySafeCritical]
-	internal static DataValuesPage.delegate_proxy_type GetDataValuesProxyConst(PackedRecord8K* b)
+	internal static DataValuesPage.delegate_proxy_type GetDataValuesProxyConst(DataValuesPageProxyRoot* b)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(long*)b));
 		return (DataValuesPage.delegate_proxy_type)handle.Target;

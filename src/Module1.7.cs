@@ -11,7 +11,7 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateListItemData()
     {
-        // The 304-byte block must cover the ListItemData layout that wof constructs. If wof
+        // The 304-byte block must cover the ListItemData layout that InitListItemData constructs. If InitListItemData
         // throws, the finally block frees the block, because the success flag was never set.
         var b = (ListItemData*)@new(304ul);
         bool e = false;
@@ -19,32 +19,32 @@ internal unsafe partial class Module1
         try
         {
             // A null allocation gives a null result rather than calling the constructor.
-            d = b != null ? wof(b) : null;
+            d = b != null ? InitListItemData(b) : null;
             e = true;
         }
         finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
         return (CObject*)d;
     }
 
-    internal static CRuntimeClass* GetListItemRuntimeClass() => yiw();
+    internal static CRuntimeClass* GetListItemRuntimeClass() => GetListBaseClassInfo();
 
-    internal static void ReleaseAssociation(ej.CAssoc* b) => DestroyString((ATL.MfcString*)b);
+    internal static void ReleaseAssociation(AssociationMap.CAssoc* b) => DestroyString((ATL.MfcString*)b);
 
-    internal static void DetachWindowHandle(rl* b) => DestroyWnd((CWnd*)b);
+    internal static void DetachWindowHandle(WindowHolder* b) => DestroyWnd((CWnd*)b);
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsNumberControlEnabled(NumberControlData* b) => true;
 
     internal static CObject* CreateNumberControlData()
     {
-        // 1736 bytes must match the NumberControlData layout built by wse. Clone uses the same
+        // 1736 bytes must match the NumberControlData layout built by InitNumberControlData. Clone uses the same
         // size and constructor.
         var b = (NumberControlData*)@new(1736ul);
         bool e = false;
         NumberControlData* d;
         try
         {
-            d = b != null ? wse(b) : null;
+            d = b != null ? InitNumberControlData(b) : null;
             e = true;
         }
         finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
@@ -54,7 +54,7 @@ internal unsafe partial class Module1
     internal static CRuntimeClass* GetNumberControlRuntimeClass() => GetObjectDataRuntimeClass();
 
     /// <summary>
-    /// This builds a fresh default object from wse. It does not read from b, so no state of b is
+    /// This builds a fresh default object from InitNumberControlData. It does not read from b, so no state of b is
     /// copied.
     /// </summary>
     internal static ObjectData* CloneNumberControlData(NumberControlData* b)
@@ -64,7 +64,7 @@ internal unsafe partial class Module1
         NumberControlData* e;
         try
         {
-            e = d != null ? wse(d) : null;
+            e = d != null ? InitNumberControlData(d) : null;
             i = true;
         }
         finally { if (!i) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, d); }
@@ -128,14 +128,14 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateRadioButtonControlData()
     {
-        // 2056 bytes is the RadioButtonControlData size for wtx. This is shared with
+        // 2056 bytes is the RadioButtonControlData size for InitRadioButtonControlData. This is shared with
         // CloneRadioButtonControlData.
         var b = (RadioButtonControlData*)@new(2056ul);
         bool e = false;
         RadioButtonControlData* d;
         try
         {
-            d = b != null ? wtx(b) : null;
+            d = b != null ? InitRadioButtonControlData(b) : null;
             e = true;
         }
         finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
@@ -144,7 +144,7 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// The radio button and time picker return the same runtime class as the number control, via
-    /// GetObjectDataRuntimeClass. The list item uses yiw.
+    /// GetObjectDataRuntimeClass. The list item uses GetListBaseClassInfo.
     /// </summary>
     internal static CRuntimeClass* GetRadioButtonRuntimeClass() => GetObjectDataRuntimeClass();
 
@@ -174,7 +174,7 @@ internal unsafe partial class Module1
         RadioButtonControlData* e;
         try
         {
-            e = d != null ? wtx(d) : null;
+            e = d != null ? InitRadioButtonControlData(d) : null;
             i = true;
         }
         finally { if (!i) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, d); }
@@ -219,14 +219,14 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateTimePickerControlData()
     {
-        // 1728 bytes is the TimePickerControlData size for wwv. This is shared with
+        // 1728 bytes is the TimePickerControlData size for InitTimePickerControlData. This is shared with
         // CloneTimePickerControlData.
         var b = (TimePickerControlData*)@new(1728ul);
         bool e = false;
         TimePickerControlData* d;
         try
         {
-            d = b != null ? wwv(b) : null;
+            d = b != null ? InitTimePickerControlData(b) : null;
             e = true;
         }
         finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
@@ -245,7 +245,7 @@ internal unsafe partial class Module1
         TimePickerControlData* e;
         try
         {
-            e = d != null ? wwv(d) : null;
+            e = d != null ? InitTimePickerControlData(d) : null;
             i = true;
         }
         finally { if (!i) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, d); }
@@ -299,12 +299,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Always null, so callers must handle a missing handle.
     /// </summary>
-    internal static gx* GetWinFormsDataEntryHandle(WinFormsDataEntryControl* b)
+    internal static ControlHostWindow* GetWinFormsDataEntryHandle(WinFormsDataEntryControl* b)
     {
         return null;
     }
 
-    internal static System.Windows.Forms.Control GetHostedControl(gx* b) => wym(b);
+    internal static System.Windows.Forms.Control GetHostedControl(ControlHostWindow* b) => GetHostedControlCore(b);
 
     internal static int CompareWideStringsN(char* szLeft, char* szRight, ulong nCount) => wcsncmp(szLeft, szRight, nCount);
 
@@ -336,35 +336,35 @@ internal unsafe partial class Module1
         return sz;
     }
 
-    internal static AFX_MSGMAP* GetRegistrationMessageMap(RegistrationInfo1Page* b) => wyx();
+    internal static AFX_MSGMAP* GetRegistrationMessageMap(RegistrationInfo1Page* b) => GetRegistrationInfo1PageThisMessageMap();
 
-    internal static void ReleaseStringBuffer(ATL.rr* b)
+    internal static void ReleaseStringBuffer(ATL.StringBufferSlot* b)
     {
-        // The stored value is released and then zeroed, so a second release passes 0 to xpr.
-        xpr(*(long*)b);
+        // The stored value is released and then zeroed, so a second release passes 0 to FreeSlotBlock.
+        FreeSlotBlock(*(long*)b);
         *(long*)b = 0L;
     }
 
-    internal static void ReleaseSecondaryBuffer(ATL.rs* b)
+    internal static void ReleaseSecondaryBuffer(ATL.MatchGroupSlot* b)
     {
-        xpr(*(long*)b);
+        FreeSlotBlock(*(long*)b);
         *(long*)b = 0L;
     }
 
     /// <summary>
     /// Replaces the match-group array with n zeroed groups; returns 1, or 0 when it cannot be had.
     /// </summary>
-    internal static int ResizeMatchBuffer(ATL.rq* b, ulong n)
+    internal static int ResizeMatchBuffer(ATL.CAtlREMatchContext* b, ulong n)
     {
         ReleaseSecondaryBuffer(&b->m_Matches);
-        b->m_Matches.m_p = (long)@new(n * (ulong)sizeof(ATL.rq.MatchGroup));
+        b->m_Matches.m_p = (long)@new(n * (ulong)sizeof(ATL.CAtlREMatchContext.MatchGroup));
         b->m_uNumGroups = b->m_Matches.m_p != 0 ? (uint)n : 0u;
         return b->m_Matches.m_p != 0 ? 1 : 0;
     }
 
-    internal static ATL.rq.MatchGroup* GetMatchGroup(ATL.rs* b) => *(ATL.rq.MatchGroup**)b;
+    internal static ATL.CAtlREMatchContext.MatchGroup* GetMatchGroup(ATL.MatchGroupSlot* b) => *(ATL.CAtlREMatchContext.MatchGroup**)b;
 
-    internal static void FreeBuffer(ATL.rt* b)
+    internal static void FreeBuffer(ATL.BufferSlot* b)
     {
         // A zero pointer skips free, so calling this twice on a zeroed field is harmless, but the
         // field itself is not cleared here.
@@ -373,7 +373,7 @@ internal unsafe partial class Module1
             free(p);
     }
 
-    internal static void FreeTertiaryBuffer(ATL.ru* b)
+    internal static void FreeTertiaryBuffer(ATL.TertiaryBufferSlot* b)
     {
         ulong p = *(ulong*)b;
         if (p != 0)
@@ -421,7 +421,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void CopyInstructionArray(ATL.rp.INSTRUCTION* pDest, ATL.rp.INSTRUCTION* pSrc, ulong nElements)
+    internal static void CopyInstructionArray(ATL.CAtlRegExp.INSTRUCTION* pDest, ATL.CAtlRegExp.INSTRUCTION* pSrc, ulong nElements)
     {
         // Each INSTRUCTION is taken as 16 bytes, so 4 elements move 64 bytes. Destination size and
         // copy length are the same value.
@@ -443,10 +443,10 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The registered id is stored in rbe. RegisterWindowMessageW returns the same id for the same
+    /// The registered id is stored in RbeMessage. RegisterWindowMessageW returns the same id for the same
     /// string across processes in a session, and 0 on failure.
     /// </summary>
-    internal static void RegisterRbeMessage() => rbe = RegisterWindowMessageW(rbx);
+    internal static void RegisterRbeMessage() => RbeMessage = RegisterWindowMessageW(RbeMessageName);
 
     internal static GeoNamesDataBridge* GetGeoNamesBridge(GeoNamesDataBridge* b) => b;
 
@@ -455,16 +455,16 @@ internal unsafe partial class Module1
         // NOP
     }
 
-    internal static void SetConfigValue(eq* b, int key, char* newValue) => AssignString(xca(b, key), newValue);
+    internal static void SetConfigValue(ConfigSettings* b, int key, char* newValue) => AssignString(GetConfigValueSlot(b, key), newValue);
 
-    internal static CRuntimeClass* GetSettingsRuntimeClass() => aajw();
+    internal static CRuntimeClass* GetSettingsRuntimeClass() => GetSettingsClassInfo();
 
     internal static SMsgTargetDataServices* AssignMsgTargetDataServices(SMsgTargetDataServices* b, SMsgTargetDataServices* rhObj)
     {
-        // Self-assignment is skipped so that xwp never copies an object onto itself. b is returned
+        // Self-assignment is skipped so that AssignSObject never copies an object onto itself. b is returned
         // so that assignments can chain.
         if (b != rhObj)
-            xwp((SObject*)b, (SObject*)rhObj);
+            AssignSObject((SObject*)b, (SObject*)rhObj);
         return b;
     }
 
@@ -492,15 +492,15 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The id is stored in rec under the same rules.
+    /// The id is stored in RecMessage under the same rules.
     /// </summary>
-    internal static void RegisterRecMessage() => rec = RegisterWindowMessageW(rex);
+    internal static void RegisterRecMessage() => RecMessage = RegisterWindowMessageW(RecMessageName);
 
     /// <summary>
-    /// True only when xdi classifies the path as a directory.
+    /// True only when GetRepositoryPathType classifies the path as a directory.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsFilePathRepository(char* path) => xdi(path) == SRepositorySupport.PathType.PT_Directory;
+    internal static bool IsFilePathRepository(char* path) => GetRepositoryPathType(path) == SRepositorySupport.PathType.PT_Directory;
 
     internal static void DisableSecurityCaching() => Seagull.Librarian.Core.Vault.DisableSecurityCaching();
 
@@ -510,7 +510,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static ry* AllocUnmanagedClientHandle(ry* b)
+    internal static UnmanagedClientRoot* AllocUnmanagedClientHandle(UnmanagedClientRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -518,7 +518,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeUnmanagedClientHandle(ry* b)
+    internal static void FreeUnmanagedClientHandle(UnmanagedClientRoot* b)
     {
         // The 64-bit field is read back as the handle. After Free, the field is zeroed so it
         // cannot be freed twice through this path. Calling this on a zero field throws.
@@ -530,7 +530,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static ry* SetUnmanagedClientTarget(ry* b, Seagull.Librarian.UnmanagedClientSupport t)
+    internal static UnmanagedClientRoot* SetUnmanagedClientTarget(UnmanagedClientRoot* b, Seagull.Librarian.UnmanagedClientSupport t)
     {
         // This replaces the target of the existing handle. The handle must have been allocated
         // first, otherwise the cast throws.
@@ -541,7 +541,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static Seagull.Librarian.UnmanagedClientSupport GetUnmanagedClientTarget(ry* b)
+    internal static Seagull.Librarian.UnmanagedClientSupport GetUnmanagedClientTarget(UnmanagedClientRoot* b)
     {
         // The cast throws if the target is of another type. A null target returns null.
         IntPtr num = new IntPtr(*(long*)b);
@@ -569,8 +569,8 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasPotentialSecurityPermission(SSecurityCenterSupport.SecurityPermission permission, [MarshalAs(UnmanagedType.U1)] bool bIgnoreLoginOverride)
     {
-        // xfk runs before the permission query, so whatever it prepares is in place first.
-        xfk();
+        // RefreshSecuritySettings runs before the permission query, so whatever it prepares is in place first.
+        RefreshSecuritySettings();
         bool flag = SSecurityManagerWrapper.HasPotentialPermission(permission, bIgnoreLoginOverride);
         return flag;
     }
@@ -614,7 +614,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static sd* AllocLocationResolutionHandle(sd* b)
+    internal static LocationResolutionRoot* AllocLocationResolutionHandle(LocationResolutionRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -622,7 +622,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeLocationResolutionHandle(sd* b)
+    internal static void FreeLocationResolutionHandle(LocationResolutionRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -632,7 +632,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static sd* SetLocationResolutionTarget(sd* b, Seagull.Librarian.LocationSetup.LocationResolution t)
+    internal static LocationResolutionRoot* SetLocationResolutionTarget(LocationResolutionRoot* b, Seagull.Librarian.LocationSetup.LocationResolution t)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -641,7 +641,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static Seagull.Librarian.LocationSetup.LocationResolution GetLocationResolutionTarget(sd* b)
+    internal static Seagull.Librarian.LocationSetup.LocationResolution GetLocationResolutionTarget(LocationResolutionRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -649,7 +649,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static Seagull.Librarian.LocationSetup.LocationResolution PeekLocationResolutionTarget(sd* b)
+    internal static Seagull.Librarian.LocationSetup.LocationResolution PeekLocationResolutionTarget(LocationResolutionRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -666,7 +666,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static ox* AllocSymbolFormHandle(ox* b)
+    internal static SymbolFormRoot* AllocSymbolFormHandle(SymbolFormRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -674,7 +674,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeSymbolFormHandle(ox* b)
+    internal static void FreeSymbolFormHandle(SymbolFormRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -684,7 +684,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static ox* SetSymbolFormTarget(ox* b, Seagull.Text.Symbols.SymbolForm t)
+    internal static SymbolFormRoot* SetSymbolFormTarget(SymbolFormRoot* b, Seagull.Text.Symbols.SymbolForm t)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -693,7 +693,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static Seagull.Text.Symbols.SymbolForm GetSymbolFormTarget(ox* b)
+    internal static Seagull.Text.Symbols.SymbolForm GetSymbolFormTarget(SymbolFormRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -705,7 +705,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static ov* AllocSymbolDialogProxyHandle(ov* b)
+    internal static SymbolDialogProxyRoot* AllocSymbolDialogProxyHandle(SymbolDialogProxyRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -713,7 +713,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeSymbolDialogProxyHandle(ov* b)
+    internal static void FreeSymbolDialogProxyHandle(SymbolDialogProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -723,7 +723,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static ov* SetSymbolDialogProxyTarget(ov* b, SSymbolDialog.delegate_proxy_type t)
+    internal static SymbolDialogProxyRoot* SetSymbolDialogProxyTarget(SymbolDialogProxyRoot* b, SSymbolDialog.delegate_proxy_type t)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -732,7 +732,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static SSymbolDialog.delegate_proxy_type GetSymbolDialogProxyTarget(ov* b)
+    internal static SSymbolDialog.delegate_proxy_type GetSymbolDialogProxyTarget(SymbolDialogProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -740,7 +740,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static SSymbolDialog.delegate_proxy_type PeekSymbolDialogProxyTarget(ov* b)
+    internal static SSymbolDialog.delegate_proxy_type PeekSymbolDialogProxyTarget(SymbolDialogProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -762,7 +762,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static sg* AllocLocationManagerHandle(sg* b)
+    internal static LocationManagerRoot* AllocLocationManagerHandle(LocationManagerRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -770,7 +770,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeLocationManagerHandle(sg* b)
+    internal static void FreeLocationManagerHandle(LocationManagerRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -780,7 +780,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static sg* SetLocationManagerTarget(sg* b, Seagull.Librarian.LocationSetup.LocationManager t)
+    internal static LocationManagerRoot* SetLocationManagerTarget(LocationManagerRoot* b, Seagull.Librarian.LocationSetup.LocationManager t)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -789,7 +789,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static Seagull.Librarian.LocationSetup.LocationManager GetLocationManagerTarget(sg* b)
+    internal static Seagull.Librarian.LocationSetup.LocationManager GetLocationManagerTarget(LocationManagerRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -797,7 +797,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static Seagull.Librarian.LocationSetup.LocationManager PeekLocationManagerTarget(sg* b)
+    internal static Seagull.Librarian.LocationSetup.LocationManager PeekLocationManagerTarget(LocationManagerRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -809,7 +809,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static qn* AllocLocationProxyHandle(qn* b)
+    internal static LocationProxyRoot* AllocLocationProxyHandle(LocationProxyRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -817,7 +817,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeLocationProxyHandle(qn* b)
+    internal static void FreeLocationProxyHandle(LocationProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -831,7 +831,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static qo* AllocLocationDelegateHandle(qo* b)
+    internal static LocationManagerProxyRoot* AllocLocationDelegateHandle(LocationManagerProxyRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;
@@ -839,7 +839,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeLocationDelegateHandle(qo* b)
+    internal static void FreeLocationDelegateHandle(LocationManagerProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -848,7 +848,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static SLocationManager.delegate_proxy_type GetLocationDelegateTarget(qo* b)
+    internal static SLocationManager.delegate_proxy_type GetLocationDelegateTarget(LocationManagerProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -856,7 +856,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static SLocationManager.delegate_proxy_type PeekLocationDelegateTarget(qo* b)
+    internal static SLocationManager.delegate_proxy_type PeekLocationDelegateTarget(LocationManagerProxyRoot* b)
     {
         IntPtr num = new IntPtr(*(long*)b);
         GCHandle gcHandle = (GCHandle)num;
@@ -874,14 +874,14 @@ internal unsafe partial class Module1
     internal static bool IsUpgradeRequired(SDbUpgradeAdvisorHelper* b) => SDbUpgradeAdvisor.IsUpgradeRequired();
 
     /// <summary>
-    /// The id is stored in rxk.
+    /// The id is stored in DbUpgradeMessage.
     /// </summary>
-    internal static void RegisterDbUpgradeMessage() => rxk = RegisterWindowMessageW(ryd);
+    internal static void RegisterDbUpgradeMessage() => DbUpgradeMessage = RegisterWindowMessageW(DbUpgradeMessageName);
 
     /// <summary>
-    /// The id is stored in ryi.
+    /// The id is stored in LocationChangedMessage.
     /// </summary>
-    internal static void RegisterLocationChangedMessage() => ryi = RegisterWindowMessageW(rzu);
+    internal static void RegisterLocationChangedMessage() => LocationChangedMessage = RegisterWindowMessageW(LocationChangedMessageName);
 
     /// <summary>
     /// True exactly when item is non-null; b is ignored.
@@ -894,7 +894,7 @@ internal unsafe partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static qa* AllocScriptHandle(qa* b)
+    internal static ScriptRoot* AllocScriptHandle(ScriptRoot* b)
     {
         *(IntPtr*)b = (IntPtr)GCHandle.Alloc(null);
         return b;

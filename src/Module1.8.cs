@@ -176,12 +176,12 @@ internal partial class Module1
     Module1.s_vcclrItState = Progress.State.NotStarted;
   }
 
-  internal static void ResetSbuState()
+  internal static void ResetProcessStartupState()
   {
     Module1.s_processStartupState = Progress.State.NotStarted;
   }
 
-  internal static void ResetSbjState()
+  internal static void ResetThreadStartupState()
   {
     Module1.s_threadStartupState = Progress.State.NotStarted;
   }

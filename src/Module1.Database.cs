@@ -82,7 +82,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The setup a document has when it holds no setup XML: no connections and no record sets.
     /// </summary>
-    internal static DatabaseSetupData yam(FormatDoc* pFormatDoc)
+    internal static DatabaseSetupData GetEmptyDatabaseSetup(FormatDoc* pFormatDoc)
     {
         return new DatabaseSetupData { DatabaseConnections = new List<DatabaseConnectionData>(), RecordSets = new List<RecordSetData>() };
     }
@@ -145,7 +145,7 @@ internal unsafe partial class Module1
         }
         // The command and joins go first: the Wildcard direction reads the old prefix from the schema.
         ConvertSetupColumnNames(databaseSetupData, recordSetData.Name, type);
-        sou(recordSetData.LastKnownSchemaFieldList, type);
+        ConvertFieldNameList(recordSetData.LastKnownSchemaFieldList, type);
         if (recordSetData.AliasList != null)
         {
             foreach (var alias in recordSetData.AliasList)
@@ -161,7 +161,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Converts the column part of each field name to the given type; names that do not parse stay.
     /// </summary>
-    internal static void sou(List<FieldData> fieldDataList, ClrDatabaseSupport.ColumnNameType type)
+    internal static void ConvertFieldNameList(List<FieldData> fieldDataList, ClrDatabaseSupport.ColumnNameType type)
     {
         if (fieldDataList == null)
         {
@@ -184,7 +184,7 @@ internal unsafe partial class Module1
     /// text-file connection (own or shared), no readable file, or the file is fixed-width.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool stq(FormatDoc* pFormatDoc, DatabaseSetupData databaseSetupData, RecordSetData recordSetData)
+    internal static bool ReadTextFileSchema(FormatDoc* pFormatDoc, DatabaseSetupData databaseSetupData, RecordSetData recordSetData)
     {
         if (databaseSetupData == null || recordSetData == null)
         {
@@ -223,7 +223,7 @@ internal unsafe partial class Module1
     /// written as an old field's name converted to the given type becomes the column at the same
     /// position of the current schema. The setup is saved back when a command changed.
     /// </summary>
-    internal static void sto(FormatDoc* pFormatDoc, List<FieldData> oldFieldDataList, ClrDatabaseSupport.ColumnNameType type)
+    internal static void UpdateFieldReferences(FormatDoc* pFormatDoc, List<FieldData> oldFieldDataList, ClrDatabaseSupport.ColumnNameType type)
     {
         var databaseSetupData = GetDatabaseSetupData(pFormatDoc);
         if (databaseSetupData == null || oldFieldDataList == null || oldFieldDataList.Count == 0)

@@ -102,7 +102,7 @@ internal unsafe partial class Module1
         return GetHostedObject<Seagull.Scales.Configuration.ScaleControl>(window);
     }
 
-    internal static Control wym(gx* host)
+    internal static Control GetHostedControlCore(ControlHostWindow* host)
     {
         return GetHostedObject<Control>(host);
     }

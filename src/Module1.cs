@@ -59,7 +59,7 @@ internal partial class Module1
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void FreeGcHandle(PackedRecord8B* b)
+	internal static unsafe void FreeGcHandle(CharacterFilterFormRoot* b)
 	{
 		IntPtr value = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)value;
@@ -72,7 +72,7 @@ internal partial class Module1
 	/// invalid.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static unsafe BarTender.Managed.CharacterFilterTransform.CharacterFilterTransformForm ResolveFilterForm(PackedRecord8B* b)
+	internal static unsafe BarTender.Managed.CharacterFilterTransform.CharacterFilterTransformForm ResolveFilterForm(CharacterFilterFormRoot* b)
 	{
 		IntPtr value = new IntPtr(*(long*)b);
 		GCHandle gCHandle = (GCHandle)value;
@@ -414,12 +414,12 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void ReleaseEtObjectList(ListItemInfo* b)
+	internal static unsafe void ReleaseListItemInfoList(ListItemInfo* b)
 	{
 		DestroyObList((CObList*)b);
 	}
 
-	internal static unsafe void ReleaseEvObjectList(PackedRecord56B* b)
+	internal static unsafe void ReleaseObjectListHolder(ObjectListHolder* b)
 	{
 		DestroyObList((CObList*)b);
 	}

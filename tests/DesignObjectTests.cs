@@ -27,7 +27,7 @@ public unsafe class DesignObjectTests
     [Fact]
     public void J15_ControlDataIsBuiltByTheHostConstructorsAndUsable()
     {
-        Assert.Equal(1, HostCalls.Count(CreateListItemData(), "wof"));
+        Assert.Equal(1, HostCalls.Count(CreateListItemData(), "InitListItemData"));
         Check<RecordPickerControlData>(CreateRecordPickerControl(), CreateRecordPickerControlCopy, ApplyRecordPickerDisplayProperties, 33230);
         Check<DropdownRecordPickerControlData>(CreateDropdownRecordPickerDataObject(), CreateDropdownRecordPickerDataInstance, DropdownPickerGetDisplayProperties, 33231);
         Check<CalendarControlData>(CreateCalendarControlData(), Clone, GetDisplayProperties, 33221);

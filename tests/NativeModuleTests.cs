@@ -35,15 +35,15 @@ public unsafe class NativeModuleTests
         Assert.True(Module1.IsNativeInitialized());
         Assert.Equal(__enative_startup_state.__initialized, Module1.__native_startup_state);
         Assert.True(Module1.TryEnterNativeLock() && Module1.TryExitNativeLock());
-        var settings = (eq*)Module1.@new(8);
+        var settings = (ConfigSettings*)Module1.@new(8);
         Module1.SetConfigValue(settings, 7, Native.Chars("on"));
         Module1.RegisterAtExitHandler();
-        Assert.Equal("on", Native.Text(Module1.xca(settings, 7)));
+        Assert.Equal("on", Native.Text(Module1.GetConfigValueSlot(settings, 7)));
 
         Module1.OnUnloadEvent(null, EventArgs.Empty);
         Assert.Equal(0, Module1.s_moduleLoadCount);
         Assert.False(Module1.IsNativeInitialized());
-        Assert.Equal("", Native.Text(Module1.xca(settings, 7)));   // AtExitCleanup ran
+        Assert.Equal("", Native.Text(Module1.GetConfigValueSlot(settings, 7)));   // AtExitCleanup ran
         Assert.False(Module1.TryEnterNativeLock());                 // last loader scope ended
         LoadAgain();
     }
@@ -161,7 +161,7 @@ public unsafe class NativeModuleTests
             Module1.SetStringMapValue(map, port, first);
             Module1.SetStringMapValue(map, printer, second);
             Assert.Equal(2L, map->m_nCount);
-            Assert.Equal("B", Native.Text(Module1.xye(map, printer)));
+            Assert.Equal("B", Native.Text(Module1.GetStringMapSlot(map, printer)));
         }
 
         var buffer = (NativeByteBuffer*)Module1.@new(8);
@@ -261,13 +261,13 @@ public unsafe class NativeModuleTests
         Module1.CopyMemorySafe(dst, 32, src, 32);
         Module1.CopyMemorySecure(dst + 16, 16, src + 24, 8);
         Module1.CopyPointerArray((void**)dst, (void**)(src + 16), 2);
-        Module1.CopyInstructionArray((ATL.rp.INSTRUCTION*)dst, (ATL.rp.INSTRUCTION*)src, 1);
+        Module1.CopyInstructionArray((ATL.CAtlRegExp.INSTRUCTION*)dst, (ATL.CAtlRegExp.INSTRUCTION*)src, 1);
         Assert.Equal(new byte[] { 0, 7, 7 }, new[] { dst[15], dst[23], dst[31] });
         // EINVAL (22): a null buffer; ERANGE (34): the destination is too small.
         Assert.Throws<CInvalidArgException>(() => Module1.CopyMemorySafe(dst, 8, src, 32));
         Assert.Throws<CInvalidArgException>(() => Module1.CopyMemorySecure(dst, 32, null, 32));
         Assert.Throws<CInvalidArgException>(() => Module1.CopyPointerArray(null, (void**)src, 2));
-        Assert.Throws<CInvalidArgException>(() => Module1.CopyInstructionArray(null, (ATL.rp.INSTRUCTION*)src, 1));
+        Assert.Throws<CInvalidArgException>(() => Module1.CopyInstructionArray(null, (ATL.CAtlRegExp.INSTRUCTION*)src, 1));
 
         char* text = (char*)Module1.@new(8);
         text[0] = 'A';

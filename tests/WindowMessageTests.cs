@@ -22,10 +22,10 @@ public unsafe class WindowMessageTests
         (InitLocationSetupMessage, p => LocationSetupMessageName = p, () => LocationSetupMessageId),
         (InitLayerMessage, p => LayerMessageName = p, () => LayerMessageId),
         (InitDesignObjectMessage, p => DesignObjectMessageName = p, () => DesignObjectMessageId),
-        (RegisterRbeMessage, p => rbx = p, () => rbe),
-        (RegisterRecMessage, p => rex = p, () => rec),
-        (RegisterDbUpgradeMessage, p => ryd = p, () => rxk),
-        (RegisterLocationChangedMessage, p => rzu = p, () => ryi),
+        (RegisterRbeMessage, p => RbeMessageName = p, () => RbeMessage),
+        (RegisterRecMessage, p => RecMessageName = p, () => RecMessage),
+        (RegisterDbUpgradeMessage, p => DbUpgradeMessageName = p, () => DbUpgradeMessage),
+        (RegisterLocationChangedMessage, p => LocationChangedMessageName = p, () => LocationChangedMessage),
     };
 
     [Fact]

@@ -62,27 +62,27 @@ internal unsafe partial class Module1
     internal static int GetOffsetUnit(DateTimeOffsetData* p) => p->Unit;
     internal static bool HasOffset(DateTimeOffsetData* p) => p->Value != 0.0;
 
-    internal static int yge(DuplicateObjectsData* p) => p->Mode;
-    internal static int ygd(DuplicateObjectsData* p) => p->Copies;
-    internal static int ygc(DuplicateObjectsData* p) => p->Columns;
-    internal static int ygb(DuplicateObjectsData* p) => p->Rows;
-    internal static double yga(DuplicateObjectsData* p) => p->HorizontalOffset;
-    internal static double yfz(DuplicateObjectsData* p) => p->VerticalOffset;
-    internal static bool yfy(DuplicateObjectsData* p) => p->BothSides;
-    internal static bool yfx(DuplicateObjectsData* p) => p->CloneDataSourceValues;
-    internal static void yfw(DuplicateObjectsData* p, int value) => p->Mode = value;
-    internal static void yfv(DuplicateObjectsData* p, int value) => p->Copies = value;
-    internal static void yfu(DuplicateObjectsData* p, int value) => p->Columns = value;
-    internal static void yft(DuplicateObjectsData* p, int value) => p->Rows = value;
-    internal static void yfs(DuplicateObjectsData* p, double value) => p->HorizontalOffset = value;
-    internal static void yfr(DuplicateObjectsData* p, double value) => p->VerticalOffset = value;
-    internal static void yfq(DuplicateObjectsData* p, bool value) => p->BothSides = value;
-    internal static void yfp(DuplicateObjectsData* p, bool value) => p->CloneDataSourceValues = value;
+    internal static int GetDuplicateMode(DuplicateObjectsData* p) => p->Mode;
+    internal static int GetDuplicateCopies(DuplicateObjectsData* p) => p->Copies;
+    internal static int GetDuplicateColumns(DuplicateObjectsData* p) => p->Columns;
+    internal static int GetDuplicateRows(DuplicateObjectsData* p) => p->Rows;
+    internal static double GetDuplicateHorizontalOffset(DuplicateObjectsData* p) => p->HorizontalOffset;
+    internal static double GetDuplicateVerticalOffset(DuplicateObjectsData* p) => p->VerticalOffset;
+    internal static bool GetDuplicateBothSides(DuplicateObjectsData* p) => p->BothSides;
+    internal static bool GetCloneDataSourceValues(DuplicateObjectsData* p) => p->CloneDataSourceValues;
+    internal static void SetDuplicateMode(DuplicateObjectsData* p, int value) => p->Mode = value;
+    internal static void SetDuplicateCopies(DuplicateObjectsData* p, int value) => p->Copies = value;
+    internal static void SetDuplicateColumns(DuplicateObjectsData* p, int value) => p->Columns = value;
+    internal static void SetDuplicateRows(DuplicateObjectsData* p, int value) => p->Rows = value;
+    internal static void SetDuplicateHorizontalOffset(DuplicateObjectsData* p, double value) => p->HorizontalOffset = value;
+    internal static void SetDuplicateVerticalOffset(DuplicateObjectsData* p, double value) => p->VerticalOffset = value;
+    internal static void SetDuplicateBothSides(DuplicateObjectsData* p, bool value) => p->BothSides = value;
+    internal static void SetCloneDataSourceValues(DuplicateObjectsData* p, bool value) => p->CloneDataSourceValues = value;
 
-    internal static int ykb(CornerInfo* p) => p->CornerType;
-    internal static bool yka(CornerInfo* p) => p->WidthEqualsHeight;
-    internal static double yjz(CornerInfo* p) => p->Width;
-    internal static double yjy(CornerInfo* p) => p->Height;
+    internal static int GetCornerType(CornerInfo* p) => p->CornerType;
+    internal static bool GetWidthEqualsHeight(CornerInfo* p) => p->WidthEqualsHeight;
+    internal static double GetCornerWidth(CornerInfo* p) => p->Width;
+    internal static double GetCornerHeight(CornerInfo* p) => p->Height;
 
     internal static void GetObjectDisplayProperties(ObjectData* p, ObjectDisplayProperties* properties) => properties->DisplayNameId = p->DisplayNameId;
     internal static bool UsesDefaultDisplayName(ObjectDisplayProperties* properties) => properties->DisplayNameId == 0;
@@ -116,9 +116,9 @@ internal unsafe partial class Module1
         !HostSettings.IsOn("SecurityEnabled") || HostSettings.GetList("SecurityPoints").Contains(type.ToString());
 
     /// <summary>Brings the security settings up to date before a permission query.</summary>
-    internal static void xfk() => HostSettings.Reload();
+    internal static void RefreshSecuritySettings() => HostSettings.Reload();
 
-    internal static SRepositorySupport.PathType xdi(char* path)
+    internal static SRepositorySupport.PathType GetRepositoryPathType(char* path)
     {
         string s = new string(path);
         if (Directory.Exists(s))

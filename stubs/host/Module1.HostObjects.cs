@@ -43,14 +43,14 @@ internal unsafe partial class Module1
     internal static char* LayerMessageName;
     internal static uint DesignObjectMessageId;
     internal static char* DesignObjectMessageName;
-    internal static uint rbe;
-    internal static char* rbx;
-    internal static uint rec;
-    internal static char* rex;
-    internal static uint rxk;
-    internal static char* ryd;
-    internal static uint ryi;
-    internal static char* rzu;
+    internal static uint RbeMessage;
+    internal static char* RbeMessageName;
+    internal static uint RecMessage;
+    internal static char* RecMessageName;
+    internal static uint DbUpgradeMessage;
+    internal static char* DbUpgradeMessageName;
+    internal static uint LocationChangedMessage;
+    internal static char* LocationChangedMessageName;
 
     private static readonly Dictionary<string, IntPtr> s_classStatics = new Dictionary<string, IntPtr>();
 
@@ -95,12 +95,12 @@ internal unsafe partial class Module1
     internal static DatePickerControlData* InitDatePickerControlData(DatePickerControlData* p) => Constructed(p, nameof(InitDatePickerControlData));
     internal static LayerListCtrl* InitLayerListCtrl(LayerListCtrl* p) => Constructed(p, nameof(InitLayerListCtrl));
     internal static BTWinFormsDataNavigator* InitWinFormsDataNavigator(BTWinFormsDataNavigator* p) => Constructed(p, nameof(InitWinFormsDataNavigator));
-    internal static ListItemData* wof(ListItemData* p) => Constructed(p, nameof(wof));
-    internal static NumberControlData* wse(NumberControlData* p) => Constructed(p, nameof(wse));
-    internal static RadioButtonControlData* wtx(RadioButtonControlData* p) => Constructed(p, nameof(wtx));
-    internal static TimePickerControlData* wwv(TimePickerControlData* p) => Constructed(p, nameof(wwv));
-    internal static ColumnManager* svw(ColumnManager* p) => Constructed(p, nameof(svw));
-    internal static ColumnInfo* swn(ColumnInfo* p) => Constructed(p, nameof(swn));
+    internal static ListItemData* InitListItemData(ListItemData* p) => Constructed(p, nameof(InitListItemData));
+    internal static NumberControlData* InitNumberControlData(NumberControlData* p) => Constructed(p, nameof(InitNumberControlData));
+    internal static RadioButtonControlData* InitRadioButtonControlData(RadioButtonControlData* p) => Constructed(p, nameof(InitRadioButtonControlData));
+    internal static TimePickerControlData* InitTimePickerControlData(TimePickerControlData* p) => Constructed(p, nameof(InitTimePickerControlData));
+    internal static ColumnManager* InitColumnManager(ColumnManager* p) => Constructed(p, nameof(InitColumnManager));
+    internal static ColumnInfo* InitColumnInfo(ColumnInfo* p) => Constructed(p, nameof(InitColumnInfo));
 
     internal static ColorPickerButton* ColorPickerButton_Constructor(ColorPickerButton* p, bool flag)
     {
@@ -114,28 +114,28 @@ internal unsafe partial class Module1
     internal static BtFillOptionsPageManaged* BtFillOptionsPageManaged_ctor(BtFillOptionsPageManaged* p)
     {
         Zeroed(p);
-        AllocFillOptionsHandle((PackedRecord8D*)p);
-        SetFillOptionsFormTarget((PackedRecord8D*)p, new FillOptionsForm());
+        AllocFillOptionsHandle((FillOptionsFormRoot*)p);
+        SetFillOptionsFormTarget((FillOptionsFormRoot*)p, new FillOptionsForm());
         return p;
     }
 
     internal static void BtFillOptionsPageManaged_Dispose(BtFillOptionsPageManaged* p)
     {
-        GetFillOptionsForm((PackedRecord8D*)p)?.Dispose();
-        FreeFillOptionsHandle((PackedRecord8D*)p);
+        GetFillOptionsForm((FillOptionsFormRoot*)p)?.Dispose();
+        FreeFillOptionsHandle((FillOptionsFormRoot*)p);
     }
 
     /// <summary>The page's fill style, with the mode the form currently shows.</summary>
     internal static FillStyleData* BtFillOptionsPageManaged_GetFillStyleData(BtFillOptionsPageManaged* p)
     {
-        p->FillStyle.Mode = (int)GetFillOptionsForm((PackedRecord8D*)p).Mode;
+        p->FillStyle.Mode = (int)GetFillOptionsForm((FillOptionsFormRoot*)p).Mode;
         return &p->FillStyle;
     }
 
     internal static void BtFillOptionsPageManaged_SetFillStyleData(BtFillOptionsPageManaged* p, FillStyleData* data)
     {
         p->FillStyle = *data;
-        GetFillOptionsForm((PackedRecord8D*)p).Mode = (FillOptionsForm.FillMode)data->Mode;
+        GetFillOptionsForm((FillOptionsFormRoot*)p).Mode = (FillOptionsForm.FillMode)data->Mode;
     }
 
     internal static AFX_MSGMAP* GetColorPickerButtonThisMessageMap() => ClassStatic<AFX_MSGMAP>("ColorPickerButton");
@@ -156,11 +156,11 @@ internal unsafe partial class Module1
     internal static AFX_MSGMAP* GetScreenDataPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("ScreenDataPage");
     internal static AFX_MSGMAP* GetScriptPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("ScriptPage");
     internal static AFX_MSGMAP* GetSymbolButtonThisMessageMap() => ClassStatic<AFX_MSGMAP>("BTSymbolButton");
-    internal static AFX_MSGMAP* syg() => ClassStatic<AFX_MSGMAP>("CornersPage");
-    internal static AFX_MSGMAP* wyx() => ClassStatic<AFX_MSGMAP>("RegistrationInfo1Page");
+    internal static AFX_MSGMAP* GetCornersPageThisMessageMap() => ClassStatic<AFX_MSGMAP>("CornersPage");
+    internal static AFX_MSGMAP* GetRegistrationInfo1PageThisMessageMap() => ClassStatic<AFX_MSGMAP>("RegistrationInfo1Page");
 
-    internal static CRuntimeClass* aajw() => ClassStatic<CRuntimeClass>("Settings");
-    internal static CRuntimeClass* yiw() => ClassStatic<CRuntimeClass>("ListBase");
+    internal static CRuntimeClass* GetSettingsClassInfo() => ClassStatic<CRuntimeClass>("Settings");
+    internal static CRuntimeClass* GetListBaseClassInfo() => ClassStatic<CRuntimeClass>("ListBase");
     internal static CRuntimeClass* GetObjectDataRuntimeClass() => ClassStatic<CRuntimeClass>("ObjectData");
     internal static CRuntimeClass* GetColorPickerButtonClassInfo() => ClassStatic<CRuntimeClass>("ColorPickerButton");
     internal static CRuntimeClass* GetDocumentMetadataControlThisClass() => ClassStatic<CRuntimeClass>("DocumentMetadataControl");
@@ -177,7 +177,7 @@ internal unsafe partial class Module1
     internal static void DbFieldNamePage_OnInitDialog(DbFieldNamePage* p) => HostCalls.Record(p, nameof(DbFieldNamePage_OnInitDialog));
     internal static void DbFieldNamePage_OnWizardNext(DbFieldNamePage* p) => HostCalls.Record(p, nameof(DbFieldNamePage_OnWizardNext));
     internal static void PrepareDataEntryPage(DataEntryPage* p) => HostCalls.Record(p, nameof(PrepareDataEntryPage));
-    internal static void tad(DataEntryColumnPage* p) => HostCalls.Record(p, nameof(tad));
+    internal static void DataEntryColumnPage_Prepare(DataEntryColumnPage* p) => HostCalls.Record(p, nameof(DataEntryColumnPage_Prepare));
     internal static void ScalePage_EnableAllCtrls(ScalePage* p) => HostCalls.Record(p, nameof(ScalePage_EnableAllCtrls));
     internal static void ScalePage_OnInitDialog(ScalePage* p) => HostCalls.Record(p, nameof(ScalePage_OnInitDialog));
     internal static void ScreenDataPage_OnWizardNext(ScreenDataPage* p) => HostCalls.Record(p, nameof(ScreenDataPage_OnWizardNext));
@@ -195,7 +195,7 @@ internal unsafe partial class Module1
     internal static void DestructEdit(SEdit* p) => HostCalls.Record(p, nameof(DestructEdit));
     internal static void DestructImage(SImage* p) => HostCalls.Record(p, nameof(DestructImage));
     internal static void DestroyXmlString(SXmlString* p) => DestroyString(&p->Xml);
-    internal static void xwp(SObject* p, SObject* source) => *p = *source;
+    internal static void AssignSObject(SObject* p, SObject* source) => *p = *source;
 
     /// <summary>A stand-in page has no controls, so OnInitDialog leaves the focus to the system (TRUE).</summary>
     internal static int InitPropertyPage(SPropertyPage* p)
@@ -212,7 +212,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>Applies the edited corner info to the object's; fails when there is none.</summary>
-    internal static bool syu(CornersPage* p)
+    internal static bool CornersPage_ApplyChanges(CornersPage* p)
     {
         if (p->Target == null)
             return false;

@@ -10,7 +10,7 @@ public unsafe struct BTWinFormsDataNavigator
     public class delegate_proxy_type { }
 }
 
-// The first 8 bytes hold the GCHandle of the managed FillOptionsForm (read as PackedRecord8D*).
+// The first 8 bytes hold the GCHandle of the managed FillOptionsForm (read as FillOptionsFormRoot*).
 [StructLayout(LayoutKind.Sequential, Size = 312)]
 public unsafe struct BtFillOptionsPageManaged
 {
@@ -136,22 +136,22 @@ public unsafe struct LocationSetupRoot { public long Handle; }
 public unsafe struct MutexRoot { public long Handle; }
 public unsafe struct NativeModuleHandle { public long Handle; }
 public unsafe struct NumericFormatterRoot { public long Handle; }
-public unsafe struct PackedRecord8A { public long Handle; }
-public unsafe struct PackedRecord8B { public long Handle; }
-public unsafe struct PackedRecord8C { public long Handle; }
-public unsafe struct PackedRecord8D { public long Handle; }
-public unsafe struct PackedRecord8E { public long Handle; }
-public unsafe struct PackedRecord8F { public long Handle; }
-public unsafe struct PackedRecord8G { public long Handle; }
-public unsafe struct PackedRecord8H { public long Handle; }
-public unsafe struct PackedRecord8I { public long Handle; }
-public unsafe struct PackedRecord8J { public long Handle; }
-public unsafe struct PackedRecord8K { public long Handle; }
-public unsafe struct PackedRecord8L { public long Handle; }
-public unsafe struct PackedRecord8M { public long Handle; }
-public unsafe struct PackedRecord8N { public long Handle; }
-public unsafe struct PackedRecord8O { public long Handle; }
-public unsafe struct PackedRecord8P { public long Handle; }
+public unsafe struct DataNavigatorProxyRoot { public long Handle; }
+public unsafe struct CharacterFilterFormRoot { public long Handle; }
+public unsafe struct NullTargetRoot { public long Handle; }
+public unsafe struct FillOptionsFormRoot { public long Handle; }
+public unsafe struct LayerPropertiesFormRoot { public long Handle; }
+public unsafe struct RfidEncoderPropertiesRoot { public long Handle; }
+public unsafe struct RfidSecurityPropertiesRoot { public long Handle; }
+public unsafe struct DataEntryColumnPageProxyRoot { public long Handle; }
+public unsafe struct DataEntryPageProxyRoot { public long Handle; }
+public unsafe struct DataSourceDataTypePageProxyRoot { public long Handle; }
+public unsafe struct DataValuesPageProxyRoot { public long Handle; }
+public unsafe struct DatabaseConfigurationProxyRoot { public long Handle; }
+public unsafe struct PathAwareDropDownProxyRoot { public long Handle; }
+public unsafe struct DropdownRecordPickerPageProxyRoot { public long Handle; }
+public unsafe struct EventsHelperRoot { public long Handle; }
+public unsafe struct RecordPickerPageProxyRoot { public long Handle; }
 public unsafe struct PerformanceCounterRoot { public long Handle; }
 public unsafe struct ReaderHandle { public long Handle; }
 public unsafe struct RecordSetRoot { public long Handle; }
@@ -162,14 +162,14 @@ public unsafe struct ScriptFolderRoot { public long Handle; }
 public unsafe struct ScriptItemRoot { public long Handle; }
 public unsafe struct ScriptPageHandle { public long Handle; }
 public unsafe struct SymbolFormHandle { public long Handle; }
-public unsafe struct ov { public long Handle; }
-public unsafe struct ox { public long Handle; }
-public unsafe struct qa { public long Handle; }
-public unsafe struct qn { public long Handle; }
-public unsafe struct qo { public long Handle; }
-public unsafe struct ry { public long Handle; }
-public unsafe struct sd { public long Handle; }
-public unsafe struct sg { public long Handle; }
+public unsafe struct SymbolDialogProxyRoot { public long Handle; }
+public unsafe struct SymbolFormRoot { public long Handle; }
+public unsafe struct ScriptRoot { public long Handle; }
+public unsafe struct LocationProxyRoot { public long Handle; }
+public unsafe struct LocationManagerProxyRoot { public long Handle; }
+public unsafe struct UnmanagedClientRoot { public long Handle; }
+public unsafe struct LocationResolutionRoot { public long Handle; }
+public unsafe struct LocationManagerRoot { public long Handle; }
 
 // Native types used only through pointers.
 public unsafe struct AppData { }
@@ -185,7 +185,7 @@ public unsafe struct DbFieldNamePage { }
 public unsafe struct DbTableData { }
 public unsafe struct DialogView { }
 public unsafe struct DotNetDfWizardPage { }
-public unsafe struct eq { }
+public unsafe struct ConfigSettings { }
 public unsafe struct FontRecord { }
 public unsafe struct FormatOptionsGeneralPage { }
 public unsafe struct FormatOptionsMetadataPage { }
@@ -205,7 +205,7 @@ public unsafe struct PrinterTemplatePrintSystemOptionsPage { }
 public unsafe struct PrintRange { }
 public unsafe struct RegistrationInfo1Page { }
 public unsafe struct RibbonGroup { }
-public unsafe struct rl { }
+public unsafe struct WindowHolder { }
 public unsafe struct SBitmapButton { }
 public unsafe struct SCheckBox { }
 public unsafe struct ScreenDataPage { }
@@ -225,9 +225,9 @@ public unsafe struct SRichEditPad { }
 public unsafe struct SSplash { }
 public unsafe struct UnitPoint { }
 public unsafe struct WinFormsDataEntryControl { }
-[StructLayout(LayoutKind.Sequential, Size = 56)] public unsafe struct PackedRecord56B { }
-[StructLayout(LayoutKind.Sequential, Size = 56)] public unsafe struct PackedRecord56F { }
-[StructLayout(LayoutKind.Sequential, Size = 56)] public unsafe struct PackedRecord56I { }
+[StructLayout(LayoutKind.Sequential, Size = 56)] public unsafe struct ObjectListHolder { }
+[StructLayout(LayoutKind.Sequential, Size = 56)] public unsafe struct PointerListHolder { }
+[StructLayout(LayoutKind.Sequential, Size = 56)] public unsafe struct PointerListOwner { }
 
 // Objects whose first 8 bytes hold a pointer.
 public unsafe struct BarcodeBrowser { public CWnd* ParentWnd; }
@@ -253,7 +253,7 @@ public unsafe struct NameMap
     public struct CAssoc { public ATL.MfcString Text; }
 }
 
-public unsafe struct ej
+public unsafe struct AssociationMap
 {
     public struct CAssoc { public ATL.MfcString Text; }
 }
@@ -380,7 +380,7 @@ public unsafe struct SObject { public long Data; }
 public unsafe struct SMsgTargetDataServices { public SObject Object; }
 
 // A window hosting a managed control: the first 8 bytes hold the control's GCHandle (0 = none).
-public unsafe struct gx { public long ControlHandle; }
+public unsafe struct ControlHostWindow { public long ControlHandle; }
 
 namespace MFCMIFC80
 {

@@ -160,7 +160,7 @@ internal unsafe partial class Module1
     internal static void DestroyNativeString(ATL.MfcString* s) => DestroyString(s);
 
     /// <summary>Releases the block held in an ATL buffer slot (0 = nothing).</summary>
-    internal static void xpr(long p) => free((void*)p);
+    internal static void FreeSlotBlock(long p) => free((void*)p);
 
     // ---- CArchive ----
 
@@ -217,7 +217,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CArchive &gt;&gt; int: reads 4 bytes; a short read throws CArchiveException endOfFile (3).</summary>
-    internal static CArchive* syd(CArchive* ar, int* value)
+    internal static CArchive* ReadArchiveInt(CArchive* ar, int* value)
     {
         if (ReadArchive(ar, value, 4u) != 4u)
             AfxThrowArchiveException(3, null);
@@ -271,7 +271,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>CMapStringToString::operator[]: the value slot for key, added (empty) when missing.</summary>
-    internal static ATL.MfcString* xye(CMapStringToString* map, char* key)
+    internal static ATL.MfcString* GetStringMapSlot(CMapStringToString* map, char* key)
     {
         for (long* node = (long*)map->m_pHead; node != null; node = (long*)node[0])
         {
@@ -289,7 +289,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The settings object's string slot for key (one native ATL.MfcString per (settings, key)).</summary>
-    internal static ATL.MfcString* xca(eq* settings, int key) => (ATL.MfcString*)KeyedBlock(s_configSlots, (new IntPtr(settings), key), 8);
+    internal static ATL.MfcString* GetConfigValueSlot(ConfigSettings* settings, int key) => (ATL.MfcString*)KeyedBlock(s_configSlots, (new IntPtr(settings), key), 8);
 
     // ---- CWnd stand-in ----
 

@@ -108,7 +108,7 @@ internal unsafe partial class Module1
         Console.Error.Flush();
     }
 
-    /// <summary>Queued by RegisterAtExitHandler: frees the settings string slots (xca) of the MFC stand-in.</summary>
+    /// <summary>Queued by RegisterAtExitHandler: frees the settings string slots (GetConfigValueSlot) of the MFC stand-in.</summary>
     internal static void AtExitCleanup()
     {
         lock (s_configSlots)

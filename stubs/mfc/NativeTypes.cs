@@ -169,18 +169,18 @@ namespace ATL
     }
 
     /// <summary>Buffer slots holding a native block pointer.</summary>
-    public struct rr { public long m_p; }
+    public struct StringBufferSlot { public long m_p; }
 
-    public struct rs { public long m_p; }
+    public struct MatchGroupSlot { public long m_p; }
 
-    public struct rt { public long m_p; }
+    public struct BufferSlot { public long m_p; }
 
-    public struct ru { public long m_p; }
+    public struct TertiaryBufferSlot { public long m_p; }
 
     /// <summary>Match context: m_Matches holds the MatchGroup array of m_uNumGroups groups.</summary>
-    public unsafe struct rq
+    public unsafe struct CAtlREMatchContext
     {
-        public rs m_Matches;
+        public MatchGroupSlot m_Matches;
         public uint m_uNumGroups;
 
         public struct MatchGroup
@@ -190,7 +190,7 @@ namespace ATL
         }
     }
 
-    public struct rp
+    public struct CAtlRegExp
     {
         [StructLayout(LayoutKind.Sequential, Size = 16)]
         public struct INSTRUCTION

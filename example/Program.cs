@@ -36,7 +36,7 @@ internal static unsafe class Program
             return 1;
         }
 
-        // J6: the primary record set, and the first record set (of a multi record set, its first
+        // The primary record set, and the first record set (of a multi record set, its first
         // child) whose connection resolves, shared connections included.
         Console.WriteLine("primary record set: " + Module1.GetPrimaryRecordSet(setup).Name);
         RecordSetData found = null;
@@ -44,7 +44,7 @@ internal static unsafe class Program
         if (Module1.TryFindPrimaryConnection(setup, ConnectionType.Unknown, ref found, ref connection))
             Console.WriteLine("primary connection: {0} for {1} [{2}] {3}", connection.Name, found.Name, connection.Type, connection.ConnectionString);
 
-        // J11: text-file settings of each record set (zeros where it has no text-file connection).
+        // Text-file settings of each record set (zeros where it has no text-file connection).
         var recordSets = new List<RecordSetData>();
         foreach (RecordSetData recordSet in setup.RecordSets)
             recordSets.AddRange(recordSet is MultiRecordSetData multi ? multi.RecordSets : new List<RecordSetData> { recordSet });
@@ -56,13 +56,13 @@ internal static unsafe class Program
                 Module1.HasTextFileHeader(doc, name), Module1.GetTextFileFieldCount(doc, name));
         }
 
-        // J7: every record set's server is changed; the document keeps what was saved.
+        // Every record set's server is changed; the document keeps what was saved.
         foreach (RecordSetData recordSet in recordSets)
             Module1.UpdateDatabaseServer(doc, Str(recordSet.Name), Str(server));
         Console.WriteLine("saved setup after changing the server to " + server + ":");
         Console.WriteLine(new string(Module1.GetStringBuffer((ATL.MfcStringData*)doc)));
 
-        // J4: one print job through the spooler stand-in, with the host's status texts.
+        // One print job through the spooler stand-in, with the host's status texts.
         HostStrings.Set(34157U, "waiting in the spooler queue");
         HostStrings.Set(34152U, "being sent to the printer");
         HostStrings.Set(34154U, "printed and verified by the printer");
@@ -80,7 +80,7 @@ internal static unsafe class Program
         }
         Console.WriteLine("completed: {0}, pages printed: {1}", Module1.IsJobMonitorCompleted(), returnData->PagesPrinted[0]);
 
-        // J5: the printer's capabilities from the printer files shipped with the example.
+        // The printer's capabilities from the printer files shipped with the example.
         string folder = AppDomain.CurrentDomain.BaseDirectory;
         IntPtr models = Marshal.StringToHGlobalUni(Path.Combine(folder, "printer-models.txt"));
         IntPtr printers = Marshal.StringToHGlobalUni(Path.Combine(folder, "printers.txt"));

@@ -1,4 +1,4 @@
-// Tests of the global data store, document metadata, edition and format jobs (J12, J13, J14, J19).
+// Tests of the global data store, document metadata, edition and format jobs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,7 +19,7 @@ public unsafe class DataStoreTests
     private static void Store(string lines) => File.WriteAllText(GlobalDataClient.StoreFileName = Path.Combine(Path.GetTempPath(), "global-data-store.txt"), lines);
 
     [Fact]
-    public void J14_StoreFoldersChangeAndTheTrialStartsNoWorker()
+    public void StoreFoldersChangeAndTheTrialStartsNoWorker()
     {
         Store("folder=Labels/Old\nfield=Labels/Price\nfield=Labels/Old/Sku\nreference=Shelf.btw|Sku\n");
         Assert.Equal(Ok, Module1.IsDatastoreAvailable());
@@ -103,7 +103,7 @@ public unsafe class DataStoreTests
     }
 
     [Fact]
-    public void J13_MetadataIsReadFromXmlAndSet()
+    public void MetadataIsReadFromXmlAndSet()
     {
         DocumentMetadata* metadata = (DocumentMetadata*)Module1.@new((ulong)sizeof(DocumentMetadata));
         Module1.CreateDocumentMetadata(metadata);
@@ -121,7 +121,7 @@ public unsafe class DataStoreTests
     }
 
     [Fact]
-    public void J19_EditionListOffersOnlyTheLicensedLowestEdition()
+    public void EditionListOffersOnlyTheLicensedLowestEdition()
     {
         var list = new List<EditionInfo> { new EditionInfo(9, 9, true, true) };
         Module1.PrepareEditionList(null, list, true);
@@ -149,7 +149,7 @@ public unsafe class DataStoreTests
     }
 
     [Fact]
-    public void J12_FormatsNumbersOffsetsAndPictures()
+    public void FormatsNumbersOffsetsAndPictures()
     {
         Assert.True(Module1.ContainsFormatSpecifier(S("dd'd'"), S("d")));
         Assert.Equal(1.5, Module1.ParseDouble(S("1,5"), 1031));

@@ -1,4 +1,4 @@
-// Tests of database jobs J8-J10 and the rules the database jobs rest on.
+// Tests of trial filtering, configuration flags and text-file column names, and the rules the database jobs rest on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,7 +32,7 @@ public unsafe class DatabaseRulesTests : IDisposable
     }
 
     [Fact]
-    public void J8_TrialRemovesTheRestrictedConnectionsAndTheirRecordSetsOnly()
+    public void TrialRemovesTheRestrictedConnectionsAndTheirRecordSetsOnly()
     {
         FormatDoc* doc = Native.Doc(MultiSetup.Replace("<RecordSet Name=\"Notes\"", "<RecordSet Name=\"Blank\" Connection=\"\" /><RecordSet Name=\"Notes\""));
         Module1.FilterConnectionsByTrialFeatures(doc);
@@ -43,7 +43,7 @@ public unsafe class DatabaseRulesTests : IDisposable
     }
 
     [Fact]
-    public void J9_FlagsFollowTheConnectionTypesOfThePrimaryRecordSet()
+    public void FlagsFollowTheConnectionTypesOfThePrimaryRecordSet()
     {
         var info = new DbConfigurationInfo { ShouldUpperCaseFunctionNames = true };
         Module1.ApplyDatabaseSetup(Native.Str(DatabaseSetupTests.TextFileSetup), &info);
@@ -55,7 +55,7 @@ public unsafe class DatabaseRulesTests : IDisposable
     }
 
     [Fact]
-    public void J10_HeaderRowTurnedOnRenamesTheGeneratedColumnsEverywhere()
+    public void HeaderRowTurnedOnRenamesTheGeneratedColumnsEverywhere()
     {
         string file = Native.TempFile("Id\tName\n1\tBob\n");
         FormatDoc* doc = Native.Doc("<DatabaseSetup><DatabaseConnections><Connection Name=\"@F\" Type=\"TextFile\" ConnectionString=\"File=" + file +

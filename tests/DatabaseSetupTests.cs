@@ -1,4 +1,4 @@
-// Tests of database setup lookups (J6), server and file change (J7) and text-file connection settings (J11).
+// Tests of database setup lookups, server and file change and text-file connection settings.
 using Seagull.Data.Core;
 using Xunit;
 
@@ -14,7 +14,7 @@ public unsafe class DatabaseSetupTests
         "</RecordSets></DatabaseSetup>";
 
     [Fact]
-    public void J6_SetupLoadsAndTheRecordSetFindsItsConnection()
+    public void SetupLoadsAndTheRecordSetFindsItsConnection()
     {
         DatabaseSetupData setup = Module1.LoadDatabaseSetupFromXml(Native.Str(TextFileSetup));
         Assert.Equal("Orders", Module1.GetPrimaryRecordSet(setup).Name);
@@ -37,7 +37,7 @@ public unsafe class DatabaseSetupTests
     }
 
     [Fact]
-    public void J7_ServerAndFileChangesAreSavedIntoTheDocumentWithoutCredentials()
+    public void ServerAndFileChangesAreSavedIntoTheDocumentWithoutCredentials()
     {
         FormatDoc* doc = Native.Doc(TextFileSetup);
         Module1.UpdateDatabaseServer(doc, Native.Str("Stock"), Native.Str("new-db"));
@@ -58,7 +58,7 @@ public unsafe class DatabaseSetupTests
     }
 
     [Fact]
-    public void J11_TextFileSettingsAreReadFromTheConnection()
+    public void TextFileSettingsAreReadFromTheConnection()
     {
         FormatDoc* doc = Native.Doc(TextFileSetup);
         ATL.MfcString* orders = Native.Str("Orders");

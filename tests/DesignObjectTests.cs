@@ -1,4 +1,4 @@
-// Tests of the design objects, property pages, layer list and rich text views (J15, J16, J22, J23).
+// Tests of the design objects, property pages, layer list and rich text views.
 using System;
 using BarTender.Managed;
 using BarTender.Managed.Layers;
@@ -25,7 +25,7 @@ public unsafe class DesignObjectTests
     }
 
     [Fact]
-    public void J15_ControlDataIsBuiltByTheHostConstructorsAndUsable()
+    public void ControlDataIsBuiltByTheHostConstructorsAndUsable()
     {
         Assert.Equal(1, HostCalls.Count(CreateListItemData(), "InitListItemData"));
         Check<RecordPickerControlData>(CreateRecordPickerControl(), CreateRecordPickerControlCopy, ApplyRecordPickerDisplayProperties, 33230);
@@ -57,7 +57,7 @@ public unsafe class DesignObjectTests
     }
 
     [Fact]
-    public void J16_PagesAreBuiltByIdAndForwardToTheHost()
+    public void PagesAreBuiltByIdAndForwardToTheHost()
     {
         string[] pages = { "382 DataValues", "2282 Scale", "2301 ImageCapture", "2358 DataEntry", "2367 RecordPicker", "2368 DataEntryColumn",
             "5814 Script", "5826 ModifyRfid", "7550 DataSourceDataType", "12312 GlobalDataField", "12320 DropdownRecordPicker", "12321 RfidSecurity" };
@@ -111,7 +111,7 @@ public unsafe class DesignObjectTests
     }
 
     [Fact]
-    public void J22_LayerListFollowsTheDesigner() => WithLayers((control, back) =>
+    public void LayerListFollowsTheDesigner() => WithLayers((control, back) =>
     {
         var ctrl = (LayerListCtrl*)CreateLayerListCtrl();
         var data = (DesignLayerData*)@new((ulong)sizeof(DesignLayerData));
@@ -153,7 +153,7 @@ public unsafe class DesignObjectTests
     });
 
     [Fact]
-    public void J23_RichTextViewUpdatesAndReadsItsNamedView()
+    public void RichTextViewUpdatesAndReadsItsNamedView()
     {
         var view = (RichTextDotNetView*)Native.Str("DesignObjectTests view"); // the view's name
         string[] handlers = { "Redraw", "UpdateFormat", "UpdateText", "UpdateAll" };

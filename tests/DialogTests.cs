@@ -1,4 +1,4 @@
-// Tests of the managed dialogs over native windows (J17) and of scales and image capture (J18).
+// Tests of the managed dialogs over native windows and of scales and image capture.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,7 +52,7 @@ public unsafe class DialogTests
     }
 
     [Fact]
-    public void J17_DuplicateObjectsDialogShowsTheDataAndWritesItBackOnOk()
+    public void DuplicateObjectsDialogShowsTheDataAndWritesItBackOnOk()
     {
         DuplicateObjectsData* data = Sample();
         HostSettings.Set("Units", "2");
@@ -173,7 +173,7 @@ public unsafe class DialogTests
     }
 
     [Fact]
-    public void J18_ScaleSetupWritesTheChosenScaleFromTheDepots()
+    public void ScaleSetupWritesTheChosenScaleFromTheDepots()
     {
         string scales = Native.TempFile("Old\tRetired\nBench\tWS-10\nFloor\tWS-20\n"), models = Native.TempFile("WS-10\nWS-20\n");
         SetDepots(scales, models);

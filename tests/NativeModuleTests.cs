@@ -1,4 +1,4 @@
-// Tests of module load/unload (J1), native strings, buffers and archives (J2), GCHandle slots (J3).
+// Tests of module load/unload, native strings, buffers and archives, GCHandle slots.
 using System;
 using System.IO;
 using System.Linq;
@@ -28,7 +28,7 @@ public unsafe class NativeModuleTests
     }
 
     [Fact]
-    public void J1_TheModuleLoadsItselfAndUnloadRunsTheExitListsAndUninitializes()
+    public void TheModuleLoadsItselfAndUnloadRunsTheExitListsAndUninitializes()
     {
         // The module initializer loaded the module when the assembly was first called.
         Assert.Equal(1, Module1.s_moduleLoadCount);
@@ -121,7 +121,7 @@ public unsafe class NativeModuleTests
     }
 
     [Fact]
-    public void J2_StringsArchivesMapsAndBuffersWorkOnNativeMemory()
+    public void StringsArchivesMapsAndBuffersWorkOnNativeMemory()
     {
         ATL.MfcString* a = Native.Str("Label"), same = Native.Str("Label"), other = Native.Str("label");
         var bstr = (ATL.CComBSTR*)Module1.@new(8);
@@ -189,7 +189,7 @@ public unsafe class NativeModuleTests
     /// Get/Read/Peek/Resolve, Free/Release. Holders with no Alloc helper get the handle from the host.
     /// </summary>
     [Fact]
-    public void J3_EveryHandleSlotHelperRoundTripsItsObject()
+    public void EveryHandleSlotHelperRoundTripsItsObject()
     {
         int swept = 0;
         foreach (var g in typeof(Module1).GetMethods(BindingFlags.Static | BindingFlags.NonPublic)

@@ -1,4 +1,4 @@
-// Tests of print-job status (J4), printer capabilities (J5), quantities and copies (J20), counters (J21).
+// Tests of print-job status, printer capabilities, quantities and copies, counters.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -47,7 +47,7 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J4_JobCompletesWithPageCountThroughTheSpooler()
+    public void JobCompletesWithPageCountThroughTheSpooler()
     {
         HostStrings.Set(34157U, "Job queued");
         XMLReturnPrintDataSingleton* returnData = Module1.GetReturnPrintDataInstance();
@@ -132,7 +132,7 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J5_PrinterFeaturesComeFromTheSettingsFiles()
+    public void PrinterFeaturesComeFromTheSettingsFiles()
     {
         string models = TempFile("Disc 100 = CD, EPDI, ForceLeadTools\n"), printers = TempFile("# printers\nShipping = Thermal, Roll, NewDeviceContext\n");
         Module1.InitializeBartenderData(Chars(models), Chars(printers));
@@ -153,7 +153,7 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J20_QuantitiesCopiesConditionsAndPublisherReachTheHost()
+    public void QuantitiesCopiesConditionsAndPublisherReachTheHost()
     {
         var form = new SerializationForm();
         Module1.SetPrintQuantity(null, 0, 25);
@@ -205,7 +205,7 @@ public unsafe class PrintingTests : IDisposable
     }
 
     [Fact]
-    public void J21_HostCountersAreInstalledCreatedAndRemoved()
+    public void HostCountersAreInstalledCreatedAndRemoved()
     {
         const string category = "Label Jobs (test)";
         Module1.PerformanceCategoryName = category;

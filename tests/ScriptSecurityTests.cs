@@ -1,4 +1,4 @@
-// Tests of the script library files, script editor commands, security, vault and hasher jobs (J24, J25, J27).
+// Tests of the script library files, script editor commands, security, vault and hasher jobs.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -30,7 +30,7 @@ public unsafe class ScriptSecurityTests : IDisposable
     }
 
     [Fact]
-    public void J24_ScriptLibraryFileWorksOnDiskAndInTheVaultAndCommandsReachTheEditor()
+    public void ScriptLibraryFileWorksOnDiskAndInTheVaultAndCommandsReachTheEditor()
     {
         string png = Path.Combine(m_dir, "a.png");
         using (var bmp = new Bitmap(3, 2))
@@ -105,7 +105,7 @@ public unsafe class ScriptSecurityTests : IDisposable
     }
 
     [Fact]
-    public void J25_SecurityVaultAndSystemDbAnswerFromTheirSettings()
+    public void SecurityVaultAndSystemDbAnswerFromTheirSettings()
     {
         string ini = Put("host.ini", "SecurityEnabled=true\nPermissions=7\nEncryptLabelFormats=true\nFormatEncryptionKeys=k1\nMessageDataServices=true\nSystemDbIsSetup=true\n");
         HostSettings.Load(ini);
@@ -153,7 +153,7 @@ public unsafe class ScriptSecurityTests : IDisposable
     }
 
     [Fact]
-    public void J27_HasherIsOneSha1()
+    public void HasherIsOneSha1()
     {
         Assert.Same(Hasher.Instance, Hasher.Instance);
         byte[] digest = Hasher.Instance.ComputeHash(Encoding.ASCII.GetBytes("abc"));

@@ -1,4 +1,4 @@
-// Tests of the registered window messages and the small UI forwards (J26).
+// Tests of the registered window messages and the small UI forwards.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -29,7 +29,7 @@ public unsafe class WindowMessageTests
     };
 
     [Fact]
-    public void J26_EachMessageStoresTheIdOfItsName()
+    public void EachMessageStoresTheIdOfItsName()
     {
         var ids = new HashSet<uint>();
         foreach (var message in Messages)

@@ -25,7 +25,7 @@ public class BTScriptEditorFileBrowser : IFileBrowser, IDisposable
   public void Dispose()
   {
     this.Dispose(true);
-    GC.SuppressFinalize((object) this);
+    GC.SuppressFinalize(this);
   }
 }
 
@@ -205,6 +205,6 @@ public partial class BTScriptEditor_ScriptLibraryFile : IScriptLibraryFile, IDis
   public void Dispose()
   {
     this.Dispose(true);
-    GC.SuppressFinalize((object) this);
+    GC.SuppressFinalize(this);
   }
 }

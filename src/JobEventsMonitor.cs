@@ -236,6 +236,6 @@ internal partial class JobEventsMonitor : IDisposable
   public void Dispose()
   {
     this.Dispose(true);
-    GC.SuppressFinalize((object) this);
+    GC.SuppressFinalize(this);
   }
 }

@@ -522,8 +522,7 @@ internal unsafe partial class Module1
     {
         // The 64-bit field is read back as the handle. After Free, the field is zeroed so it
         // cannot be freed twice through this path. Calling this on a zero field throws.
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -534,9 +533,8 @@ internal unsafe partial class Module1
     {
         // This replaces the target of the existing handle. The handle must have been allocated
         // first, otherwise the cast throws.
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
-        gcHandle.Target = (object)t;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
+        gcHandle.Target = t;
         return b;
     }
 
@@ -544,8 +542,7 @@ internal unsafe partial class Module1
     internal static Seagull.Librarian.UnmanagedClientSupport GetUnmanagedClientTarget(UnmanagedClientRoot* b)
     {
         // The cast throws if the target is of another type. A null target returns null.
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (Seagull.Librarian.UnmanagedClientSupport)gcHandle.Target;
     }
 
@@ -571,8 +568,7 @@ internal unsafe partial class Module1
     {
         // RefreshSecuritySettings runs before the permission query, so whatever it prepares is in place first.
         RefreshSecuritySettings();
-        bool flag = SSecurityManagerWrapper.HasPotentialPermission(permission, bIgnoreLoginOverride);
-        return flag;
+        return SSecurityManagerWrapper.HasPotentialPermission(permission, bIgnoreLoginOverride);
     }
 
     internal static void RefreshEditionInformation() => SSecurityManagerWrapper.RefreshEditionInformation();
@@ -624,8 +620,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void FreeLocationResolutionHandle(LocationResolutionRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -634,25 +629,22 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static LocationResolutionRoot* SetLocationResolutionTarget(LocationResolutionRoot* b, Seagull.Librarian.LocationSetup.LocationResolution t)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
-        gcHandle.Target = (object)t;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
+        gcHandle.Target = t;
         return b;
     }
 
     [SecuritySafeCritical]
     internal static Seagull.Librarian.LocationSetup.LocationResolution GetLocationResolutionTarget(LocationResolutionRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (Seagull.Librarian.LocationSetup.LocationResolution)gcHandle.Target;
     }
 
     [SecuritySafeCritical]
     internal static Seagull.Librarian.LocationSetup.LocationResolution PeekLocationResolutionTarget(LocationResolutionRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (Seagull.Librarian.LocationSetup.LocationResolution)gcHandle.Target;
     }
 
@@ -676,8 +668,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void FreeSymbolFormHandle(SymbolFormRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -686,17 +677,15 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static SymbolFormRoot* SetSymbolFormTarget(SymbolFormRoot* b, Seagull.Text.Symbols.SymbolForm t)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
-        gcHandle.Target = (object)t;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
+        gcHandle.Target = t;
         return b;
     }
 
     [SecuritySafeCritical]
     internal static Seagull.Text.Symbols.SymbolForm GetSymbolFormTarget(SymbolFormRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (Seagull.Text.Symbols.SymbolForm)gcHandle.Target;
     }
 
@@ -715,8 +704,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void FreeSymbolDialogProxyHandle(SymbolDialogProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -725,25 +713,22 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static SymbolDialogProxyRoot* SetSymbolDialogProxyTarget(SymbolDialogProxyRoot* b, SSymbolDialog.delegate_proxy_type t)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
-        gcHandle.Target = (object)t;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
+        gcHandle.Target = t;
         return b;
     }
 
     [SecuritySafeCritical]
     internal static SSymbolDialog.delegate_proxy_type GetSymbolDialogProxyTarget(SymbolDialogProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (SSymbolDialog.delegate_proxy_type)gcHandle.Target;
     }
 
     [SecuritySafeCritical]
     internal static SSymbolDialog.delegate_proxy_type PeekSymbolDialogProxyTarget(SymbolDialogProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (SSymbolDialog.delegate_proxy_type)gcHandle.Target;
     }
 
@@ -772,8 +757,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void FreeLocationManagerHandle(LocationManagerRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -782,25 +766,22 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static LocationManagerRoot* SetLocationManagerTarget(LocationManagerRoot* b, Seagull.Librarian.LocationSetup.LocationManager t)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
-        gcHandle.Target = (object)t;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
+        gcHandle.Target = t;
         return b;
     }
 
     [SecuritySafeCritical]
     internal static Seagull.Librarian.LocationSetup.LocationManager GetLocationManagerTarget(LocationManagerRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (Seagull.Librarian.LocationSetup.LocationManager)gcHandle.Target;
     }
 
     [SecuritySafeCritical]
     internal static Seagull.Librarian.LocationSetup.LocationManager PeekLocationManagerTarget(LocationManagerRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (Seagull.Librarian.LocationSetup.LocationManager)gcHandle.Target;
     }
 
@@ -819,8 +800,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void FreeLocationProxyHandle(LocationProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -841,8 +821,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void FreeLocationDelegateHandle(LocationManagerProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         gcHandle.Free();
         *(long*)b = 0L;
     }
@@ -850,16 +829,14 @@ internal unsafe partial class Module1
     [SecuritySafeCritical]
     internal static SLocationManager.delegate_proxy_type GetLocationDelegateTarget(LocationManagerProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (SLocationManager.delegate_proxy_type)gcHandle.Target;
     }
 
     [SecuritySafeCritical]
     internal static SLocationManager.delegate_proxy_type PeekLocationDelegateTarget(LocationManagerProxyRoot* b)
     {
-        IntPtr num = new IntPtr(*(long*)b);
-        GCHandle gcHandle = (GCHandle)num;
+        GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)b);
         return (SLocationManager.delegate_proxy_type)gcHandle.Target;
     }
 

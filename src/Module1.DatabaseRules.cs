@@ -277,9 +277,7 @@ internal partial class Module1
   [SecuritySafeCritical]
   internal unsafe static TextFileDbDataReader ReadReaderFromHandle(ReaderHandle* pthis)
   {
-    IntPtr handle = new IntPtr(*(long*)pthis);
-
-    GCHandle gcHandle = (GCHandle)handle;
+    GCHandle gcHandle = (GCHandle)new IntPtr(*(long*)pthis);
 
     return (TextFileDbDataReader)gcHandle.Target;
   }
@@ -718,7 +716,7 @@ internal partial class Module1
     {
       if (!isCreatedWithCurrentCtor)
       {
-        ___CxxCallUnwindDelDtor((delegate*<void*, void>)&ReleaseNativeBuffer, (void*)pColumnManager);
+        ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, pColumnManager);
       }
     }
     return (CObject*)result;
@@ -752,7 +750,7 @@ internal partial class Module1
     {
       if (!isCreatedWithCurrentCtor)
       {
-        ___CxxCallUnwindDelDtor((delegate*<void*, void>)&ReleaseNativeBuffer, (void*)pColumnInfo);
+        ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, pColumnInfo);
       }
     }
     return (CObject*)result;

@@ -14,16 +14,14 @@ internal partial class Module1
 	{
 		// The record holds the raw GCHandle value as a 64-bit integer in its first eight bytes.
 		// Every Alloc/Set/Get/Free helper in this class reads and writes it the same way.
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (DataEntryColumnPage.delegate_proxy_type)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe DataEntryColumnPage.delegate_proxy_type GetColumnPageProxyConst(DataEntryColumnPageProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (DataEntryColumnPage.delegate_proxy_type)handle.Target;
 	}
 
@@ -66,8 +64,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeRecordSetRoot(RecordSetRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		handle.Free();
 		*(long*)gcHandle = 0L;
 	}
@@ -75,8 +72,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe Seagull.Data.RecordSet GetRecordSetTarget(RecordSetRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (Seagull.Data.RecordSet)handle.Target;
 	}
 
@@ -134,8 +130,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		handle.Free();
 		*(long*)gcHandle = 0L;
 	}
@@ -144,25 +139,22 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe DataEntryPageProxyRoot* SetDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle, DataEntryPage.delegate_proxy_type t)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
-		handle.Target = (object)t;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
+		handle.Target = t;
 		return gcHandle;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe DataEntryPage.delegate_proxy_type GetDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (DataEntryPage.delegate_proxy_type)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe DataEntryPage.delegate_proxy_type GetDataEntryPageProxyConst(DataEntryPageProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (DataEntryPage.delegate_proxy_type)handle.Target;
 	}
 
@@ -345,7 +337,7 @@ internal partial class Module1
 			}
 			else if (format.Length == 1 && specifiers.IndexOf(format) >= 0)
 			{
-				rv = string.Format("%{0}", (object)format);
+				rv = string.Format("%{0}", format);
 			}
 
 			return rv;
@@ -390,8 +382,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeDateTimeFormatterRoot(DateTimeFormatterRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		handle.Free();
 		*(long*)gcHandle = 0L;
 	}
@@ -400,17 +391,15 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe DateTimeFormatterRoot* SetDateTimeFormatter(DateTimeFormatterRoot* gcHandle, Seagull.Data.Formatting.DateTimeTypeFormatter t)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
-		handle.Target = (object)t;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
+		handle.Target = t;
 		return gcHandle;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe Seagull.Data.Formatting.DateTimeTypeFormatter GetDateTimeFormatter(DateTimeFormatterRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (Seagull.Data.Formatting.DateTimeTypeFormatter)handle.Target;
 	}
 
@@ -427,8 +416,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void FreeNumericFormatterRoot(NumericFormatterRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		handle.Free();
 		*(long*)gcHandle = 0L;
 	}
@@ -437,17 +425,15 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe NumericFormatterRoot* SetNumericFormatter(NumericFormatterRoot* gcHandle, Seagull.Data.Formatting.NumericTypeFormatter t)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
-		handle.Target = (object)t;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
+		handle.Target = t;
 		return gcHandle;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe Seagull.Data.Formatting.NumericTypeFormatter GetNumericFormatter(NumericFormatterRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (Seagull.Data.Formatting.NumericTypeFormatter)handle.Target;
 	}
 
@@ -475,17 +461,15 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe RecordSetRoot* SetRecordSet(RecordSetRoot* gcHandle, Seagull.Data.RecordSet t)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
-		handle.Target = (object)t;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
+		handle.Target = t;
 		return gcHandle;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe Seagull.Data.RecordSet GetRecordSet(RecordSetRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (Seagull.Data.RecordSet)handle.Target;
 	}
 
@@ -535,8 +519,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void FreeDocumentMetadataRoot(DocumentMetadataRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		handle.Free();
 		*(long*)gcHandle = 0L;
 	}
@@ -544,16 +527,14 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe Seagull.Editors.Metadata.DocumentMetadata GetManagedMetadata(DocumentMetadataRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (Seagull.Editors.Metadata.DocumentMetadata)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe Seagull.Editors.Metadata.DocumentMetadata GetManagedMetadataConst(DocumentMetadataRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (Seagull.Editors.Metadata.DocumentMetadata)handle.Target;
 	}
 
@@ -573,7 +554,7 @@ internal partial class Module1
 		finally
 		{
 			if (!constructed)
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)control);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, control);
 		}
 		return (CObject*)result;
 	}
@@ -612,7 +593,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -631,7 +612,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -648,7 +629,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -665,7 +646,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -682,7 +663,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -699,7 +680,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -716,7 +697,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -733,7 +714,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -750,7 +731,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -767,7 +748,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -784,7 +765,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -801,7 +782,7 @@ internal partial class Module1
 				finally
 				{
 					if (!constructed)
-						___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+						___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 				}
 				return (ModifyPropertyPage*)result;
 			}
@@ -827,7 +808,7 @@ internal partial class Module1
 		finally
 		{
 			if (!constructed)
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)page);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, page);
 		}
 		return (DotNetDfWizardPage*)result;
 	}
@@ -855,8 +836,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreePathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		handle.Free();
 		*(long*)gcHandle = 0L;
 	}
@@ -865,25 +845,22 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe PathAwareDropDownProxyRoot* SetPathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle, DotNetPathAwareDropDown.delegate_proxy_type t)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
-		handle.Target = (object)t;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
+		handle.Target = t;
 		return gcHandle;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe DotNetPathAwareDropDown.delegate_proxy_type GetPathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (DotNetPathAwareDropDown.delegate_proxy_type)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe DotNetPathAwareDropDown.delegate_proxy_type GetPathAwareDropDownProxyConst(PathAwareDropDownProxyRoot* gcHandle)
 	{
-		IntPtr intPtr = new IntPtr(*(long*)gcHandle);
-		GCHandle handle = (GCHandle)intPtr;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)gcHandle);
 		return (DotNetPathAwareDropDown.delegate_proxy_type)handle.Target;
 	}
 
@@ -935,7 +912,7 @@ internal partial class Module1
 		finally
 		{
 			if (!constructed)
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)data);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, data);
 		}
 		return (CObject*)result;
 	}
@@ -961,7 +938,7 @@ internal partial class Module1
 		finally
 		{
 			if (!constructed)
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), (void*)data);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, data);
 		}
 		return (ObjectData*)result;
 	}

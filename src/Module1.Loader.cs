@@ -31,7 +31,7 @@ internal partial class Module1
   {
     nint num = new IntPtr((void*) *(long*) b);
     GCHandle gcHandle1 = (GCHandle) num;
-    gcHandle1.Target = (object) t;
+    gcHandle1.Target = t;
     return b;
   }
 
@@ -43,7 +43,7 @@ internal partial class Module1
   [System.Security.SecuritySafeCritical]
   internal static unsafe HandleSlot* AllocHandleSlot(HandleSlot* b)
   {
-    IntPtr intPtr = (nint) GCHandle.Alloc((object) (ScriptEditorDialog.delegate_proxy_type) null);
+    IntPtr intPtr = (nint) GCHandle.Alloc(null);
     *(long*) b = (long) intPtr.ToPointer();
     return b;
   }
@@ -67,7 +67,7 @@ internal partial class Module1
   {
     nint num = new IntPtr((void*) *(long*) b);
     GCHandle gcHandle = (GCHandle) num;
-    gcHandle.Target = (object) t;
+    gcHandle.Target = t;
     return b;
   }
 
@@ -132,7 +132,7 @@ internal partial class Module1
   [System.Security.SecuritySafeCritical]
   internal static unsafe int KeepCookieAlive(void* cookie)
   {
-    GC.KeepAlive((object) int.MaxValue);
+    GC.KeepAlive(int.MaxValue);
     return 0;
   }
 

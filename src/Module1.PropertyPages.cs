@@ -23,16 +23,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe RecordPickerPage.delegate_proxy_type GetRecordPickerProxy(RecordPickerPageProxyRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle target = (GCHandle)ptr;
+		GCHandle target = (GCHandle)new IntPtr(*(long*)b);
 		return (RecordPickerPage.delegate_proxy_type)target.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe RecordPickerPage.delegate_proxy_type GetRecordPickerProxyForHandle(RecordPickerPageProxyRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle target = (GCHandle)ptr;
+		GCHandle target = (GCHandle)new IntPtr(*(long*)b);
 		return (RecordPickerPage.delegate_proxy_type)target.Target;
 	}
 
@@ -50,9 +48,9 @@ internal sealed partial class Module1
 	{
 		List<string> dataSourceNames = GetNamedDataSourceNames();
 		dialog.SetNamedDataSources(dataSourceNames);
-		List<string> databaseFieldNames;
 		// Both lists start as null and are filled through the ref arguments.
-		List<string> list = (List<string>)(databaseFieldNames = null);
+		List<string> databaseFieldNames = null;
+		List<string> list = null;
 		GetDatabaseFieldNames(ref databaseFieldNames, ref list);
 		dialog.SetDatabaseFields(databaseFieldNames, list);
 	}
@@ -79,8 +77,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void FreeRfidSecurityHandle(RfidSecurityPropertiesRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -93,8 +90,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe RfidSecurityPropertiesRoot* SetRfidSecurityHandleTarget(RfidSecurityPropertiesRoot* b, RFIDSecurityProperties t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -102,16 +98,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe RFIDSecurityProperties GetRfidSecurityPropertiesHandleTarget(RfidSecurityPropertiesRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (RFIDSecurityProperties)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe RFIDSecurityProperties GetRfidSecurityPropertiesFromHandle(RfidSecurityPropertiesRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (RFIDSecurityProperties)gCHandle.Target;
 	}
 
@@ -196,8 +190,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeScriptPageHandle(ScriptPageHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -206,8 +199,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe ScriptPageHandle* SetScriptPageHandleTarget(ScriptPageHandle* b, ScriptPage.delegate_proxy_type t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -215,16 +207,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe ScriptPage.delegate_proxy_type GetScriptPageProxy(ScriptPageHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScriptPage.delegate_proxy_type)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe ScriptPage.delegate_proxy_type GetScriptPageProxyFromHandle(ScriptPageHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScriptPage.delegate_proxy_type)gCHandle.Target;
 	}
 
@@ -409,8 +399,7 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe SymbolForm GetSymbolFormFromHandle(SymbolFormHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle target = (GCHandle)ptr;
+		GCHandle target = (GCHandle)new IntPtr(*(long*)b);
 		return (SymbolForm)target.Target;
 	}
 
@@ -581,8 +570,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeDataSourceHandle(DataSourceDataTypePageProxyRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -591,8 +579,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe DataSourceDataTypePageProxyRoot* SetDataSourceHandleTarget(DataSourceDataTypePageProxyRoot* b, DataSourceDataTypePage.delegate_proxy_type t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -600,16 +587,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe DataSourceDataTypePage.delegate_proxy_type GetDataSourceProxy(DataSourceDataTypePageProxyRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (DataSourceDataTypePage.delegate_proxy_type)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe DataSourceDataTypePage.delegate_proxy_type GetDataSourceProxyFromHandle(DataSourceDataTypePageProxyRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (DataSourceDataTypePage.delegate_proxy_type)gCHandle.Target;
 	}
 
@@ -658,8 +643,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeFillOptionsHandle(FillOptionsFormRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -668,8 +652,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe FillOptionsFormRoot* SetFillOptionsFormTarget(FillOptionsFormRoot* b, FillOptionsForm t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -677,8 +660,7 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe FillOptionsForm GetFillOptionsForm(FillOptionsFormRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (FillOptionsForm)gCHandle.Target;
 	}
 
@@ -705,8 +687,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeRfidEncoderHandle(RfidEncoderPropertiesRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -715,8 +696,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe RfidEncoderPropertiesRoot* SetRfidEncoderHandleTarget(RfidEncoderPropertiesRoot* b, RFIDEncoderProperties t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -724,16 +704,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe RFIDEncoderProperties GetRfidEncoderProperties(RfidEncoderPropertiesRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (RFIDEncoderProperties)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe RFIDEncoderProperties GetRfidEncoderPropertiesFromHandle(RfidEncoderPropertiesRoot* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (RFIDEncoderProperties)gCHandle.Target;
 	}
 
@@ -766,8 +744,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeScaleSettingsHandle(ScaleSettingsHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -776,8 +753,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe ScaleSettingsHandle* SetScaleSettingsHandleTarget(ScaleSettingsHandle* b, ScaleSettings t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -785,8 +761,7 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe ScaleSettings GetScaleSettings(ScaleSettingsHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScaleSettings)gCHandle.Target;
 	}
 
@@ -803,8 +778,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeScalesDepotHandle(ScalesDepotHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -813,8 +787,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe ScalesDepotHandle* SetScalesDepotHandleTarget(ScalesDepotHandle* b, ScalesDepot t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -822,16 +795,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe ScalesDepot GetScalesDepot(ScalesDepotHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScalesDepot)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe ScalesDepot GetScalesDepotFromHandle(ScalesDepotHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScalesDepot)gCHandle.Target;
 	}
 
@@ -848,8 +819,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe void FreeScaleModelsDepotHandle(ScaleModelsDepotHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -858,8 +828,7 @@ internal sealed partial class Module1
 	[SecurityCritical]
 	internal static unsafe ScaleModelsDepotHandle* SetScaleModelsDepotHandleTarget(ScaleModelsDepotHandle* b, ScaleModelsDepot t)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Target = t;
 		return b;
 	}
@@ -867,16 +836,14 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe ScaleModelsDepot GetScaleModelsDepot(ScaleModelsDepotHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScaleModelsDepot)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe ScaleModelsDepot GetScaleModelsDepotFromHandle(ScaleModelsDepotHandle* b)
 	{
-		IntPtr ptr = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)ptr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (ScaleModelsDepot)gCHandle.Target;
 	}
 
@@ -1001,7 +968,7 @@ internal sealed partial class Module1
 		{
 			if (!flag)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), ptr);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, ptr);
 			}
 		}
 		return (CObject*)result;

@@ -282,7 +282,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		*(long*)b = (long)navigator;
@@ -428,7 +428,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (CObject*)control;
@@ -570,7 +570,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (CObject*)data;
@@ -599,7 +599,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (ObjectData*)data;
@@ -735,7 +735,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (CObject*)data;
@@ -763,7 +763,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (ObjectData*)data;
@@ -939,7 +939,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (CObject*)data;
@@ -967,7 +967,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ReleaseNativeBuffer), memory);
+				___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, memory);
 			}
 		}
 		return (ObjectData*)data;

@@ -61,8 +61,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void FreeGcHandle(CharacterFilterFormRoot* b)
 	{
-		IntPtr value = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)value;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		gCHandle.Free();
 		*(long*)b = 0L;
 	}
@@ -74,8 +73,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe BarTender.Managed.CharacterFilterTransform.CharacterFilterTransformForm ResolveFilterForm(CharacterFilterFormRoot* b)
 	{
-		IntPtr value = new IntPtr(*(long*)b);
-		GCHandle gCHandle = (GCHandle)value;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)b);
 		return (BarTender.Managed.CharacterFilterTransform.CharacterFilterTransformForm)gCHandle.Target;
 	}
 

@@ -317,15 +317,15 @@ internal unsafe partial class Module1
     internal static char* LowerCaseWideString(char* sz, int nSize)
     {
         // _wcslwr_s returns an errno code. 0 means success and 80 is also let through; 12 throws a
-        // memory exception, and 22, 34 or any other code throws an invalid-argument exception. The
+        // memory exception, and EINVAL, ERANGE or any other code throws an invalid-argument exception. The
         // buffer is lowered in place and the same pointer is returned.
         switch (_wcslwr_s(sz, (ulong)nSize))
         {
             case 0:
             case 80:
                 break;
-            case 22:
-            case 34:
+            case EINVAL:
+            case ERANGE:
             default:
                 AfxThrowInvalidArgException();
                 break;
@@ -410,8 +410,8 @@ internal unsafe partial class Module1
             case 0:
             case 80:
                 break;
-            case 22:
-            case 34:
+            case EINVAL:
+            case ERANGE:
             default:
                 AfxThrowInvalidArgException();
                 break;
@@ -431,8 +431,8 @@ internal unsafe partial class Module1
             case 0:
             case 80:
                 break;
-            case 22:
-            case 34:
+            case EINVAL:
+            case ERANGE:
             default:
                 AfxThrowInvalidArgException();
                 break;

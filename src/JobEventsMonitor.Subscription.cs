@@ -42,7 +42,6 @@ internal partial class JobEventsMonitor
         JobEventsMonitor.m_completed = false;
         JobEventsMonitor.m_completedEvent.Reset();
         JobEventsMonitor.m_lastStatus = string.Empty;
-        nint num = new IntPtr((void*)Module1.GetStringBuffer((ATL.MfcStringData*)Module1.GetString(34149U)));
-        JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+        JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*)Module1.GetStringBuffer((ATL.MfcStringData*)Module1.GetString(34149U))));
     }
 }

@@ -31,8 +31,7 @@ internal partial class JobEventsMonitor : IDisposable
     // Manual reset: once set, the event stays signaled for any waiter that arrives later.
     JobEventsMonitor.m_completedEvent = new EventWaitHandle(false, EventResetMode.ManualReset);
     JobEventsMonitor.m_lastStatus = string.Empty;
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34149U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34149U))));
   }
 
   /// <summary>
@@ -95,8 +94,7 @@ internal partial class JobEventsMonitor : IDisposable
   public static unsafe void Initialize(char* printerName, uint spoolerId)
   {
     // printerName must point to a null-terminated UTF-16 string.
-    nint num = new IntPtr((void*) printerName);
-    JobEventsMonitor.Initialize(Marshal.PtrToStringUni(num), spoolerId);
+    JobEventsMonitor.Initialize(Marshal.PtrToStringUni(new IntPtr((void*) printerName)), spoolerId);
   }
 
   private static void OnJobCompleted(JobEventInfo eventInfo)
@@ -111,8 +109,7 @@ internal partial class JobEventsMonitor : IDisposable
   {
     // m_completed stays false, so a waiter can tell a cancel apart from a completion.
     JobEventsMonitor.m_lastStatus = "Cancelled";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34151U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34151U))));
     JobEventsMonitor.FinalizeJob(eventInfo);
   }
 
@@ -122,36 +119,31 @@ internal partial class JobEventsMonitor : IDisposable
   private static unsafe void OnJobStarted(JobEventInfo eventInfo)
   {
     JobEventsMonitor.m_lastStatus = "Sending";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34152U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34152U))));
   }
 
   private static unsafe void OnJobSent(JobEventInfo eventInfo)
   {
     JobEventsMonitor.m_lastStatus = "Sent";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34153U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34153U))));
   }
 
   private static unsafe void OnJobPrinted(JobEventInfo eventInfo)
   {
     JobEventsMonitor.m_lastStatus = "Sent (Printing Verified)";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34154U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34154U))));
   }
 
   private static unsafe void OnJobPaused(JobEventInfo eventInfo)
   {
     JobEventsMonitor.m_lastStatus = "Paused";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34155U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34155U))));
   }
 
   private static unsafe void OnJobResumed(JobEventInfo eventInfo)
   {
     JobEventsMonitor.m_lastStatus = "Resumed";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34156U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34156U))));
   }
 
   /// <summary>
@@ -166,8 +158,7 @@ internal partial class JobEventsMonitor : IDisposable
   private static unsafe void OnJobSpooled(JobEventInfo eventInfo)
   {
     JobEventsMonitor.m_lastStatus = "Queued";
-    nint num = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34157U)));
-    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num);
+    JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34157U))));
   }
 
   /// <summary>
@@ -179,28 +170,23 @@ internal partial class JobEventsMonitor : IDisposable
     JobEventsMonitor.m_lastStatus = "Unknown";
     if (errorInfo.Type == ErrorType.EventMonitoringDisabled)
     {
-      nint num2 = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34158U)));
-      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num2);
+      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34158U))));
     }
     else if (errorInfo.Type == ErrorType.SpoolFileReadFailed)
     {
-      nint num2 = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34161U)));
-      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num2);
+      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34161U))));
     }
     else if (errorInfo.Type == ErrorType.SpoolFileWriteFailed)
     {
-      nint num2 = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34160U)));
-      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num2);
+      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34160U))));
     }
     else if (errorInfo.Type == ErrorType.PrinterDeleted)
     {
-      nint num2 = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34159U)));
-      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num2);
+      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34159U))));
     }
     else if (errorInfo.Type == ErrorType.SpoolDriverFailure)
     {
-      nint num2 = new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34149U)));
-      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(num2);
+      JobEventsMonitor.m_lastStatusDescription = Marshal.PtrToStringUni(new IntPtr((void*) Module1.GetStringBuffer((ATL.MfcStringData*) Module1.GetString(34149U))));
     }
     else
       Debug.Assert(false);

@@ -121,8 +121,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe DataEntryPageProxyRoot* AllocDataEntryPageProxy(DataEntryPageProxyRoot* gcHandle)
 	{
-		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
-		*(long*)gcHandle = val0.ToInt64();
+		*(long*)gcHandle = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return gcHandle;
 	}
 
@@ -373,8 +372,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe DateTimeFormatterRoot* AllocDateTimeFormatterRoot(DateTimeFormatterRoot* gcHandle)
 	{
-		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
-		*(long*)gcHandle = val0.ToInt64();
+		*(long*)gcHandle = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return gcHandle;
 	}
 
@@ -407,8 +405,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe NumericFormatterRoot* AllocNumericFormatterRoot(NumericFormatterRoot* gcHandle)
 	{
-		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
-		*(long*)gcHandle = val0.ToInt64();
+		*(long*)gcHandle = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return gcHandle;
 	}
 
@@ -452,8 +449,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe RecordSetRoot* AllocRecordSetRoot(RecordSetRoot* gcHandle)
 	{
-		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
-		*(long*)gcHandle = val0.ToInt64();
+		*(long*)gcHandle = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return gcHandle;
 	}
 
@@ -479,8 +475,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe DocumentMetadata* CreateDocumentMetadata(DocumentMetadata* metadata)
 	{
-		IntPtr val0 = (IntPtr)GCHandle.Alloc(new Seagull.Editors.Metadata.DocumentMetadata());
-		*(long*)metadata = val0.ToInt64();
+		*(long*)metadata = ((IntPtr)GCHandle.Alloc(new Seagull.Editors.Metadata.DocumentMetadata())).ToInt64();
 		return metadata;
 	}
 
@@ -827,8 +822,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe PathAwareDropDownProxyRoot* AllocPathAwareDropDownProxy(PathAwareDropDownProxyRoot* gcHandle)
 	{
-		IntPtr val0 = (IntPtr)GCHandle.Alloc(null);
-		*(long*)gcHandle = val0.ToInt64();
+		*(long*)gcHandle = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return gcHandle;
 	}
 

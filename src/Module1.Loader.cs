@@ -43,8 +43,7 @@ internal partial class Module1
   [System.Security.SecuritySafeCritical]
   internal static unsafe HandleSlot* AllocHandleSlot(HandleSlot* b)
   {
-    IntPtr intPtr = (nint) GCHandle.Alloc(null);
-    *(long*) b = (long) intPtr.ToPointer();
+    *(long*) b = (long) ((IntPtr) GCHandle.Alloc(null)).ToPointer();
     return b;
   }
 

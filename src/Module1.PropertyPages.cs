@@ -64,8 +64,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe RfidSecurityPropertiesRoot* AllocRfidSecurityHandle(RfidSecurityPropertiesRoot* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -181,8 +180,7 @@ internal sealed partial class Module1
 	[SecuritySafeCritical]
 	internal static unsafe ScriptPageHandle* AllocScriptPageHandle(ScriptPageHandle* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -561,8 +559,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe DataSourceDataTypePageProxyRoot* AllocDataSourceHandle(DataSourceDataTypePageProxyRoot* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -634,8 +631,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe FillOptionsFormRoot* AllocFillOptionsHandle(FillOptionsFormRoot* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -678,8 +674,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe RfidEncoderPropertiesRoot* AllocRfidEncoderHandle(RfidEncoderPropertiesRoot* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -735,8 +730,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe ScaleSettingsHandle* AllocScaleSettingsHandle(ScaleSettingsHandle* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -769,8 +763,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe ScalesDepotHandle* AllocScalesDepotHandle(ScalesDepotHandle* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 
@@ -810,8 +803,7 @@ internal sealed partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe ScaleModelsDepotHandle* AllocScaleModelsDepotHandle(ScaleModelsDepotHandle* b)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(long*)b = intPtr.ToInt64();
+		*(long*)b = ((IntPtr)GCHandle.Alloc(null)).ToInt64();
 		return b;
 	}
 

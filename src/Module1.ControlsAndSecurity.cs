@@ -11,19 +11,20 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateListItemData()
     {
-        // The 304-byte block must cover the ListItemData layout that InitListItemData constructs. If InitListItemData
-        // throws, the finally block frees the block, because the success flag was never set.
-        var b = (ListItemData*)@new(304ul);
-        bool e = false;
-        ListItemData* d;
+        // The 304-byte block must cover the ListItemData layout that InitListItemData constructs. If
+        // InitListItemData throws, the finally block frees the block, because the success flag was
+        // never set.
+        var block = (ListItemData*)@new(304ul);
+        bool constructed = false;
+        ListItemData* result;
         try
         {
             // A null allocation gives a null result rather than calling the constructor.
-            d = b != null ? InitListItemData(b) : null;
-            e = true;
+            result = block != null ? InitListItemData(block) : null;
+            constructed = true;
         }
-        finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
-        return (CObject*)d;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (CObject*)result;
     }
 
     internal static CRuntimeClass* GetListItemRuntimeClass() => GetListBaseClassInfo();
@@ -37,38 +38,38 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateNumberControlData()
     {
-        // 1736 bytes must match the NumberControlData layout built by InitNumberControlData. Clone uses the same
-        // size and constructor.
-        var b = (NumberControlData*)@new(1736ul);
-        bool e = false;
-        NumberControlData* d;
+        // 1736 bytes must match the NumberControlData layout built by InitNumberControlData. Clone uses
+        // the same size and constructor.
+        var block = (NumberControlData*)@new(1736ul);
+        bool constructed = false;
+        NumberControlData* result;
         try
         {
-            d = b != null ? InitNumberControlData(b) : null;
-            e = true;
+            result = block != null ? InitNumberControlData(block) : null;
+            constructed = true;
         }
-        finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
-        return (CObject*)d;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (CObject*)result;
     }
 
     internal static CRuntimeClass* GetNumberControlRuntimeClass() => GetObjectDataRuntimeClass();
 
     /// <summary>
-    /// This builds a fresh default object from InitNumberControlData. It does not read from b, so no state of b is
-    /// copied.
+    /// This builds a fresh default object from InitNumberControlData. It does not read from source,
+    /// so no state of source is copied.
     /// </summary>
-    internal static ObjectData* CloneNumberControlData(NumberControlData* b)
+    internal static ObjectData* CloneNumberControlData(NumberControlData* source)
     {
-        var d = (NumberControlData*)@new(1736ul);
-        bool i = false;
-        NumberControlData* e;
+        var block = (NumberControlData*)@new(1736ul);
+        bool constructed = false;
+        NumberControlData* result;
         try
         {
-            e = d != null ? InitNumberControlData(d) : null;
-            i = true;
+            result = block != null ? InitNumberControlData(block) : null;
+            constructed = true;
         }
-        finally { if (!i) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, d); }
-        return (ObjectData*)e;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (ObjectData*)result;
     }
 
     internal static void ApplyNumberControlDisplay(NumberControlData* b, ObjectDisplayProperties* displayProperties)
@@ -128,18 +129,18 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateRadioButtonControlData()
     {
-        // 2056 bytes is the RadioButtonControlData size for InitRadioButtonControlData. This is shared with
-        // CloneRadioButtonControlData.
-        var b = (RadioButtonControlData*)@new(2056ul);
-        bool e = false;
-        RadioButtonControlData* d;
+        // 2056 bytes is the RadioButtonControlData size for InitRadioButtonControlData. This is shared
+        // with CloneRadioButtonControlData.
+        var block = (RadioButtonControlData*)@new(2056ul);
+        bool constructed = false;
+        RadioButtonControlData* result;
         try
         {
-            d = b != null ? InitRadioButtonControlData(b) : null;
-            e = true;
+            result = block != null ? InitRadioButtonControlData(block) : null;
+            constructed = true;
         }
-        finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
-        return (CObject*)d;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (CObject*)result;
     }
 
     /// <summary>
@@ -164,21 +165,21 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Like the number control clone, this returns a new default-constructed object and leaves b
+    /// Like the number control clone, this returns a new default-constructed object and leaves source
     /// untouched.
     /// </summary>
-    internal static ObjectData* CloneRadioButtonControlData(RadioButtonControlData* b)
+    internal static ObjectData* CloneRadioButtonControlData(RadioButtonControlData* source)
     {
-        var d = (RadioButtonControlData*)@new(2056ul);
-        bool i = false;
-        RadioButtonControlData* e;
+        var block = (RadioButtonControlData*)@new(2056ul);
+        bool constructed = false;
+        RadioButtonControlData* result;
         try
         {
-            e = d != null ? InitRadioButtonControlData(d) : null;
-            i = true;
+            result = block != null ? InitRadioButtonControlData(block) : null;
+            constructed = true;
         }
-        finally { if (!i) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, d); }
-        return (ObjectData*)e;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (ObjectData*)result;
     }
 
     internal static int GetRadioButtonCode(RadioButtonControlData* b) => 1442;
@@ -219,37 +220,37 @@ internal unsafe partial class Module1
 
     internal static CObject* CreateTimePickerControlData()
     {
-        // 1728 bytes is the TimePickerControlData size for InitTimePickerControlData. This is shared with
-        // CloneTimePickerControlData.
-        var b = (TimePickerControlData*)@new(1728ul);
-        bool e = false;
-        TimePickerControlData* d;
+        // 1728 bytes is the TimePickerControlData size for InitTimePickerControlData. This is shared
+        // with CloneTimePickerControlData.
+        var block = (TimePickerControlData*)@new(1728ul);
+        bool constructed = false;
+        TimePickerControlData* result;
         try
         {
-            d = b != null ? InitTimePickerControlData(b) : null;
-            e = true;
+            result = block != null ? InitTimePickerControlData(block) : null;
+            constructed = true;
         }
-        finally { if (!e) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, b); }
-        return (CObject*)d;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (CObject*)result;
     }
 
     internal static CRuntimeClass* GetTimePickerRuntimeClass() => GetObjectDataRuntimeClass();
 
     /// <summary>
-    /// This returns a new default-constructed time picker. b is not read.
+    /// This returns a new default-constructed time picker. source is not read.
     /// </summary>
-    internal static ObjectData* CloneTimePickerControlData(TimePickerControlData* b)
+    internal static ObjectData* CloneTimePickerControlData(TimePickerControlData* source)
     {
-        var d = (TimePickerControlData*)@new(1728ul);
-        bool i = false;
-        TimePickerControlData* e;
+        var block = (TimePickerControlData*)@new(1728ul);
+        bool constructed = false;
+        TimePickerControlData* result;
         try
         {
-            e = d != null ? InitTimePickerControlData(d) : null;
-            i = true;
+            result = block != null ? InitTimePickerControlData(block) : null;
+            constructed = true;
         }
-        finally { if (!i) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, d); }
-        return (ObjectData*)e;
+        finally { if (!constructed) ___CxxCallUnwindDelDtor(&ReleaseNativeBuffer, block); }
+        return (ObjectData*)result;
     }
 
     internal static void ApplyTimePickerDisplay(TimePickerControlData* b, ObjectDisplayProperties* displayProperties)
@@ -443,8 +444,8 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// The registered id is stored in RbeMessage. RegisterWindowMessageW returns the same id for the same
-    /// string across processes in a session, and 0 on failure.
+    /// The registered id is stored in RbeMessage. RegisterWindowMessageW returns the same id for the
+    /// same string across processes in a session, and 0 on failure.
     /// </summary>
     internal static void RegisterRbeMessage() => RbeMessage = RegisterWindowMessageW(RbeMessageName);
 
@@ -566,7 +567,8 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasPotentialSecurityPermission(SSecurityCenterSupport.SecurityPermission permission, [MarshalAs(UnmanagedType.U1)] bool bIgnoreLoginOverride)
     {
-        // RefreshSecuritySettings runs before the permission query, so whatever it prepares is in place first.
+        // RefreshSecuritySettings runs before the permission query, so whatever it prepares is in
+        // place first.
         RefreshSecuritySettings();
         return SSecurityManagerWrapper.HasPotentialPermission(permission, bIgnoreLoginOverride);
     }

@@ -632,8 +632,8 @@ internal partial class Module1
     ConvertSetupColumnNames(databaseSetupData, recordSetData.Name, ClrDatabaseSupport.ColumnNameType.Localized);
     ConvertFieldNameList(recordSetData.LastKnownSchemaFieldList, ClrDatabaseSupport.ColumnNameType.Localized);
 
-    // If ReadTextFileSchema returns false, the method returns false. The connection string and column names
-    // changed above are not restored.
+    // If ReadTextFileSchema returns false, the method returns false. The connection string and column
+    // names changed above are not restored.
     if (!ReadTextFileSchema(pFormatDoc, databaseSetupData, recordSetData))
     {
       return false;
@@ -787,7 +787,8 @@ internal partial class Module1
 
   internal unsafe static long HandleCornersPageMessage(CornersPage* pthis, ulong wParam, long lParam)
   {
-    // Returns 1 when CornersPage_ApplyChanges reports success, otherwise 0. wParam and lParam are not used.
+    // Returns 1 when CornersPage_ApplyChanges reports success, otherwise 0. wParam and lParam are not
+    // used.
     return CornersPage_ApplyChanges(pthis) ? 1 : 0;
   }
 
@@ -802,7 +803,8 @@ internal partial class Module1
 
   internal unsafe static int PrepareDataEntryColumnPage(DataEntryColumnPage* pthis)
   {
-    // DataEntryColumnPage_Prepare runs before InitPropertyPage, the page preparation step whose result is returned.
+    // DataEntryColumnPage_Prepare runs before InitPropertyPage, the page preparation step whose result
+    // is returned.
     DataEntryColumnPage_Prepare(pthis);
     return InitPropertyPage((SPropertyPage*)pthis);
   }

@@ -318,8 +318,8 @@ internal unsafe partial class Module1
     internal static char* LowerCaseWideString(char* sz, int nSize)
     {
         // _wcslwr_s returns an errno code. 0 means success and 80 is also let through; 12 throws a
-        // memory exception, and EINVAL, ERANGE or any other code throws an invalid-argument exception. The
-        // buffer is lowered in place and the same pointer is returned.
+        // memory exception, and EINVAL, ERANGE or any other code throws an invalid-argument
+        // exception. The buffer is lowered in place and the same pointer is returned.
         switch (_wcslwr_s(sz, (ulong)nSize))
         {
             case 0:
@@ -462,8 +462,8 @@ internal unsafe partial class Module1
 
     internal static SMsgTargetDataServices* AssignMsgTargetDataServices(SMsgTargetDataServices* b, SMsgTargetDataServices* rhObj)
     {
-        // Self-assignment is skipped so that AssignSObject never copies an object onto itself. b is returned
-        // so that assignments can chain.
+        // Self-assignment is skipped so that AssignSObject never copies an object onto itself. b is
+        // returned so that assignments can chain.
         if (b != rhObj)
             AssignSObject((SObject*)b, (SObject*)rhObj);
         return b;
